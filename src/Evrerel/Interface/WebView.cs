@@ -148,6 +148,22 @@ namespace Evrerel.Interface
             return true;
         }
 
+        /// <summary>
+        /// Folder of the local pages inside StreamingAssets; LoadLocalURL takes paths below it.
+        /// </summary>
+        public string LocalHtmlUrl()
+        {
+            return "Html";
+        }
+
+        /// <summary>
+        /// Loads a page from StreamingAssets, path relative to that folder.
+        /// </summary>
+        public bool LoadLocalURL(string path)
+        {
+            return LoadURL(Utils.AddFileScheme(System.IO.Path.Combine(Application.streamingAssetsPath, path)));
+        }
+
         public void EvaluateJS(string js)
         {
             if (null == webView) { return; }
