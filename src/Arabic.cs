@@ -193,7 +193,9 @@ public static class Arabic
 					}
 				}
 				s [i - removed] = Arabic.linkChar (c, arType);
-				prevType = arType;
+				// A transparent mark keeps the join of the letter before it.
+				if (!Arabic.isTransparentChar (c))
+					prevType = arType;
 			}
 		}
 		return removed;

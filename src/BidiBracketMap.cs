@@ -50,9 +50,10 @@ public class BidiBracketMap
     public int[] getBracketValues(string str)
     {
         int[] values = new int[str.Length];
-        // Values are UTF-16 code units, so '(' becomes 40.
+        // Values are UTF-16 code units, so '(' becomes 40; a closing bracket takes its opening
+        // bracket's value, so both of a pair share one.
         for (int i = 0; i < str.Length; i++)
-            values[i] = str[i];
+            values[i] = getBracketType(str[i]) == 2 ? getPairedBracket(str[i]) : str[i];
 
         return values;
     }

@@ -143,13 +143,13 @@ public static class Utils
     }
 
     /// <summary>
-    /// Matches, ignoring case, when search follows a whitespace character or an 's' at the start of
-    /// text: 'a cat' with 'cat' matches, 'cat' alone does not. search enters the pattern unescaped,
+    /// Matches, ignoring case, when search follows a whitespace character or starts the text: 'a
+    /// cat' and 'cat' with 'cat' match, 'bobcat' does not. search enters the pattern unescaped,
     /// so characters such as '.' or '(' act as regex syntax.
     /// </summary>
     public static bool SearchFunction(string text, string search)
     {
-        return Regex.IsMatch(text, @"(\s|^s)" + search, RegexOptions.IgnoreCase);
+        return Regex.IsMatch(text, @"(\s|^)" + search, RegexOptions.IgnoreCase);
     }
 
     /// <summary>

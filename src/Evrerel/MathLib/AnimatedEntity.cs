@@ -21,6 +21,11 @@ namespace Evrerel.MathLib
         public delegate void OnFinishDelegate();
         public OnFinishDelegate OnFinish = null;
 
+        /// <summary>
+        /// Receives each value that Update(elapsed, duration) and Finish compute.
+        /// </summary>
+        public Action<T> AnimationUpdate;
+
         public Curve curve = Curve.NonLinear;
 
         public void StopAnimation()
@@ -88,6 +93,43 @@ namespace Evrerel.MathLib
             progress = 1.0f;
             return current = target;
             
+        }
+
+        /// <summary>
+        /// Starts from srcEntity toward dstEntity over duration seconds and shows the value at
+        /// elapsed seconds.
+        /// </summary>
+        public void SetValueWithAnimation(T srcEntity, T dstEntity, float elapsed, float duration)
+        {
+            StartAnimation(dstEntity, srcEntity, curve, duration);
+            Update(elapsed, duration);
+        }
+
+        /// <summary>
+        /// elapsed counts from the start of the animation, not from the last call.
+        /// </summary>
+        public T Update(float elapsed, float duration)
+        {
+            wholeTime = duration;
+            var value = Update(elapsed - (1.0f - time) * duration);
+            if (null != AnimationUpdate)
+                AnimationUpdate(value);
+            return value;
+        }
+
+        /// <summary>
+        /// Jumps to target, shows it, fires OnFinish and then completion with true.
+        /// </summary>
+        public void Finish(Action<bool> completion)
+        {
+            time = 0.0f;
+            progress = 1.0f;
+            current = target;
+            if (null != AnimationUpdate)
+                AnimationUpdate(current);
+            StopAnimation();
+            if (null != completion)
+                completion(true);
         }
 
         public abstract T Interpolate(T x1, T x2, float alpha1, float alpha2);

@@ -8,6 +8,7 @@ namespace Evrerel.MathLib
         where R: IEquatable<R>
     {
         private T eqParam;
+        private bool hasResult;
         private Func<O, T, R> func;
         private R result;
 
@@ -20,8 +21,9 @@ namespace Evrerel.MathLib
         {
             // Only the last parameter is remembered, and obj is not part of the key, so a new obj
             // with the same param returns the old result.
-            if (param.Equals(eqParam) == false)
+            if (!hasResult || param.Equals(eqParam) == false)
             {
+                hasResult = true;
                 eqParam = param;
                 result = func(obj, param);
             }

@@ -7,10 +7,10 @@ namespace Evrerel.MathLib
     /// </summary>
     public class IndexedDeque<T>
     {
-        Nito.Deque<T> _deque;
+        Nito.Collections.Deque<T> _deque;
         public IndexedDeque()
         {
-            _deque = new Nito.Deque<T>();
+            _deque = new Nito.Collections.Deque<T>();
         }
 
         public T this[int index]
