@@ -5,8 +5,8 @@ using UnityEngine;
 
 public interface IAnimating
 {
-    Animator Open(bool fromCurrent);
+    Evrerel.Animator Open(bool fromCurrent);
     void OpenImmediately();
-    Animator Close(bool fromCurrent);
+    Evrerel.Animator Close(bool fromCurrent);
     void CloseImmediately();
 }

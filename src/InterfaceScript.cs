@@ -248,7 +248,7 @@ public class InterfaceScript : Evrerel.Interface.Control, IMenuController
         {
             // NotModified also parses the file at path again; any other status leaves the current
             // flags unchanged.
-            if (status == DownloadFile.DownloadStatus.OK || status == DownloadFile.DownloadStatus.NotModified) {
+            if (status == DownloadFile.DownloadStatus.Complete || status == DownloadFile.DownloadStatus.NotModified) {
                 ParseConfig(path);
             } else {
                 Debug.Log("can't load config");
@@ -542,14 +542,14 @@ public class InterfaceScript : Evrerel.Interface.Control, IMenuController
 		}
 		var j1Text = textButton.normalControl as SpriteText;
 		var j1TextPressed = textButton.pressedControl as SpriteText;
-		Vector2 j1Size = j1Text.GetSize(true);
+		Vector2 j1Size = j1Text.get_size(true);
 		float expectedJ1Width = j1Size.x;
 		float textWidthNormal = j1Text.GetTextWidthForCharacterSize(buttonStrings[0], j1Text.RealCharacterSize);
 		float textWidthWithBrake = j1Text.GetTextWidthForCharacterSize(buttonStrings[2], j1Text.RealCharacterSize);
 		int offsetJ1 = (textWidthNormal > expectedJ1Width && textWidthWithBrake < expectedJ1Width) ? 2 : 0;
 		j1Text.Text = buttonStrings[offsetJ1 + 0];
 		j1TextPressed.Text = buttonStrings[offsetJ1 + 1];
-		j1Text.SetExpectedWidth(textButton.GetSize(true).x);
+		j1Text.SetExpectedWidth(textButton.get_size(true).x);
 		
 		// The height is rounded up to a whole unit and copied to the button, so the button sizes
 		// to its text.

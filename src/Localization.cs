@@ -235,3 +235,16 @@ public class Localization
 		return stringToLocalize;
 	}
 }
+
+public static class LocalizationExtensions
+{
+	public static string Localize(this string stringToLocalize)
+	{
+		return Localization.Localize(stringToLocalize);
+	}
+
+	public static string Localize(this string stringToLocalize, string translationsID)
+	{
+		return Localization.Localize(stringToLocalize, translationsID);
+	}
+}

@@ -19,7 +19,7 @@ public class Market
         get { return "Evrerel%20Technology"; }
     }
 
-    public static void OpenMarket(string path, bool showInsideApp, string source = null, string campaign = null)
+    public static void OpenMarket(string path, bool showInsideApp = true, string source = null, string campaign = null, bool promoToNewUser = false, string promoTitle = null, string promoMessage = null)
     {
         // Placeholders are replaced first so that the id lookups see the resolved text.
         path = path.Replace ("%BUNDLE_ID%", Versions.BundleId);

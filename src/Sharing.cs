@@ -16,7 +16,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.IO;
 using System.Runtime.InteropServices;
-using EvrerelCommon;
 
 /// <summary>
 /// Component that turns string results into SharingResult values and forwards them to the owning
@@ -241,7 +240,7 @@ public class Sharing
 
 			AndroidPermissions.Instance.onPermissionResult -= onPermissionResultDelegate;
 
-			if( resultCode == AndroidPermissions.Result.GRANTED )
+			if( resultCode == AndroidPermissions.Result.Granted )
 			{
 				// Step 2: When the user accepts to share data, the share panel is prompted.
 
@@ -696,7 +695,7 @@ public class Sharing
 			AndroidPermissions.PermissionResult onPermissionResultDelegate = null;
 			onPermissionResultDelegate = delegate(AndroidPermissions.RequestCode permissionCode, AndroidPermissions.Result resultCode) {
 
-				if( resultCode == AndroidPermissions.Result.GRANTED )
+				if( resultCode == AndroidPermissions.Result.Granted )
 				{
 					if( File.Exists( screenshotPath ) )
 					{

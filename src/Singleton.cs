@@ -9,7 +9,7 @@ using UnityEngine;
 public class Singleton<T> : MonoBehaviour where T : Singleton<T>
 {
 	private static T instance;
-	protected static T Instance
+	public static T Instance
 	{
 		get
 		{

@@ -10,7 +10,6 @@
 using System;
 using System.Runtime.InteropServices;
 using UnityEngine;
-using EvrerelCommon;
 
 public class SpeechRecognition {
 
@@ -179,7 +178,7 @@ public class SpeechRecognition {
 
 			// A denial raises onSpeechRecognitionError with code 1 before
 			// onSpeechRecognitionPermission(false), so error listeners hear of it first.
-			if( resultCode != AndroidPermissions.Result.GRANTED )
+			if( resultCode != AndroidPermissions.Result.Granted )
 			{
 				OnErrorStatic( 1, "No RECORD_AUDIO permission" );
 				OnRecognitionPermissionStatic( false );

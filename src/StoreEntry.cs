@@ -163,7 +163,7 @@ public class StoreEntry {
 
 			foreach (var child in children)
 			{
-				if (child.State == StoreItemState.NONE)
+				if (child.State == StoreItemState.Stored)
 				{
 					child.IsUserPaused = 1;
 					child.State = StoreItemState.StoreItemBought;
@@ -173,9 +173,9 @@ public class StoreEntry {
 
 		// A bought or installed bundle also owns its children, so children still at NONE are
 		// marked bought.
-		if (state != StoreItemState.NONE) {
+		if (state != StoreItemState.Stored) {
 			foreach (var child in children) {
-				if (child.State == StoreItemState.NONE) {
+				if (child.State == StoreItemState.Stored) {
 					child.State = StoreItemState.StoreItemBought;
 				}
 			}
@@ -314,7 +314,7 @@ public class StoreEntry {
 			Debug.Log("StoreEntry " + title + " state " + _state + " -> " + value);
 			_state = value;
 			
-			if (_state == StoreItemState.NONE)
+			if (_state == StoreItemState.Stored)
 				_buttonState = StoreActionButtonState.Buy;
 
 			if (_state == StoreItemState.StoreItemBought) {
@@ -643,7 +643,7 @@ public class StoreEntry {
 		Progress = CalculateProgress();
 		if (shouldSetInstalled) {
 			// An unbought bundle stays at NONE even when all of its children are installed.
-			if (State != StoreItemState.NONE) {
+			if (State != StoreItemState.Stored) {
 				State = StoreItemState.Installed;
 			}
 			

@@ -111,7 +111,7 @@ public class StoreProvider
             " with result code: "+resultCode);
         
 
-        if (resultCode == Billing.PurchaseResult.Success || resultCode == Billing.PurchaseResult.Owned)
+        if (resultCode == Billing.PurchaseResult.Purchased || resultCode == Billing.PurchaseResult.Owned)
         {
             FlurryAgent.Instance.logEvent("BuyComplete_"+id);
             FlurryAgent.Instance.logEvent("BuyComplete", new Dictionary<string,string>() 
@@ -547,7 +547,7 @@ public class StoreProvider
 				if (index != -1)
 				{
                     storeEntries[index].bubbleText = bubbleText;
-					storeEntries[index].bubbleType = (type == "Star" ? BubbleType.Star : BubbleType.New);
+					storeEntries[index].bubbleType = (type == "Star" ? BubbleType.Star : BubbleType.Band);
 				}
 	        }
 		}
@@ -926,7 +926,7 @@ public class StoreProvider
 
         DownloadFile.LoadWithDate(new Uri(json_url), json_download_path, delegate(DownloadFile.DownloadStatus status) {
             Debug.Log("JSON downloaded with status " + status);
-            if (status == DownloadFile.DownloadStatus.Success)
+            if (status == DownloadFile.DownloadStatus.Complete)
             {
                 Debug.Log("StorePrefs loaded to " + json_download_path);
 

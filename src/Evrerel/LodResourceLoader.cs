@@ -201,7 +201,7 @@ namespace Evrerel
         Dispatcher.Add(()=>{
           LodResourceCache.DecrementRefCount(original);
 
-          if (!LodResourceCache.HasResource(original.Name, original.Lod))
+          if (!LodResourceCache.HasResource<T>(original.Name, original.Lod))
           {
             original.Dispose();
             Original = null;
@@ -1412,7 +1412,7 @@ namespace Evrerel
         Network.DownloadFile.EnqueueLoadWithCheck(new Uri(remoteUrl), fullPath, 
           (status) =>
           {
-            if (status == Network.DownloadFile.DownloadStatus.Done || 
+            if (status == Network.DownloadFile.DownloadStatus.Complete || 
               status == Network.DownloadFile.DownloadStatus.NotModified)
             {
               loadLocal();
@@ -1599,7 +1599,7 @@ namespace Evrerel
         Network.DownloadFile.EnqueueLoadWithCheck(new Uri(remoteUrl), path, 
           (status) =>
           {
-            if (status == Network.DownloadFile.DownloadStatus.Done || 
+            if (status == Network.DownloadFile.DownloadStatus.Complete || 
               status == Network.DownloadFile.DownloadStatus.NotModified)
             {
               LoadTextureInternal(path, loadParams.Name, lod.Value, ResourceSourceType.DownloadableFile, tmpCallback);

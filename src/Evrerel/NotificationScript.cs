@@ -48,8 +48,9 @@ namespace Evrerel {
         public Evrerel.ThirdParty.PushNotificationProxy pushNotification;
 
         protected NotificationScript() {}
-		void Awake ()
+		new void Awake ()
 		{
+			base.Awake();
 			__RegisterLocalNotificationCallback(this.gameObject.name, "LocalPushAccepted");
 			__RegisterShortcutCallback(this.gameObject.name, "ShortcutCallAccepted");
             pushNotification = new Evrerel.ThirdParty.PushNotificationProxy(this.gameObject, PushAcceptedHandler);

@@ -18,6 +18,7 @@ namespace Evrerel
             
             public float Progress = 0.5f;
             public bool horizontal = true;
+            private const int axisX = 0, axisY = 1;
 
             public Slider()
                 : base()

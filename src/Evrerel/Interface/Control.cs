@@ -307,6 +307,16 @@ namespace Evrerel.Interface
 			return null;
 		}
 
+		public void Layout()
+		{
+			Layout(null);
+		}
+
+		protected T GetChild<T>(string childName, bool isRaw = false) where T : Component
+		{
+			return ControlExtensions.GetChild<T>(this, childName);
+		}
+
 		public virtual void Layout(Control parent)
 		{
             var state = parent == null ? alpha : parent.finalAlpha * alpha;

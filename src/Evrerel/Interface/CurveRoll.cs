@@ -100,7 +100,7 @@ namespace Evrerel.Interface {
         if (ctrl == null) {
           continue;
         }
-        float dist = (ctrl.position - relPos).sqrMagnitude;
+        float dist = (ctrl.get_position() - relPos).sqrMagnitude;
         if (dist < minDistance) {
           minDistance = dist;
           nearestItem = index;

@@ -1,14 +1,8 @@
-using FullInspector;
-using FullInspector.Internal;
-using SmartFormat.Utilities;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using Evrerel.Common;
-using Evrerel.Editor;
-using Evrerel.Extensions;
 
 namespace Evrerel.Interface
 {

@@ -161,7 +161,7 @@ namespace Evrerel.Interface
         {
             _list.ResetContent();
             _list.ScrollToItem(0, 0, false);
-            Layout(parent);
+            Layout(get_parent());
         }
 
         private SpriteText Title
@@ -201,7 +201,7 @@ namespace Evrerel.Interface
         private void OnTabUpdated()
         {
             _list.ResetContent();
-            Layout(parent);
+            Layout(get_parent());
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Evrerel.MathLib;
-using Evrerel.Utils;
 
 namespace Evrerel.Interface
 {
@@ -411,7 +410,7 @@ namespace Evrerel.Interface
 			// top when the bar is hidden.
 			_clippingPanel.BorderMin.y = tabBarHeight;
 			_currentTab.BorderMin.y = tabBarHeight;
-			Layout(parent);
+			Layout(get_parent());
         }
         #endregion
 		#region SharingProtocolImplementer

@@ -141,9 +141,9 @@ namespace Evrerel.Interface
             // changes go to the instance copy and do not touch other sprites.
             this.sharedMaterialAvailable = false;
             CheckMesh();
-            // In Absolute scaling PixelScale may not be known yet, so the work is only marked
+            // Scaled as the parent, PixelScale may not be known yet, so the work is only marked
             // dirty and done at the next OnLayout; the call returns false.
-            if (this.relativeScale == ScalingType.Absolute)
+            if (this.relativeScale == RelativeScale.as_parent)
             {
                 this.SetTextureAsync(folder, name);
                 return false;
@@ -191,7 +191,7 @@ namespace Evrerel.Interface
 
             CheckMesh();
 
-            if (this.relativeScale == ScalingType.Absolute)
+            if (this.relativeScale == RelativeScale.as_parent)
             {
                 this.SetTextureAsync(texture);
                 return false;
@@ -233,7 +233,7 @@ namespace Evrerel.Interface
         public bool SetMaterial(Material material)
         {
             this.material = material;
-            if (this.relativeScale == ScalingType.Absolute)
+            if (this.relativeScale == RelativeScale.as_parent)
             {
                 SetMaterialAsync(material);
                 return false;

@@ -32,7 +32,7 @@ namespace Evrerel.Interface
             }
         }
 
-        public void SetCaption(string newCaption, bool immediately)
+        public void SetCaption(string newCaption, bool immediately = false)
         {
             // Rich text is turned on only when the caption holds a color tag, so plain captions
             // are drawn exactly as given.

@@ -1,6 +1,5 @@
 using Evrerel;
 using Evrerel.Interface;
-using Evrerel.Interface.EuphoriaEditor;
 using UnityEngine;
 
 namespace Evrerel.Interface
@@ -144,7 +143,7 @@ namespace Evrerel.Interface
             if (btn == null) return;
 
             // Only in-app purchases show a store price on the button.
-            if (se.UnlockMode == StoreEntry.EUnlockMode.IAP)
+            if (se.UnlockMode == UnlockMode.Buy)
                 btn.BuyText = se.SellPrice;
         }
 
@@ -280,7 +279,7 @@ namespace Evrerel.Interface
         {
             // The bundle offer is shown only while neither item nor bundle is installed and the
             // item's own button is visible.
-            var showPurchaseControl = _se_bundle != null && _se_bundle.State == StoreEntry.EState.NotInstalled && _se.State == StoreEntry.EState.NotInstalled && actionButton.gameObject.activeSelf;
+            var showPurchaseControl = _se_bundle != null && _se_bundle.State == StoreItemState.Stored && _se.State == StoreItemState.Stored && actionButton.gameObject.activeSelf;
             actionButtonBundle.SetActive(showPurchaseControl);
             buyBundleMessage.SetActive(showPurchaseControl);
             itemImage.BorderMax = new Vector2(MOVIE_BORDER, MOVIE_BORDER);

@@ -1,6 +1,5 @@
 using Evrerel;
 using Evrerel.Interface;
-using Evrerel.Interface.EuphoriaEditor;
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
@@ -164,7 +163,7 @@ namespace Evrerel.Interface
                         str += ",";
                     StoreEntry entryByIndex = StoreProvider.Instance.GetStoreEntryByIndex(entryChildren[i]);
                     string title = entryByIndex.title;
-                    if (entryByIndex.State != StoreEntry.EState.NotInstalled)
+                    if (entryByIndex.State != StoreItemState.Stored)
                         title = "<color=Aqua>" + title + "</color>";
                     str = str + " " + title;
                 }
@@ -182,7 +181,7 @@ namespace Evrerel.Interface
         {
             // Remove is offered only for an installed item that takes up space, and only when the
             // store allows removal.
-            bool removeEnabled = _se.State != StoreEntry.EState.NotInstalled && _se.LoadedSize != 0L && StoreProvider.Instance.RemoveEnabled;
+            bool removeEnabled = _se.State != StoreItemState.Stored && _se.LoadedSize != 0L && StoreProvider.Instance.RemoveEnabled;
             removeButton.SetActive(removeEnabled);
         }
 

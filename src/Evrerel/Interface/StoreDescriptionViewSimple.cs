@@ -82,7 +82,7 @@ namespace Evrerel.Interface
 			this.removeButton.Anchor = actionButtonBundle.Anchor;
 			this.removeButton.transform.localPosition = new Vector3(0,0,-5);
 
-			this.removeButton.SetCaption( Localization.Localize( "Remove", "store" ), true );
+			((StoreButton)this.removeButton).SetCaption( Localization.Localize( "Remove", "store" ), true );
 		}
 
 		/// <summary>
@@ -144,7 +144,7 @@ namespace Evrerel.Interface
 			if (button == null)
 				return;
 			
-			if (se.UnlockMode == StoreEntry.UnlockType.INAPP)
+			if (se.UnlockMode == UnlockMode.Buy)
 			{
 				if (se.ButtonState == StoreActionButtonState.Buy)
 				{
@@ -305,7 +305,7 @@ namespace Evrerel.Interface
 
 		private bool ActivateBuyBundleButton
 		{
-			get { return _se_bundle != null && _se_bundle.State == StoreEntry.EntryState.AVAILABLE && _se.State == StoreEntry.EntryState.AVAILABLE && actionButton.gameObject.activeSelf; }
+			get { return _se_bundle != null && _se_bundle.State == StoreItemState.Stored && _se.State == StoreItemState.Stored && actionButton.gameObject.activeSelf; }
 		}
 
 		private float DescriptionWidth

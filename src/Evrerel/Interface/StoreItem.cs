@@ -60,7 +60,7 @@ namespace Evrerel.Interface
 			if (button == null)
 				return;
 			
-			if (se.UnlockMode == StoreEntry.UnlockType.INAPP)
+			if (se.UnlockMode == UnlockMode.Buy)
 			{
 				button.BuyText = se.SellPrice;
 			}
@@ -75,7 +75,7 @@ namespace Evrerel.Interface
 			if (text == null)
 				return;
 			
-			if (se.UnlockMode == StoreEntry.UnlockType.INAPP)
+			if (se.UnlockMode == UnlockMode.Buy)
 			{
 				text.Text = se.BasePrice;
 				// The struck-through base price appears only for a store ID other than index 0
@@ -189,7 +189,7 @@ namespace Evrerel.Interface
 			_band.SetActive (false);
 			_star.SetActive (false);
 
-			if ( data != null && data.State == StoreEntry.EntryState.AVAILABLE )
+			if ( data != null && data.State == StoreItemState.Stored )
 			{
 				if (data.bubbleType == BubbleType.Band )
 				{
@@ -291,7 +291,7 @@ namespace Evrerel.Interface
 
 			if (IsBanner)
 			{
-				basePrice.SetActive( data.UnlockMode == StoreEntry.UnlockType.INAPP && data.activeStoreIDIndex != 0 && data.ButtonState == StoreActionButtonState.Buy && data.BasePriceAvailable ); 
+				basePrice.SetActive( data.UnlockMode == UnlockMode.Buy && data.activeStoreIDIndex != 0 && data.ButtonState == StoreActionButtonState.Buy && data.BasePriceAvailable ); 
 
 				if (basePrice.gameObject.activeSelf)
 				{

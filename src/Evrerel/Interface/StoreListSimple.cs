@@ -36,7 +36,7 @@ namespace Evrerel.Interface
             GameObject comp = new GameObject();
             Control ctrl = comp.AddComponent<Control>();
             comp.transform.parent = gameObject.transform;
-            ctrl.Anchor = new anchor[] { global::Control.anchor.BOTH_SIDE, global::Control.anchor.MAX_SIDE };
+            ctrl.Anchor = new anchor[] { Control.anchor.BOTH_SIDE, Control.anchor.MAX_SIDE };
             comp.name = "Row " + index;
             string itemName = "Prefabs/Interface/Store/StoreItem";
             GameObject asset = (GameObject)Resources.Load(itemName);
@@ -52,7 +52,7 @@ namespace Evrerel.Interface
                 Control ctrlItem = go.GetComponent<Control>();
                 go.name = "Col " + i + " (" + se.storeIDs[se.activeStoreIDIndex] + ")";
                 
-                ctrlItem.Anchor = new anchor[] { global::Control.anchor.MIN_SIDE, global::Control.anchor.BOTH_SIDE };
+                ctrlItem.Anchor = new anchor[] { Control.anchor.MIN_SIDE, Control.anchor.BOTH_SIDE };
                 ctrlItem.DesignSize.x = itemWidth;
                 ctrlItem.BorderMin.x = i*itemWidth;
 

@@ -47,7 +47,7 @@ namespace Evrerel.Interface
             GameObject comp = new GameObject();
             Control ctrl = comp.AddComponent<Control>();
             comp.transform.parent = gameObject.transform;
-            ctrl.Anchor = new anchor[] { global::Control.anchor.BOTH_SIDE, global::Control.anchor.MAX_SIDE };
+            ctrl.Anchor = new anchor[] { Control.anchor.BOTH_SIDE, Control.anchor.MAX_SIDE };
             ctrl.DesignSize.y = ItemHeight + Y_SPACE;
             comp.name = "Row " + index;
             string itemName = "Prefabs/Interface/Store/StoreItemSimple";
@@ -112,7 +112,7 @@ namespace Evrerel.Interface
             get
             {
                 // At least 2 columns even when the screen is narrower than two tiles.
-                float elementWidth = (Screen.width / Control.PixelScale) - X_SPACE;
+                float elementWidth = (Screen.width / PixelScale) - X_SPACE;
                 float singleItemWidth = ItemWidth + X_SPACE;
                 float doubleRatio = elementWidth / singleItemWidth;
                 return Mathf.Max((int)doubleRatio, 2);
@@ -131,11 +131,11 @@ namespace Evrerel.Interface
                 // narrower ones fit 2 across the short side.
                 if (ratio >= 0.75f)
                 {
-                    return ((Mathf.Max(Screen.width, Screen.height)) / Control.PixelScale - (4 * X_SPACE)) / 3;
+                    return ((Mathf.Max(Screen.width, Screen.height)) / PixelScale - (4 * X_SPACE)) / 3;
                 }
                 else
                 {
-                    return ((Mathf.Min(Screen.width, Screen.height)) / Control.PixelScale - (3 * X_SPACE)) / 2;
+                    return ((Mathf.Min(Screen.width, Screen.height)) / PixelScale - (3 * X_SPACE)) / 2;
                 }
             }
         }
@@ -152,11 +152,11 @@ namespace Evrerel.Interface
                 {
                     // Same split as ItemWidth: 3 rows on near-square screens, otherwise 2, minus
                     // the gaps and the outer borders.
-                    return ((Mathf.Max(Screen.width, Screen.height)) / Control.PixelScale - 2*Y_SPACE - 2*Y_BORDER_SPACE) / 3;
+                    return ((Mathf.Max(Screen.width, Screen.height)) / PixelScale - 2*Y_SPACE - 2*Y_BORDER_SPACE) / 3;
                 }
                 else
                 {
-                    return ((Mathf.Min(Screen.width, Screen.height)) / Control.PixelScale - Y_SPACE - 2*Y_BORDER_SPACE) / 2;
+                    return ((Mathf.Min(Screen.width, Screen.height)) / PixelScale - Y_SPACE - 2*Y_BORDER_SPACE) / 2;
                 }
             }
         }

@@ -48,7 +48,7 @@ namespace Evrerel.Interface
             }
         }
         
-        public static void UpdateActionButton(StoreActionButton button, StoreEntry se, bool immediately)
+        public static void UpdateActionButton(StoreActionButton button, StoreEntry se, bool immediately = false)
         {
             // The action button is hidden for a pack not yet installed, for an entry with all
             // children bought, or for an installed item that cannot be opened.
@@ -59,7 +59,7 @@ namespace Evrerel.Interface
             button.SetActive(!oupBtnHidden);
         }
         
-        public static void UpdateStoreButton(StoreButton button, StoreEntry se, bool immediately)
+        public static void UpdateStoreButton(StoreButton button, StoreEntry se, bool immediately = false)
         {
             // Only packs are hidden: installed when all children are bought, otherwise when pack
             // progress is turned off.

@@ -210,7 +210,7 @@ public class StoreView : Panel {
 		OpenItem(storeItemIndex, immediately);
 	}
 	
-	public void OpenItem(int storeItemIndex, bool immediately) {
+	public void OpenItem(int storeItemIndex, bool immediately = false) {
 		if(storeInited == false) {
 			Init();		
 		}

@@ -127,7 +127,7 @@ namespace Evrerel.Service
 			// the cached rules answer until then.
 			DownloadFile.Load (uri, filePath, delegate(DownloadFile.DownloadStatus status) {
 				
-				if (status == DownloadFile.DownloadStatus.Downloaded)
+				if (status == DownloadFile.DownloadStatus.Complete)
 				{
 					LoadRules();
 				}

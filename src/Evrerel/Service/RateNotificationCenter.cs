@@ -408,7 +408,7 @@ namespace Evrerel.Service
             {
                 // A fresh download is parsed at once. NotModified means the cached file already
                 // loaded in Load is current.
-                if (status == DownloadFile.DownloadStatus.Compelete)
+                if (status == DownloadFile.DownloadStatus.Complete)
                 {
                     LoadRules();
                 }

@@ -420,7 +420,7 @@ namespace Evrerel.Service
             // is then read again as current.
             DownloadFile.LoadWithEtag(uri, path, delegate(DownloadFile.DownloadStatus status)
             {
-                if (status == DownloadFile.DownloadStatus.Correct || status == DownloadFile.DownloadStatus.NotModified)
+                if (status == DownloadFile.DownloadStatus.Complete || status == DownloadFile.DownloadStatus.NotModified)
                 {
                     var allText = Utils.ReadAllText(path);
                     if (allText == null)
@@ -480,7 +480,7 @@ namespace Evrerel.Service
                 {
                     // On NotModified the file was loaded before and is already in the cached list
                     // or already seen, so nothing is reloaded.
-                    if (status == DownloadFile.DownloadStatus.Correct)
+                    if (status == DownloadFile.DownloadStatus.Complete)
                     {
                         LoadNotification(identifier);
                     }

@@ -358,7 +358,7 @@ namespace Evrerel.Interface.Menu
             // Update runs before restyling so rebuilt text gets the current style.
             item.Update(_controller);
 
-            control.transform.ChangeStyleRecursively(Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
+            UIUtils.ChangeStyleRecursively(control.transform, Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
             
             return control;
 		}
@@ -376,7 +376,7 @@ namespace Evrerel.Interface.Menu
 			SpriteText sprite = header.GetChild<SpriteText>("title");
 			sprite.Text = title.Localize().Replace("%%APP_NAME%%", Application.productName);
 
-            header.transform.ChangeStyleRecursively(Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
+            UIUtils.ChangeStyleRecursively(header.transform, Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
 
 			return header;
 		}

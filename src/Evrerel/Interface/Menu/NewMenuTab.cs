@@ -28,7 +28,7 @@ namespace Evrerel.Interface.Menu
 			// Content is inset by the bar height so the bar does not cover it.
 			_content.BorderMax[1] = _bar.DesignSize.y;
 
-	        transform.ChangeStyleRecursively(Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
+	        UIUtils.ChangeStyleRecursively(transform, Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
 		}
 
 		public string Title
