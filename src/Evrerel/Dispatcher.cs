@@ -13,7 +13,7 @@ namespace Evrerel
 		
 		private static Dispatcher instance;
 		
-		private static Queue<Action> actions;
+		private static Queue<Action> actions = new Queue<Action>();
 		
 		void Update()
 		{
@@ -42,7 +42,7 @@ namespace Evrerel
 		}
 		
 		/// <summary>
-		/// Must be called on the main thread before Add, or Add throws because the queue is null.
+		/// Must be called on the main thread; queued actions run once it has been.
 		/// </summary>
 		public static void EnsureDispatcher()
 		{
@@ -55,8 +55,6 @@ namespace Evrerel
 				gameObject.hideFlags = HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.NotEditable;
 				
 				instance = gameObject.AddComponent<Dispatcher>();
-				
-				actions = new Queue<Action>();
 			}
 		}
 		
