@@ -1,0 +1,53 @@
+// Stand-in for the licence check com.samsung.srpol.zirconiaunity.ZirconiaActivity: it always refuses the licence,
+// answering LicenseCheckedAsInvalid to the object named "Zirconia" (the one holding the Zirconia component).
+namespace UnityEngine.Java
+{
+    [JavaClass("com.samsung.srpol.zirconiaunity.ZirconiaActivity")]
+    internal class ZirconiaActivity
+    {
+        private const int ErrorNotLicensed = 1;
+
+        private static ZirconiaActivity instance;
+        private int error;
+
+        public static ZirconiaActivity getInstance()
+        {
+            if (instance == null)
+            {
+                instance = new ZirconiaActivity();
+            }
+            return instance;
+        }
+
+        public void checkLicense(bool checkLocalOnly, bool dontUseThread)
+        {
+            error = ErrorNotLicensed;
+            UnityPlayer.UnitySendMessage("Zirconia", "LicenseCheckedAsInvalid", "not licensed");
+        }
+
+        public void setBogusIMEI(string bogusIMEI)
+        {
+        }
+
+        public void setThreadPriority(int priority)
+        {
+        }
+
+        public int getError()
+        {
+            return error;
+        }
+
+        // The check ends at once, so none is ever running.
+        public bool isWorking()
+        {
+            return false;
+        }
+
+        // No licence is ever stored, so there is none to delete.
+        public bool deleteLicense()
+        {
+            return false;
+        }
+    }
+}
