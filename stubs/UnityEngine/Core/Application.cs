@@ -1,0 +1,144 @@
+// Stand-in for UnityEngine.Application: an Android player whose folders are on this machine (settings in stub-conventions).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        static string assetsPath, runPath, persistentPath, cachePath;
+        static readonly List<string> openedURLs = new List<string>();
+
+        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
+
+        // Set by the start; the stand-in does not use them.
+        public static string productName { get; set; } = "App";
+        public static int targetFrameRate { get; set; } = -1;
+        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+
+        // Every URL that OpenURL was asked to open, in order, and whether Quit was called.
+        public static IList<string> OpenedURLs { get { return openedURLs; } }
+        public static bool HasQuit { get; private set; }
+
+        // The Assets folder: STUB_ASSETS_PATH, else the first folder holding Assets/ found walking up
+        // from the program's folder, then from the current folder.
+        public static string dataPath
+        {
+            get
+            {
+                if (assetsPath != null) return assetsPath;
+                string setting = Environment.GetEnvironmentVariable("STUB_ASSETS_PATH");
+                if (!string.IsNullOrEmpty(setting)) return assetsPath = Path.GetFullPath(setting);
+                foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+                    for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
+                        if (Directory.Exists(Path.Combine(d.FullName, "Assets")))
+                            return assetsPath = Path.Combine(d.FullName, "Assets");
+                return assetsPath = Path.GetFullPath("Assets");
+            }
+        }
+
+        public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
+        public static string persistentDataPath { get { return persistentPath ?? (persistentPath = RunFolder("STUB_PERSISTENT_PATH", "persistent")); } }
+        public static string temporaryCachePath { get { return cachePath ?? (cachePath = RunFolder("STUB_CACHE_PATH", "cache")); } }
+
+        static string RunFolder(string setting, string name)
+        {
+            string path = Environment.GetEnvironmentVariable(setting);
+            if (string.IsNullOrEmpty(path))
+            {
+                if (runPath == null) runPath = Path.Combine(Path.GetTempPath(), "app-run-" + Guid.NewGuid().ToString("N"));
+                path = Path.Combine(runPath, name);
+            }
+            path = Path.GetFullPath(path);
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        public static void OpenURL(string url)
+        {
+            lock (openedURLs) openedURLs.Add(url);
+            Console.WriteLine("Application.OpenURL: " + url);
+        }
+
+        public static void Quit()
+        {
+            Console.WriteLine("Application.Quit");
+            HasQuit = true;
+            PlayerPrefs.Save();
+            EngineHost.SendToAll("OnApplicationQuit", null);
+        }
+
+        // Builds the scene with the builder the host registered, at the start of the next frame.
+        public static AsyncOperation LoadLevelAdditiveAsync(string levelName)
+        {
+            AsyncOperation operation = new AsyncOperation();
+            EngineHost.Post(() =>
+            {
+                if (!EngineHost.TryLoadScene(levelName))
+                    Debug.LogError("Level '" + levelName + "' couldn't be loaded because it has not been added to the build settings.");
+                operation.Complete();
+            });
+            return operation;
+        }
+
+        // Nothing is drawn, so the capture is a blank PNG of the screen's size in the persistent folder.
+        public static void CaptureScreenshot(string filename)
+        {
+            int width = 1080, height = 1920;
+            Type screen = typeof(Application).Assembly.GetType("UnityEngine.Screen");
+            if (screen != null)
+            {
+                width = (int)screen.GetProperty("width").GetValue(null);
+                height = (int)screen.GetProperty("height").GetValue(null);
+            }
+            File.WriteAllBytes(Path.Combine(persistentDataPath, filename), BlankPng(width, height));
+        }
+
+        static byte[] BlankPng(int width, int height)
+        {
+            MemoryStream png = new MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+            byte[] header = new byte[13];
+            WriteInt(header, 0, width);
+            WriteInt(header, 4, height);
+            header[8] = 8;
+            WriteChunk(png, "IHDR", header);
+            MemoryStream pixels = new MemoryStream();
+            using (ZLibStream z = new ZLibStream(pixels, CompressionLevel.Fastest, true))
+            {
+                byte[] row = new byte[width + 1];
+                for (int y = 0; y < height; y++) z.Write(row, 0, row.Length);
+            }
+            WriteChunk(png, "IDAT", pixels.ToArray());
+            WriteChunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        static void WriteInt(byte[] buffer, int offset, int value)
+        {
+            buffer[offset] = (byte)(value >> 24);
+            buffer[offset + 1] = (byte)(value >> 16);
+            buffer[offset + 2] = (byte)(value >> 8);
+            buffer[offset + 3] = (byte)value;
+        }
+
+        static void WriteChunk(Stream png, string type, byte[] data)
+        {
+            byte[] chunk = new byte[data.Length + 12];
+            WriteInt(chunk, 0, data.Length);
+            for (int i = 0; i < 4; i++) chunk[4 + i] = (byte)type[i];
+            Array.Copy(data, 0, chunk, 8, data.Length);
+            uint crc = 0xFFFFFFFF;
+            for (int i = 4; i < chunk.Length - 4; i++)
+            {
+                crc ^= chunk[i];
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+            }
+            WriteInt(chunk, chunk.Length - 4, (int)~crc);
+            png.Write(chunk, 0, chunk.Length);
+        }
+    }
+}

@@ -1,0 +1,58 @@
+// Stand-in for UnityEngine.Component and Behaviour: a part of a GameObject, forwarding lookups to it.
+using System;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        GameObject owner;
+        internal bool awoken;
+
+        internal void Attach(GameObject go)
+        {
+            owner = go;
+        }
+
+        public GameObject gameObject { get { return owner; } }
+        public Transform transform { get { return owner.transform; } }
+
+        internal override string GetName() { return owner != null ? owner.name : base.GetName(); }
+        internal override void SetName(string value) { if (owner != null) owner.name = value; else base.SetName(value); }
+
+        public T GetComponent<T>() { return owner.GetComponent<T>(); }
+        public Component GetComponent(Type type) { return owner.GetComponent(type); }
+        public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
+        public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
+        public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
+        public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
+
+        public void SendMessage(string methodName) { owner.SendMessage(methodName); }
+        public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
+        public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
+    }
+
+    public class Behaviour : Component
+    {
+        bool isEnabled = true;
+        // True between the OnEnable and the OnDisable that the engine sent.
+        internal bool enableSent;
+
+        public bool enabled
+        {
+            get { return isEnabled; }
+            set
+            {
+                if (isEnabled == value) return;
+                isEnabled = value;
+                if (gameObject != null) EngineHost.Refresh(gameObject);
+            }
+        }
+
+        public bool isActiveAndEnabled
+        {
+            get { return isEnabled && gameObject != null && gameObject.activeInHierarchy; }
+        }
+    }
+}
