@@ -1,5 +1,4 @@
-// Stand-in for com.evrerel.unityedittext.EditTextPlugin: a native text field that keeps its text and caret
-// and reports each change to its object's TextChangedMessage.
+// Stand-in for com.evrerel.unityedittext.EditTextPlugin: a native text field keeping its text and caret, reporting each change to TextChangedMessage.
 namespace UnityEngine.Java
 {
     [JavaClass("com.evrerel.unityedittext.EditTextPlugin")]

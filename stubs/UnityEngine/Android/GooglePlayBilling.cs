@@ -1,5 +1,4 @@
-// Stand-in for the billing plug-in com.renranix.common.GooglePlayBilling: prices from billing-prices.json;
-// a purchase is not paid (the buyer cancels) unless a test sets TestPaid, and a restore returns what was paid in this run.
+// Stand-in for com.renranix.common.GooglePlayBilling: prices from billing-prices.json; a purchase is unpaid (cancelled) unless a test sets TestPaid.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -87,6 +86,7 @@ namespace UnityEngine.Java
             Purchase(itemID, subscriptions);
         }
 
+        // Answers what was paid in this run: nothing unless a test set TestPaid.
         public void restoreItems()
         {
             Answer(restoreCallback, string.Join(" ", owned.Concat(subscriptions).Select(Field)));

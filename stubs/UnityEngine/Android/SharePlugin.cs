@@ -1,5 +1,4 @@
-// Stand-in for com.renranix.common.SharePlugin: prints what it was asked to share; an app's own panel opens only
-// when that app is installed on the phone stand-in (STUB_INSTALLED_PACKAGES).
+// Stand-in for com.renranix.common.SharePlugin: prints what it was asked to share; an app's panel opens only if STUB_INSTALLED_PACKAGES has the app.
 using System;
 using System.IO;
 using System.Linq;

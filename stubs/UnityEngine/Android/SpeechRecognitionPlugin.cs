@@ -1,5 +1,4 @@
-// Stand-in for com.renranix.speechrecognition.SpeechRecognitionPlugin: the phone stand-in hears no speech, so a
-// recognition ends with Android's "no speech input" error, sent through the native library's registered callback.
+// Stand-in for com.renranix.speechrecognition.SpeechRecognitionPlugin: hears no speech, so recognition ends in Android's "no speech input" error.
 using System.Runtime.InteropServices;
 
 namespace UnityEngine.Java

@@ -1,6 +1,4 @@
-// Stand-in for the texture loader plug-in of src/Evrerel/Android/QLoaderImpl.cs (named here without its package):
-// reads a picture's size from its PNG header, picks the largest mip level that fits the size asked for,
-// and answers through the registered callbacks; no pixels are uploaded, as nothing is drawn.
+// Stand-in for the texture loader plug-in of src/Evrerel/Android/QLoaderImpl.cs: reads PNG sizes and answers its callbacks; uploads no pixels.
 using System;
 using System.IO;
 using System.Linq;
@@ -41,7 +39,8 @@ namespace UnityEngine.Java
             return File.Exists(LocalPath(path));
         }
 
-        // path has no extension: the picture is the file of that name with any extension.
+        // path has no extension: the picture is the file of that name with any extension; the size is
+        // that of the largest mip level that fits desiredSize.
         public bool LoadTextureData(string path, int desiredSize, bool sync)
         {
             int width = 0;

@@ -1,5 +1,4 @@
-// Stand-in for net.gree.unitywebview.WebViewPlugin: draws nothing; before loading a page it asks the C# side
-// through the native library's registered callback, as the plug-in's page-loading check does.
+// Stand-in for net.gree.unitywebview.WebViewPlugin: draws nothing; asks the registered native page-loading check before it loads a page.
 using System.Runtime.InteropServices;
 
 namespace UnityEngine.Java

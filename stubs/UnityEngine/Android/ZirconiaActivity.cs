@@ -1,5 +1,4 @@
-// Stand-in for the licence check com.samsung.srpol.zirconiaunity.ZirconiaActivity: it always refuses the licence,
-// answering LicenseCheckedAsInvalid to the object named "Zirconia" (the one holding the Zirconia component).
+// Stand-in for the licence check com.samsung.srpol.zirconiaunity.ZirconiaActivity: always refuses, answering the object named "Zirconia".
 namespace UnityEngine.Java
 {
     [JavaClass("com.samsung.srpol.zirconiaunity.ZirconiaActivity")]

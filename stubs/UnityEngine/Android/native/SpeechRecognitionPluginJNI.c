@@ -1,5 +1,4 @@
-/* Stand-in for the speech recognition plug-in's native library: keeps the callbacks that C# registers,
-   for the Java stand-in to call. */
+/* Stand-in for the speech recognition plug-in's native library: keeps the callbacks C# registers for the Java stand-in to call. */
 typedef void (*OnError)(int code, const char *message);
 typedef void (*OnResult)(const char **values, int count);
 

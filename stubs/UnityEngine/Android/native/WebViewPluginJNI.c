@@ -1,5 +1,4 @@
-/* Stand-in for the web view plug-in's native library: keeps the page-loading check that C# registers,
-   for the Java stand-in to call. */
+/* Stand-in for the web view plug-in's native library: keeps the page-loading check C# registers for the Java stand-in to call. */
 typedef int (*OnLoadingMessage)(const char *webViewId, const char *url);
 
 static OnLoadingMessage onLoadingMessage;
