@@ -1,6 +1,5 @@
 // Engine stand-in: Quaternion, a rotation as Unity documents it (degrees, left-handed, Euler order Z then X then Y).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -146,11 +145,6 @@ namespace UnityEngine
                 point.x + rotation.w * tx + rotation.y * tz - rotation.z * ty,
                 point.y + rotation.w * ty + rotation.z * tx - rotation.x * tz,
                 point.z + rotation.w * tz + rotation.x * ty - rotation.y * tx);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace UnityEngine
                 while (true)
                 {
                     Vector3 p = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                    if (p.sqrMagnitude <= 1f) return p;
+                    if (Vector3.Dot(p, p) <= 1f) return p;
                 }
             }
         }

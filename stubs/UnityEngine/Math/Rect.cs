@@ -1,6 +1,4 @@
 // Engine stand-in: Rect, an axis-aligned rectangle by position and size as Unity documents it.
-using System.Globalization;
-
 namespace UnityEngine
 {
     public struct Rect
@@ -23,34 +21,15 @@ namespace UnityEngine
             return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
         }
 
-        // Setting a min edge keeps the opposite edge where it was.
-        public float xMin
-        {
-            get { return x; }
-            set { float oldMax = xMax; x = value; width = oldMax - x; }
-        }
+        public float xMin { get { return x; } }
+        public float yMin { get { return y; } }
+        public float xMax { get { return x + width; } }
+        public float yMax { get { return y + height; } }
 
-        public float yMin
+        // True when the point lies inside; the min edges count as inside, the max edges do not.
+        public bool Contains(Vector2 point)
         {
-            get { return y; }
-            set { float oldMax = yMax; y = value; height = oldMax - y; }
-        }
-
-        public float xMax
-        {
-            get { return x + width; }
-            set { width = value - x; }
-        }
-
-        public float yMax
-        {
-            get { return y + height; }
-            set { height = value - y; }
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
+            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         }
     }
 }
