@@ -67,7 +67,7 @@ namespace UnityEngine
 
         internal static bool IsSerialized(FieldInfo f)
         {
-            if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
+            if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             if (f.DeclaringType.Assembly == engine) return !typeof(Delegate).IsAssignableFrom(f.FieldType);
             if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) return false;
             return IsSerializable(f.FieldType);
@@ -79,7 +79,7 @@ namespace UnityEngine
             if (t.IsArray) return t.GetArrayRank() == 1 && IsSerializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializable(t.GetGenericArguments()[0]);
             if (t.IsGenericType || t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t)) return false;
-            return t.Assembly == engine && t.IsValueType || t.IsSerializable;
+            return t.Assembly == engine && t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false);
         }
 
         static object Copy(object value, Dictionary<Object, Object> map, int depth)
@@ -106,7 +106,7 @@ namespace UnityEngine
                 foreach (object item in (IList)value) list.Add(Copy(item, map, depth + 1));
                 return list;
             }
-            if (t.Assembly == engine && t.IsValueType || !t.IsSerializable || t.IsGenericType || t.Assembly == typeof(object).Assembly) return value;
+            if (t.Assembly == engine && t.IsValueType || !t.IsDefined(typeof(SerializableAttribute), false) || t.IsGenericType || t.Assembly == typeof(object).Assembly) return value;
             object copy = t.IsValueType ? value : RuntimeHelpers.GetUninitializedObject(t);
             if (!t.IsValueType && t.GetConstructor(Type.EmptyTypes) != null) copy = Activator.CreateInstance(t);
             for (Type level = t; level != null && level != typeof(object) && level != typeof(ValueType); level = level.BaseType)

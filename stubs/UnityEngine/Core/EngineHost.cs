@@ -209,7 +209,7 @@ namespace UnityEngine
         {
             foreach (KeyValuePair<float, Object> entry in destroyQueue.ToArray())
             {
-                if (entry.Key > Time.time) continue;
+                if (!Due(entry.Key)) continue;
                 destroyQueue.Remove(entry);
                 if (entry.Value) DestroyNow(entry.Value);
             }
@@ -307,6 +307,9 @@ namespace UnityEngine
             if (!more || c.finished)
             {
                 c.Stop();
+                // Whoever waits for this coroutine goes on at once, as in Unity.
+                foreach (Coroutine waiting in coroutines.ToArray())
+                    if (waiting.waitFor == c && !waiting.finished) Advance(waiting);
                 return;
             }
             object current = c.routine.Current;
@@ -326,11 +329,17 @@ namespace UnityEngine
             if (w is WaitForEndOfFrame)
                 return endOfFrame && (c.yieldFrame < Time.frameCount || !c.yieldAtEndOfFrame);
             if (endOfFrame || c.yieldFrame >= Time.frameCount) return false;
-            if (w is WaitForSeconds) return Time.time >= c.resumeTime;
+            if (w is WaitForSeconds) return Due(c.resumeTime);
             if (w is Coroutine) return ((Coroutine)w).finished;
             if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
             if (w is CustomYieldInstruction) return !((CustomYieldInstruction)w).keepWaiting;
             return true;
+        }
+
+        // Game time is a whole number of frames; the margin keeps float sums such as 0.05 + 0.1 on their frame.
+        static bool Due(float time)
+        {
+            return Time.time + 1e-4f >= time;
         }
 
         static void ResumeCoroutines(bool endOfFrame)
@@ -348,7 +357,7 @@ namespace UnityEngine
         {
             foreach (KeyValuePair<float, KeyValuePair<MonoBehaviour, string>> entry in invokes.ToArray())
             {
-                if (entry.Key > Time.time) continue;
+                if (!Due(entry.Key)) continue;
                 invokes.Remove(entry);
                 MonoBehaviour mb = entry.Value.Key;
                 if (!mb.destroyed) Messages.Call(mb, entry.Value.Value);
