@@ -6,7 +6,6 @@ namespace UnityEngine
         volatile bool done;
 
         public bool isDone { get { return done; } }
-        public float progress { get { return done ? 1f : 0f; } }
 
         internal void Complete()
         {

@@ -301,7 +301,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                Debug.LogException(e, c.owner);
+                Debug.LogException(e);
                 more = false;
             }
             if (!more || c.finished)

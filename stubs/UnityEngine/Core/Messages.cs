@@ -33,7 +33,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                Debug.LogException(e, target);
+                Debug.LogException(e);
                 return null;
             }
         }

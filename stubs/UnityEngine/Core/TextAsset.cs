@@ -12,7 +12,6 @@ namespace UnityEngine
             this.data = data;
         }
 
-        public byte[] bytes { get { return (byte[])data.Clone(); } }
         public string text { get { return new UTF8Encoding(false).GetString(data).TrimStart('\uFEFF'); } }
     }
 }

@@ -124,7 +124,7 @@ namespace UnityEngine
             set { localRot = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
-        public Vector3 lossyScale
+        internal Vector3 lossyScale
         {
             get { return parentTransform == null ? localScl : Vector3.Scale(parentTransform.lossyScale, localScl); }
         }
@@ -138,7 +138,7 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 TransformPoint(Vector3 point)
+        internal Vector3 TransformPoint(Vector3 point)
         {
             for (Transform t = this; t != null; t = t.parentTransform)
                 point = t.localRot * Vector3.Scale(t.localScl, point) + t.localPos;
@@ -146,7 +146,7 @@ namespace UnityEngine
         }
 
         // Undoes each level's translation, rotation and scale from the root down.
-        public Vector3 InverseTransformPoint(Vector3 point)
+        internal Vector3 InverseTransformPoint(Vector3 point)
         {
             if (parentTransform != null) point = parentTransform.InverseTransformPoint(point);
             Vector3 p = Quaternion.Inverse(localRot) * (point - localPos);

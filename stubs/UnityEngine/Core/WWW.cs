@@ -29,7 +29,6 @@ namespace UnityEngine
             ThreadPool.QueueUserWorkItem(_ => Fetch(postData, headersCopy));
         }
 
-        public string url { get { return requestUrl; } }
         public bool isDone { get { return done; } }
         public string error { get { return done ? failure : null; } }
         public byte[] bytes { get { return done ? body : new byte[0]; } }
