@@ -57,6 +57,12 @@ namespace UnityEngine
             return path;
         }
 
+        internal static void ClearRecords()
+        {
+            lock (openedURLs) openedURLs.Clear();
+            HasQuit = false;
+        }
+
         public static void OpenURL(string url)
         {
             lock (openedURLs) openedURLs.Add(url);

@@ -82,6 +82,7 @@ namespace UnityEngine
             destroyQueue.Clear();
             lock (posted) posted.Clear();
             Resources.ClearCache();
+            Application.ClearRecords();
             Time.Reset();
         }
 

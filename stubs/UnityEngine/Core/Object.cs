@@ -75,6 +75,7 @@ namespace UnityEngine
             Object copy = (Object)MemberwiseClone();
             copy.instanceId = System.Threading.Interlocked.Increment(ref lastInstanceId);
             Cloner.CopyFields(this, copy, null);
+            copy.name = name + "(Clone)";
             return copy;
         }
 
@@ -120,7 +121,6 @@ namespace UnityEngine
                 if (!go.activeInHierarchy) continue;
                 Component c = go.GetComponent(type);
                 if (c != null) return c;
-                if (type.IsInstanceOfType(go)) return go;
             }
             return null;
         }
