@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Object: name, instance id, destruction and the null test that is true once destroyed.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
