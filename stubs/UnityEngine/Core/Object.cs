@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Object: name, instance id, destruction and the null test that is true once destroyed.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -75,6 +74,7 @@ namespace UnityEngine
             Object copy = (Object)MemberwiseClone();
             copy.instanceId = System.Threading.Interlocked.Increment(ref lastInstanceId);
             Cloner.CopyFields(this, copy, null);
+            copy.name = name + "(Clone)";
             return copy;
         }
 
@@ -120,7 +120,6 @@ namespace UnityEngine
                 if (!go.activeInHierarchy) continue;
                 Component c = go.GetComponent(type);
                 if (c != null) return c;
-                if (type.IsInstanceOfType(go)) return go;
             }
             return null;
         }
