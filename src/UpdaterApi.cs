@@ -14,9 +14,6 @@ using System.IO;
 using System.Threading;
 using MiniJSON;
 using UnityEngine;
-using UnityEngine.Networking;
-using UnityEngine.SceneManagement;
-using UnityEngine.U2D;
 
 
 /// <summary>
