@@ -30,8 +30,8 @@ namespace UnityEngine
             {
                 List<Camera> found = new List<Camera>();
                 foreach (GameObject go in EngineHost.SceneObjects())
-                    foreach (Camera c in go.GetComponents<Camera>())
-                        if (c.isActiveAndEnabled) found.Add(c);
+                    foreach (Component c in go.components)
+                        if (c is Camera && ((Camera)c).isActiveAndEnabled) found.Add((Camera)c);
                 return found.ToArray();
             }
         }
