@@ -129,7 +129,6 @@ namespace UnityEngine
         // The first touch doubles as the left mouse button.
         public static bool GetMouseButton(int button) { return button == 0 && FingerDown; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && touching && touch.phase == TouchPhase.Began; }
-        public static bool GetMouseButtonUp(int button) { return button == 0 && touching && touch.phase == TouchPhase.Ended; }
         public static Vector3 mousePosition { get { return mouse; } }
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }

@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         const int TimeoutMilliseconds = 1000;
         volatile bool done;
-        volatile int roundTrip = -1;
 
         public Ping(string address)
         {
@@ -23,7 +22,6 @@ namespace UnityEngine
                     {
                         PingReply reply = ping.Send(target, TimeoutMilliseconds);
                         if (reply.Status != IPStatus.Success) return;
-                        roundTrip = (int)reply.RoundtripTime;
                         done = true;
                     }
                 }
@@ -36,7 +34,6 @@ namespace UnityEngine
 
         // True once an answer came; a ping without answer stays not done.
         public bool isDone { get { return done; } }
-        public int time { get { return roundTrip; } }
 
         public void DestroyPing() { }
     }

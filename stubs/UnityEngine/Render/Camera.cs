@@ -59,12 +59,7 @@ namespace UnityEngine
         public int pixelWidth { get { return (int)pixelRect.width; } }
         public int pixelHeight { get { return (int)pixelRect.height; } }
 
-        float? fixedAspect;
-        public float aspect
-        {
-            get { return fixedAspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); }
-            set { fixedAspect = value; }
-        }
+        public float aspect { get { return pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f; } }
 
         // Camera space looks down -z (OpenGL convention); the transform's scale is ignored.
         public Matrix4x4 worldToCameraMatrix

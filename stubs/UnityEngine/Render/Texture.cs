@@ -7,8 +7,6 @@ namespace UnityEngine
 {
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
 
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
-
     public enum TextureFormat
     {
         Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12,
@@ -30,7 +28,6 @@ namespace UnityEngine
         public int width { get { return texWidth; } }
         public int height { get { return texHeight; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
 
         // The id of the texture on the graphics side; here a number of its own per texture.
         public IntPtr GetNativeTexturePtr() { return new IntPtr(nativeId); }
@@ -42,7 +39,6 @@ namespace UnityEngine
         Color[][] mips;
 
         public TextureFormat format { get; private set; }
-        public int mipmapCount { get { return mips.Length; } }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
@@ -67,10 +63,7 @@ namespace UnityEngine
             return mips[miplevel] ?? (mips[miplevel] = new Color[Math.Max(1, texWidth >> miplevel) * Math.Max(1, texHeight >> miplevel)]);
         }
 
-        public Color[] GetPixels() { return GetPixels(0); }
         public Color[] GetPixels(int miplevel) { return (Color[])Level(miplevel).Clone(); }
-
-        public void SetPixels(Color[] colors) { SetPixels(colors, 0); }
 
         public void SetPixels(Color[] colors, int miplevel)
         {
@@ -80,7 +73,6 @@ namespace UnityEngine
         }
 
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         // Copies a rectangle of the active render texture (the screen when none, which holds
