@@ -82,6 +82,7 @@ namespace UnityEngine
             destroyQueue.Clear();
             lock (posted) posted.Clear();
             Resources.ClearCache();
+            Application.ClearRecords();
             Time.Reset();
         }
 
@@ -301,7 +302,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                Debug.LogException(e, c.owner);
+                Debug.LogException(e);
                 more = false;
             }
             if (!more || c.finished)
