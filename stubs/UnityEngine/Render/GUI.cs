@@ -11,26 +11,6 @@ namespace UnityEngine
         public string text { get; set; } = string.Empty;
     }
 
-    public class RectOffset
-    {
-        public int left { get; set; }
-        public int right { get; set; }
-        public int top { get; set; }
-        public int bottom { get; set; }
-        public int horizontal { get { return left + right; } }
-        public int vertical { get { return top + bottom; } }
-
-        public RectOffset() { }
-
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            this.left = left;
-            this.right = right;
-            this.top = top;
-            this.bottom = bottom;
-        }
-    }
-
     public class GUIStyleState
     {
         public Color textColor { get; set; } = new Color(0f, 0f, 0f, 1f);
@@ -54,7 +34,7 @@ namespace UnityEngine
         public float fixedHeight { get; set; }
         public bool stretchWidth { get; set; }
         public bool stretchHeight { get; set; }
-        public RectOffset padding { get; set; } = new RectOffset();
+        public RectOffset padding { get; set; } = new RectOffset(0, 0, 0, 0);
         public GUIStyleState normal { get; set; } = new GUIStyleState();
 
         float Size { get { return fontSize > 0 ? fontSize : DefaultFontSize; } }
@@ -124,8 +104,8 @@ namespace UnityEngine
             Layout(content.text ?? string.Empty, 0f, out line, out x, out widths);
             float w = 0f;
             foreach (float lw in widths) w = Mathf.Max(w, lw);
-            return new Vector2(fixedWidth > 0f ? fixedWidth : w + padding.horizontal,
-                fixedHeight > 0f ? fixedHeight : widths.Count * lineHeight + padding.vertical);
+            return new Vector2(fixedWidth > 0f ? fixedWidth : w + (padding.left + padding.right),
+                fixedHeight > 0f ? fixedHeight : widths.Count * lineHeight + (padding.top + padding.bottom));
         }
 
         // The height of the text in the given width, wrapped when wordWrap is on.
@@ -134,8 +114,8 @@ namespace UnityEngine
             int[] line;
             float[] x;
             List<float> widths;
-            Layout(content.text ?? string.Empty, wordWrap ? width - padding.horizontal : 0f, out line, out x, out widths);
-            return widths.Count * lineHeight + padding.vertical;
+            Layout(content.text ?? string.Empty, wordWrap ? width - (padding.left + padding.right) : 0f, out line, out x, out widths);
+            return widths.Count * lineHeight + (padding.top + padding.bottom);
         }
 
         // The top left of the cursor before the character at cursorStringIndex when the text is
@@ -146,12 +126,12 @@ namespace UnityEngine
             int[] line;
             float[] x;
             List<float> widths;
-            float innerWidth = position.width - padding.horizontal;
+            float innerWidth = position.width - (padding.left + padding.right);
             Layout(text, wordWrap ? innerWidth : 0f, out line, out x, out widths);
             int i = Mathf.Clamp(cursorStringIndex, 0, text.Length);
             int column = (int)alignment % 3, row = (int)alignment / 3;
             float dx = column == 0 ? 0f : (innerWidth - widths[line[i]]) * (column == 1 ? 0.5f : 1f);
-            float dy = row == 0 ? 0f : (position.height - padding.vertical - widths.Count * lineHeight) * (row == 1 ? 0.5f : 1f);
+            float dy = row == 0 ? 0f : (position.height - (padding.top + padding.bottom) - widths.Count * lineHeight) * (row == 1 ? 0.5f : 1f);
             return new Vector2(position.x + padding.left + dx + x[i], position.y + padding.top + dy + line[i] * lineHeight);
         }
     }
