@@ -19,6 +19,7 @@ namespace UnityEngine
         static bool inEndOfFrame;
 
         static partial void OnFrameStart();
+        static partial void OnReset();
 
         // Runs one frame in Unity's order.
         public static void Step()
@@ -84,6 +85,7 @@ namespace UnityEngine
             Resources.ClearCache();
             Application.ClearRecords();
             Time.Reset();
+            OnReset();
         }
 
         internal static bool TryLoadScene(string name)

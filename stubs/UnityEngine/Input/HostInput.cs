@@ -22,6 +22,11 @@ namespace UnityEngine
             Screen.Set(Screen.height, Screen.width, Screen.dpi);
         }
 
+        static partial void OnReset()
+        {
+            Input.Clear();
+        }
+
         static partial void OnFrameStart()
         {
             Input.NextFrame();

@@ -70,6 +70,15 @@ namespace UnityEngine
             lock (queue) queue.Enqueue(new HostEvent { key = key, keyDown = down });
         }
 
+        internal static void Clear()
+        {
+            lock (queue) queue.Clear();
+            held.Clear();
+            pressed.Clear();
+            released.Clear();
+            touching = false;
+        }
+
         // At a frame's start: last frame's ended touch goes, a held touch becomes stationary, and
         // one queued event takes effect, so a down and an up sent together still give a Began frame
         // and then an Ended frame.
