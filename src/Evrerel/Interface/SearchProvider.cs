@@ -37,6 +37,12 @@ namespace Evrerel.Interface
             return SearchColorTags.Empty;
         }
 
+        public virtual string GetItemCacheId(int tabIndex, int section, int index)
+        {
+            // Rows built from the same prefab are interchangeable.
+            return GetItemPrefabPath(tabIndex, section, index);
+        }
+
         public virtual string GetItemPrefabPath(int tabIndex, int section, int index)
         {
             return "Prefabs/Interface/ListItem";
