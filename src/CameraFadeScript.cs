@@ -3,11 +3,12 @@
  * near plane, as large as the view there, whose material takes the colour; its alpha sets how much
  * of the scene shows through.
  */
+using System;
 using UnityEngine;
 
 public class CameraFadeScript : MonoBehaviour
 {
-	private Color _color = Color.black;
+	private Color _color;
 	private GameObject _overlay;
 	private Material _material;
 
@@ -58,7 +59,7 @@ public class CameraFadeScript : MonoBehaviour
 		float distance = cam.nearClipPlane + 0.01f;
 		float height = cam.orthographic
 			? 2f * cam.orthographicSize
-			: 2f * distance * Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
+			: 2f * distance * (float)Math.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
 		_overlay.transform.localPosition = new Vector3(0f, 0f, distance);
 		_overlay.transform.localScale = new Vector3(height * cam.aspect, height, 1f);
 	}
