@@ -1,4 +1,4 @@
-// Stand-in for the analytics plug-in's component: starts the analytics session on Start and ends it on quit or destroy, printing both.
+// Stand-in for the analytics plug-in's component: starts the analytics session on Start and ends it on quit or destroy (the phone stand-in prints both).
 using UnityEngine;
 
 public class FlurryScript : MonoBehaviour
@@ -9,7 +9,6 @@ public class FlurryScript : MonoBehaviour
 
 	void Start()
 	{
-		Debug.Log("Flurry: start session with key " + ApiKey);
 		FlurryAgent.Instance.onStartSession(ApiKey);
 		sessionStarted = true;
 	}
@@ -32,7 +31,6 @@ public class FlurryScript : MonoBehaviour
 			return;
 		}
 		sessionStarted = false;
-		Debug.Log("Flurry: end session");
 		FlurryAgent.Instance.onEndSession();
 	}
 }
