@@ -80,10 +80,7 @@ namespace Evrerel.Network
             {
                 return;
             }
-            // Drops the first two characters of the header before storing it; the stored value is
-            // later sent unchanged as If-None-Match, so this trimming decides what the server gets
-            // to compare.
-            etag = etag.Remove(0, 2);
+            // The stored value is later sent unchanged as If-None-Match.
             string etagPath = path + ".etag";
 
             try

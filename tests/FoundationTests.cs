@@ -1,0 +1,161 @@
+// The framework's foundations through their public calls: animations and maths, localisation,
+// Arabic shaping, bidi reordering, styles, downloads and archive extraction.
+using System;
+using System.IO;
+using System.Text;
+using Evrerel;
+using Evrerel.MathLib;
+using Evrerel.Network;
+using ICSharpCode.SharpZipLib.Zip;
+using UnityEngine;
+using Xunit;
+
+public class FoundationTests : IDisposable
+{
+	private readonly string folder = Path.Combine(Path.GetTempPath(), "foundation-" + Guid.NewGuid().ToString("N"));
+
+	public FoundationTests()
+	{
+		EngineHost.Reset();
+		Directory.CreateDirectory(folder);
+	}
+
+	public void Dispose()
+	{
+		EngineHost.Reset();
+		Directory.Delete(folder, true);
+	}
+
+	[Fact]
+	public void AnimatedFloatEasesToItsTargetAndFinishesOnce()
+	{
+		var tween = new AnimatedFloat();
+		int finished = 0;
+		tween.OnFinish = () => finished++;
+		tween.StartAnimation(10f, 0f, Curve.NonLinear, 1f);
+
+		// A quarter of the time gives the cosine ease: (1 - cos(pi / 4)) / 2 of the way.
+		Assert.Equal(10f * (1f - Mathf.Cos(Mathf.PI / 4)) / 2f, tween.Update(0.25f), 4);
+		Assert.True(tween.Processing);
+		Assert.Equal(10f, tween.Update(1f));
+		Assert.Equal(10f, tween.Update(0.1f));
+		Assert.Equal(1, finished);
+		Assert.False(tween.Processing);
+	}
+
+	[Fact]
+	public void SplineFollowsTheSampledCurve()
+	{
+		var spline = new SplineD();
+		spline.SetHashLimit(100);
+		spline.CalcVal = t => new Vector3D(t * t, Math.Sin(t), 1.0);
+		spline.Step = 0.1;
+
+		Vector3D value = spline.GetValue(0.55);
+
+		Assert.Equal(0.3025, value.x, 1e-4);
+		Assert.Equal(Math.Sin(0.55), value.y, 1e-4);
+		Assert.Equal(1.0, value.z, 1e-9);
+	}
+
+	[Fact]
+	public void QuaternionTurnsForwardToTheRightAroundUp()
+	{
+		Vector3D turned = QuaternionD.AngleAxis(Math.PI / 2, Vector3D.up) * Vector3D.forward;
+
+		Assert.Equal(1.0, turned.x, 9);
+		Assert.Equal(0.0, turned.y, 9);
+		Assert.Equal(0.0, turned.z, 9);
+	}
+
+	[Fact]
+	public void LocalizeReadsTheStringsFileAndKeepsMissingKeys()
+	{
+		Assert.Equal("Listening\u2026", Localization.Localize("SPEECH_RECOGNITION_LISTENING"));
+		Assert.Equal("Cancel", "Cancel".Localize());
+		Assert.Contains("rate it.\nThank you", Localization.Localize("RATE_MESSAGE_PATTERN"));
+		Assert.Equal("NO_SUCH_KEY", Localization.Localize("NO_SUCH_KEY"));
+	}
+
+	[Fact]
+	public void ArabicLettersJoinAcrossAHarakah()
+	{
+		// beh, fatha, beh: the first beh takes its initial form and the second its final form.
+		Assert.Equal("\uFE91\u064E\uFE90", Arabic.process("\u0628\u064E\u0628"));
+	}
+
+	[Fact]
+	public void BidiReordersAMixedLine()
+	{
+		// Left-to-right paragraph: the Hebrew run, the number after it and the bracket pair holding
+		// Hebrew read right to left; the number keeps its own order.
+		string line = "abc \u05D0\u05D1 12 (\u05D2\u05D3)";
+
+		Assert.Equal("abc )\u05D3\u05D2( 12 \u05D1\u05D0", BidiConvert.Instance.Convert(line));
+	}
+
+	[Fact]
+	public void StylesGiveColourAndFontSizeByKey()
+	{
+		Assert.Equal(new Color(64 / 255f, 156 / 255f, 1f, 1f), Styles.Instance.ColorByKey("Href"));
+		Assert.Equal(48, Styles.Instance.FontSizeByKey("Title"));
+	}
+
+	private DownloadFile.DownloadStatus Wait(Action<DownloadFile.CompleteDelegate> load)
+	{
+		DownloadFile.DownloadStatus? status = null;
+		Dispatcher.EnsureDispatcher();
+		load(s => status = s);
+		for (int frame = 0; status == null && frame < 600; frame++)
+		{
+			EngineHost.Step();
+			System.Threading.Thread.Sleep(10);
+		}
+		return status.Value;
+	}
+
+	[Fact]
+	public void DownloadFileLoadsThenAnswersNotModifiedByEtagAndByDate()
+	{
+		using (var server = new ServerStandIn())
+		{
+			string text = new string('x', 5000) + " config";
+			var url = new Uri(server.Serve("config.example", "app/config", Encoding.UTF8.GetBytes(text)));
+			string local = Path.Combine(folder, "config");
+
+			// The server sends the body gzip-compressed, as every request asks.
+			Assert.Equal(DownloadFile.DownloadStatus.Complete, Wait(done => DownloadFile.LoadWithEtag(url, local, done)));
+			Assert.Equal(text, File.ReadAllText(local));
+			Assert.Equal(DownloadFile.DownloadStatus.NotModified, Wait(done => DownloadFile.LoadWithEtag(url, local, done)));
+			Assert.Equal(DownloadFile.DownloadStatus.NotModified, Wait(done => DownloadFile.LoadWithDate(url, local, done)));
+		}
+	}
+
+	[Fact]
+	public void ExtractorUnpacksAZipAndLeavesOutAnEscapingEntry()
+	{
+		string zip = Path.Combine(folder, "pack.zip");
+		using (var stream = new ZipOutputStream(File.Create(zip)))
+		{
+			foreach (string name in new[] { "data/a.txt", "../escape.txt" })
+			{
+				stream.PutNextEntry(new ZipEntry(name));
+				byte[] data = Encoding.UTF8.GetBytes(name);
+				stream.Write(data, 0, data.Length);
+			}
+		}
+		string target = Path.Combine(folder, "out");
+		ThreadedExtractor.ExtractResult? result = null;
+
+		ThreadedExtractor.Extract(zip, target, ThreadedExtractor.ExtractMode.FolderMode, r => result = r);
+		for (int frame = 0; result == null && frame < 600; frame++)
+		{
+			EngineHost.Step();
+			System.Threading.Thread.Sleep(5);
+		}
+
+		Assert.Equal(ThreadedExtractor.ExtractResult.Extracted, result);
+		Assert.Equal("data/a.txt", File.ReadAllText(Path.Combine(target, "data", "a.txt")));
+		Assert.False(File.Exists(Path.Combine(folder, "escape.txt")));
+	}
+}
