@@ -121,7 +121,7 @@ namespace UnityEngine
                 if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) Messages.Call(mb, message);
         }
 
-        internal static IEnumerable<GameObject> SceneObjects()
+        public static IEnumerable<GameObject> SceneObjects()
         {
             foreach (GameObject go in sceneObjects.ToArray())
                 if (!go.destroyed) yield return go;
