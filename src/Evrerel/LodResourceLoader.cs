@@ -990,11 +990,11 @@ namespace Evrerel
     {
       if (typeof(T) == typeof(Mesh))
       {
-        return Helper.MeshSourceTypePriorityList.GetEnumerator();
+        return ((IEnumerable<ResourceSourceType>)Helper.MeshSourceTypePriorityList).GetEnumerator();
       }
       else if (typeof(T) == typeof(Texture))
       {
-        return Helper.TextureSourceTypePriorityList.GetEnumerator();
+        return ((IEnumerable<ResourceSourceType>)Helper.TextureSourceTypePriorityList).GetEnumerator();
       }
 
       return null;
