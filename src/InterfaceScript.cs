@@ -209,6 +209,7 @@ public class InterfaceScript : Evrerel.Interface.Control, IMenuController
 		CreateMenu();
 		
         orientation.OrientationChanged += () => LayoutButtons();
+        orientation.OrientationChanged += () => OrientationChanged.Raise();
 
 		Audio.IsSoundsOn = () => true;
 		Audio.IsMusicOn = () => true;
@@ -346,6 +347,10 @@ public class InterfaceScript : Evrerel.Interface.Control, IMenuController
                     alertManager.RateResultWithValue(rateWithValue, false);
 				}
 			},
+			// Settings are not kept here, so the location row and the slider's stop and end do nothing.
+			{ "OpenLocation", (_) => { } },
+			{ "SliderStopped", (_) => { } },
+			{ "SliderEnded", (_) => { } },
 		};
 		
 		_menuResultActions = new Dictionary<string, Func<string, bool>>

@@ -90,7 +90,7 @@ namespace Evrerel
             if (record == null)
                 return listSections;
 
-            var listFAQ = record["FAQ"] as List<object>;
+            var listFAQ = record.GetOrElse("FAQ", null) as List<object>;
 
             if (listFAQ != null)
                 foreach (IDictionary element in listFAQ)

@@ -201,6 +201,7 @@ namespace Evrerel.Interface.Menu
                     foreach (var item in items)
                     {
                         IMenuItem i = MenuUtils.CreateItem(item as Dictionary<string, object>);
+                        if (i == null) continue;
                         i.Init(controller, builder, this.transform);
                         itemList.Add(i);
                     }
