@@ -35,6 +35,11 @@ public class Audio : MonoBehaviour
 		{
 			gameObject.AddComponent<AudioSource>();
 		}
+		if (_backgroundSource == null)
+		{
+			_backgroundSource = gameObject.GetComponent<AudioSource>();
+			_interfaceSource = gameObject.AddComponent<AudioSource>();
+		}
 		
 		if (gameObject.GetComponent<AudioListener>() == null)
 		{
@@ -231,7 +236,7 @@ public class Audio : MonoBehaviour
 
   public static void PlayClick()
 	{
-		Audio.PlayOneOfCategory ("Buttons", true);
+		Audio.PlayOneOfCategory ("Buttons");
   }
 
 	private void PlayNextMusic()

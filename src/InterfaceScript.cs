@@ -560,7 +560,7 @@ public class InterfaceScript : Evrerel.Interface.Control, IMenuController
 	void GoTo(string name, string urlPrefix, bool free) {
 		panelManager.CloseAll();
 		string urlPostfix = "://select/" + skyCore.CurrentObject.link;
-		string bundleId = "com.renranix." + name;
+		string bundleId = Evrerel.AppIds.AppIdByName(name);
 		string freeBundleId = bundleId + "Free";
 		bool hasWalkApp = Market.IsAppInstalled(bundleId);
 		bool hasFreeWalkApp = !hasWalkApp && Market.IsAppInstalled(freeBundleId);

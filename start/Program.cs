@@ -11,11 +11,7 @@ public static class Program
 {
 	public static void Main()
 	{
-		EngineHost.RegisterScene("Main", MainScene.Build);
-		GameObject boot = new GameObject("BootCamera");
-		boot.AddComponent<Camera>();
-		boot.AddComponent<RunApplication>();
-		EngineHost.Step();
+		Boot();
 
 		string line;
 		while (!Application.HasQuit && (line = Console.ReadLine()) != null)
@@ -32,12 +28,23 @@ public static class Program
 		}
 	}
 
+	// The player's settings and the boot scene, then its first frame.
+	public static void Boot()
+	{
+		Application.productName = "Space Museum";
+		EngineHost.RegisterScene("Main", MainScene.Build);
+		GameObject boot = new GameObject("BootCamera");
+		boot.AddComponent<Camera>();
+		boot.AddComponent<RunApplication>();
+		EngineHost.Step();
+	}
+
 	private static float Number(string text)
 	{
 		return float.Parse(text, CultureInfo.InvariantCulture);
 	}
 
-	private static bool Run(string[] words)
+	public static bool Run(string[] words)
 	{
 		switch (words[0])
 		{
