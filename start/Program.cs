@@ -3,7 +3,9 @@
 // player loop at a fixed 1/60 s on commands read from standard input, one a line:
 // tap X Y | tap NAME | drag X1 Y1 X2 Y2 | key escape|menu | wait SECONDS | rotate | show | quit.
 using System;
+using System.Diagnostics;
 using System.Globalization;
+using System.Threading;
 using Evrerel.Interface;
 using UnityEngine;
 
@@ -73,7 +75,7 @@ public static class Program
 				Frames(2);
 				return true;
 			case "wait":
-				EngineHost.Run(Number(words[1]));
+				Wait(Number(words[1]));
 				return true;
 			case "rotate":
 				EngineHost.Rotate();
@@ -87,6 +89,23 @@ public static class Program
 				return true;
 		}
 		return false;
+	}
+
+	// Runs that much game time at the phone's pace, so that answers from the servers arrive within it
+	// as they would on the phone.
+	private static void Wait(float seconds)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		float start = Time.time;
+		while (Time.time - start < seconds - 1e-4f)
+		{
+			EngineHost.Step();
+			double ahead = Time.time - start - clock.Elapsed.TotalSeconds;
+			if (ahead > 0)
+			{
+				Thread.Sleep(TimeSpan.FromSeconds(ahead));
+			}
+		}
 	}
 
 	private static void Frames(int count)
