@@ -85,7 +85,7 @@ namespace Evrerel.Interface.Menu {
 
     private float Width {
       get {
-        return size.x;
+        return size.x / PixelScale;
       }
     }
 
