@@ -268,8 +268,8 @@ namespace Evrerel.Interface
 			var removeCost = 4f;
 			var insertCost = 5f;
 
-			matrix.Add(new float[m]);
-			for (var i = 0; i < m; i++)
+			matrix.Add(new float[m + 1]);
+			for (var i = 0; i <= m; i++)
 			{
 				matrix[0][i] = i*moveCost;
 			}
@@ -280,7 +280,7 @@ namespace Evrerel.Interface
 			var run = true;
 
 			// custom array initialisation
-			matrix.Add(new float[m]);
+			matrix.Add(new float[m + 1]);
 			while (run)
 			{
 				// Column 0 of each row grows by removeCost per trie depth: 0, 4, 8 and so on.
@@ -288,15 +288,30 @@ namespace Evrerel.Interface
 
 				var curChar = currentNode.getCharacter();
 
+				// Columns 1 to m follow from column 0 and the row above.
+				for (var i = 0; i < m; i++)
+				{
+					if (word[i] == curChar)
+					{
+						matrix[currentMatrixIndex][i + 1] = matrix[currentMatrixIndex - 1][i];
+					}
+					else
+					{
+						matrix[currentMatrixIndex][i + 1] = Math.Min(matrix[currentMatrixIndex - 1][i + 1] + removeCost,
+							Math.Min(matrix[currentMatrixIndex - 1][i] + insertCost,
+								matrix[currentMatrixIndex][i] + moveCost));
+					}
+				}
+
 				if (wordInfo.TryGetValue(currentNode, out wordMatches))
 				{
 					foreach (var priorityItem in wordMatches)
 					{
 						var item = priorityItem.Item;
 						float prevFoundMatch = 0f;
-						// Uses the previous row, i.e. the distance up to the parent node. A
-						// distance of 0 scores 1, and a distance of 4 scores 0.2.
-						var foundMatch = 1/(1f + matrix[currentMatrixIndex - 1][m - 1]);
+						// This node's row, last column: the whole query against the word ending
+						// here. A distance of 0 scores 1, and a distance of 4 scores 0.2.
+						var foundMatch = 1/(1f + matrix[currentMatrixIndex][m]);
 						if (foundMatch > threshold)
 						{
 							if (result.TryGetValue(item, out prevFoundMatch))
@@ -330,29 +345,14 @@ namespace Evrerel.Interface
 					}
 				}
 
-				if (wordInfo.ContainsKey(currentNode) && matrix[currentMatrixIndex - 1][m - 1] < matrixMinimum)
+				if (wordInfo.ContainsKey(currentNode) && matrix[currentMatrixIndex][m] < matrixMinimum)
 				{
-					matrixMinimum = matrix[currentMatrixIndex - 1][m - 1];
+					matrixMinimum = matrix[currentMatrixIndex][m];
 					matrixMinimumNode = currentNode;
 				}
 
-				// Only m - 1 columns are recomputed, because column 0 was set above.
-				for (var i = 0; i < m - 1; i++)
-				{
-					if (word[i] == curChar)
-					{
-						matrix[currentMatrixIndex][i + 1] = matrix[currentMatrixIndex - 1][i];
-					}
-					else
-					{
-						matrix[currentMatrixIndex][i + 1] = Math.Min(matrix[currentMatrixIndex - 1][i + 1] + removeCost,
-							Math.Min(matrix[currentMatrixIndex - 1][i] + insertCost,
-								matrix[currentMatrixIndex][i] + moveCost));
-					}
-				}
-
 				var minInLevel = 100000f;
-				for (var i = 0; i < m; i++)
+				for (var i = 0; i <= m; i++)
 				{
 					if (matrix[currentMatrixIndex][i] < minInLevel)
 					{
@@ -386,7 +386,7 @@ namespace Evrerel.Interface
 					currentMatrixIndex++;
 					if (currentMatrixIndex >= matrix.Count)
 					{
-						matrix.Add(new float[m]);
+						matrix.Add(new float[m + 1]);
 					}
 				}
 				else if (child == null && sibling == null)
@@ -400,7 +400,7 @@ namespace Evrerel.Interface
 					currentMatrixIndex++;
 					if (currentMatrixIndex >= matrix.Count)
 					{
-						matrix.Add(new float[m]);
+						matrix.Add(new float[m + 1]);
 					}
 				}
 				else
@@ -796,8 +796,8 @@ namespace Evrerel.Interface
 				{
 					currentInfo.startedFromWhiteSpace = currentInfo.previousWhiteSpace;
 				}
-				// Matching restarts from index 0 after a mismatch without rechecking the current
-				// character, so overlapping prefixes such as "aab" against query "ab" are missed.
+				// After a mismatch the match goes on from the longest end of the characters read so
+				// far that begins the query, so query "ab" is found in "aab".
 				if (!currentInfo.hasMatched && word[currentInfo.currentMatchIndex] == currentNode.getCharacter())
 				{
 					if (currentInfo.currentMatchIndex == m - 1)
@@ -808,8 +808,11 @@ namespace Evrerel.Interface
 				}
 				else if (!currentInfo.hasMatched)
 				{
-					currentInfo.currentMatchIndex = 0;
-					currentInfo.startedFromWhiteSpace = false;
+					var read = word.Substring(0, currentInfo.currentMatchIndex) + currentNode.getCharacter();
+					var tail = currentInfo.currentMatchIndex;
+					while (tail > 0 && !read.EndsWith(word.Substring(0, tail), StringComparison.Ordinal)) tail--;
+					currentInfo.currentMatchIndex = tail;
+					currentInfo.startedFromWhiteSpace = tail > 0 && Char.IsWhiteSpace(read[read.Length - tail - 1]);
 				}
 				// Once hasMatched is set, it stays true for every descendant, so all longer words
 				// sharing the prefix also count as matches.

@@ -89,6 +89,8 @@ namespace Evrerel.Interface
             GameObject listItemObj;
             ListItem listItem;
 
+            // A parked row stays a child of its list, so it is gone once that list is destroyed.
+            cacheItems.RemoveAll(item => item == null);
             if (cacheItems.Count > 0)
             {
                 // A cached row may have been built from a different item prefab path, since the
