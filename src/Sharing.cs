@@ -548,11 +548,11 @@ public class Sharing
 		// render target is read.
 		yield return new WaitForEndOfFrame();
 
-		// The default is screenshot.png in the temporary cache folder, the same default that
-		// actionWithScreenshot checks for.
+		// The default is screenshot.png in the persistent folder, where Unity's built-in capture
+		// writes and the same default that actionWithScreenshot checks for.
 		if( string.IsNullOrEmpty( filename ) )
 		{
-			filename = Path.Combine( Application.temporaryCachePath, "screenshot.png" );
+			filename = Path.Combine( Application.persistentDataPath, "screenshot.png" );
 		}
 
 		Debug.Log( "CaptureScreenshot: " + filename );
@@ -684,7 +684,7 @@ public class Sharing
 
 		if( string.IsNullOrEmpty( screenshotPath ) )
 		{
-			screenshotPath = Path.Combine( Application.temporaryCachePath, "screenshot.png" );
+			screenshotPath = Path.Combine( Application.persistentDataPath, "screenshot.png" );
 		}
 
 		if( !AndroidPermissions.Instance.hasPermissions(AndroidPermissions.STORAGE) )

@@ -178,7 +178,7 @@ namespace Evrerel.Interface
         public void LoadHTMLstring(string htmlString)
         {
             // Every HTML string is written over the same single file path.
-            string tmpPath = System.IO.Path.Combine( Application.dataPath, "tmp.html" );
+            string tmpPath = System.IO.Path.Combine( Application.temporaryCachePath, "tmp.html" );
             Utils.WriteAllText( tmpPath, htmlString );
             LoadURL( tmpPath );
         }

@@ -7,7 +7,6 @@ namespace UnityEngine.Java
     internal class LocationPlugin
     {
         private static LocationPlugin instance;
-        private readonly string[] location = AndroidBridge.Setting("STUB_LOCATION", "").Split(',');
 
         public static LocationPlugin getInstance(Activity activity, float minDistance)
         {
@@ -20,17 +19,23 @@ namespace UnityEngine.Java
 
         public bool HasLocation()
         {
-            return location.Length == 2;
+            return Location().Length == 2;
         }
 
         public double GetLatitude()
         {
-            return double.Parse(location[0], CultureInfo.InvariantCulture);
+            return double.Parse(Location()[0], CultureInfo.InvariantCulture);
         }
 
         public double GetLongitude()
         {
-            return double.Parse(location[1], CultureInfo.InvariantCulture);
+            return double.Parse(Location()[1], CultureInfo.InvariantCulture);
+        }
+
+        // Read at each call: the phone's provider may have a fix later than when the plug-in started.
+        private static string[] Location()
+        {
+            return AndroidBridge.Setting("STUB_LOCATION", "").Split(',');
         }
 
         public double GetAltitude()

@@ -32,14 +32,17 @@ namespace UnityEngine.Java
             return installed;
         }
 
+        // Answers the activity callback once the panel is shown, not when the user picks a service.
         public void openSharePanel(string message, string attachmentPath, string contentType)
         {
             Debug.Log("Share: share panel (" + contentType + ", attachment " + attachmentPath + "): " + message);
+            UnityPlayer.UnitySendMessage("SharingGameObject", "SharingActivityCallback", "0");
         }
 
+        // Opens the app's page of the store, as the phone does with a market link.
         public void openRate(string appID)
         {
-            Debug.Log("Share: store page of " + appID);
+            Application.OpenURL("market://details?id=" + appID);
         }
 
         // Copies the picture into the album folder of the phone's pictures and answers the gallery callback.

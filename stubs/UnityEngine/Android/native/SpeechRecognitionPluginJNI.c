@@ -26,3 +26,15 @@ void _Recognizer_CallError(int code, const char *message)
     if (onError)
         onError(code, message);
 }
+
+void _Recognizer_CallResult(const char **values, int count)
+{
+    if (onResult)
+        onResult(values, count);
+}
+
+void _Recognizer_CallPartialResult(const char **values, int count)
+{
+    if (onPartialResult)
+        onPartialResult(values, count);
+}
