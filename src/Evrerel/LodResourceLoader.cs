@@ -591,7 +591,7 @@ namespace Evrerel
 
               foreach (var child in childResources)
               {
-                child.Value.Dispose();
+                if (child.Value != null) {child.Value.Dispose();}
               }
             }
           }
@@ -631,7 +631,7 @@ namespace Evrerel
             // it was meant for is gone.
             if (material == null)
             {
-              resource.Dispose();
+              if (resource != null) {resource.Dispose();}
               resource = null;
               return;
             }
@@ -668,6 +668,8 @@ namespace Evrerel
         }
       };
 
+      // No texture callback comes after a cancel, so the cancel itself runs the cleanup above.
+      work.AddDependency(new CallActionCancelable(() => {loadNextTex(texToLoad.Count);}));
       loadNextTex(checkIndex);
 
       asyncCallback = true;
@@ -775,6 +777,12 @@ namespace Evrerel
           finalCallback();
         }
       };
+
+      // A cancel releases a part that has already arrived.
+      work.AddDependency(new CallActionCancelable(() => {
+        if (meshResource != null) {meshResource.Dispose();}
+        if (materialResource != null) {materialResource.Dispose();}
+      }));
 
       var meshWork = LoadMeshAsync(
         meshParams.Name, 
@@ -1314,6 +1322,7 @@ namespace Evrerel
             callback(resource);
           }
         }
+        else if (resource != null) {resource.Dispose();}
       });
 
       return work;
@@ -1354,6 +1363,7 @@ namespace Evrerel
             callback(resource);
           }
         }
+        else if (resource != null) {resource.Dispose();}
       });
 
       return work;
@@ -1398,6 +1408,7 @@ namespace Evrerel
                 callback(resource);
               }
             }
+            else if (resource != null) {resource.Dispose();}
           });
         };
 
@@ -1492,6 +1503,7 @@ namespace Evrerel
             callback(resource);
           }
         }
+        else if (resource != null) {resource.Dispose();}
       });
 
       return work;
@@ -1545,6 +1557,7 @@ namespace Evrerel
 							callback(texRes);
 						}
 					}
+					else if (texRes != null) {texRes.Dispose();}
 				});
 
       return work;
@@ -1588,6 +1601,7 @@ namespace Evrerel
               callback(texRes);
             }
           }
+          else if (texRes != null) {texRes.Dispose();}
         };
 
       if (File.Exists(path))
@@ -1664,6 +1678,7 @@ namespace Evrerel
               callback(texRes);
             }
           }
+          else if (texRes != null) {texRes.Dispose();}
         });
 
       return work;

@@ -44,7 +44,7 @@ namespace Evrerel
 			}
             _loadWorks.Clear();
 
-			// When Lod has no value, requests go out without an LOD.
+			// When Lod has no value, requests go out without an LOD; the shader and texture params use targetLOD (0).
 			int? lod = Lod.HasValue ? targetLOD : (int?)null; 
 
 			// In unsynced mode, mesh and material load separately and each is applied as it
@@ -119,10 +119,10 @@ namespace Evrerel
 				LodMaterialLoadParams matParams = null;
 				if (materialTextureNameParams != null)
 				{
-					matParams = new LodMaterialLoadParams { MaterialTextureNameToParams = materialTextureNameParams(lod.Value) };
+					matParams = new LodMaterialLoadParams { MaterialTextureNameToParams = materialTextureNameParams(targetLOD) };
 				}
 				var materialWork = LodResourceLoader.MainLoader.EnqueueLoadMaterialAsync(
-					ShaderByLOD(lod.Value),
+					ShaderByLOD(targetLOD),
 					texturesPath,
 					lod,
 					delegate(LodResource<Material> matRes)
@@ -157,11 +157,11 @@ namespace Evrerel
 					LodMaterialLoadParams matParams = null;
 					if (materialTextureNameParams != null)
 					{
-						matParams = new LodMaterialLoadParams { MaterialTextureNameToParams = materialTextureNameParams(lod.Value) };
+						matParams = new LodMaterialLoadParams { MaterialTextureNameToParams = materialTextureNameParams(targetLOD) };
 					}
 
                     var meshMaterialWork = LodResourceLoader.MainLoader.EnqueueLoadMeshAndMaterialAsync(
-                        ShaderByLOD(lod.Value),
+                        ShaderByLOD(targetLOD),
                         texturesPath,
                         meshPath,
                         lod,

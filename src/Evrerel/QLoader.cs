@@ -114,9 +114,9 @@ namespace Evrerel
 			
 			Instance = this;
 
-            // Pinning keeps the address fixed for native callbacks. The handle is never freed, so
-            // this object is never collected.
-            pinned = GCHandle.Alloc(this, GCHandleType.Pinned); 
+            // The handle keeps this object for native callbacks (an object holding references
+            // cannot be pinned). It is never freed, so this object is never collected.
+            pinned = GCHandle.Alloc(this, GCHandleType.Normal); 
             if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 _impl.RegisterOnDataLoadedCallback(pinned, "OnDataLoadedStatic");

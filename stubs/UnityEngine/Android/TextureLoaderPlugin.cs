@@ -1,4 +1,4 @@
-// Stand-in for the texture loader plug-in of src/Evrerel/Android/QLoaderImpl.cs: reads PNG sizes and answers its callbacks; uploads no pixels.
+// Stand-in for the texture loader plug-in of src/Evrerel/Android/QLoaderImpl.cs: reads PNG and PVR (version 3) sizes and answers its callbacks; uploads no pixels.
 using System;
 using System.IO;
 using System.Linq;
@@ -50,7 +50,7 @@ namespace UnityEngine.Java
             string file = Directory.Exists(folder) ? Directory.GetFiles(folder, Path.GetFileName(local) + ".*").FirstOrDefault() : null;
             if (file != null)
             {
-                byte[] header = new byte[24];
+                byte[] header = new byte[32];
                 using (FileStream stream = File.OpenRead(file))
                 {
                     stream.ReadAtLeast(header, header.Length, false);
@@ -59,11 +59,16 @@ namespace UnityEngine.Java
                 {
                     width = header[16] << 24 | header[17] << 16 | header[18] << 8 | header[19];
                     height = header[20] << 24 | header[21] << 16 | header[22] << 8 | header[23];
-                    while (Math.Max(width, height) > desiredSize && Math.Min(width, height) > 1)
-                    {
-                        width /= 2;
-                        height /= 2;
-                    }
+                }
+                else if (BitConverter.ToUInt32(header, 0) == 0x03525650)
+                {
+                    height = BitConverter.ToInt32(header, 24);
+                    width = BitConverter.ToInt32(header, 28);
+                }
+                while (Math.Max(width, height) > desiredSize && Math.Min(width, height) > 1)
+                {
+                    width /= 2;
+                    height /= 2;
                 }
             }
             bool loaded = width > 0 && height > 0;

@@ -64,7 +64,7 @@ namespace UnityEngine
         static Dictionary<string, Shader> shaders;
         internal readonly List<string> properties = new List<string>();
 
-        // A shader by its ShaderLab name, from the .shader files under Assets; null when none has that name.
+        // A shader by its ShaderLab name, from the engine's built-in ones that src names and the .shader files under Assets; null when none has that name.
         public static Shader Find(string name)
         {
             lock (typeof(Shader))
@@ -72,6 +72,7 @@ namespace UnityEngine
                 if (shaders == null)
                 {
                     shaders = new Dictionary<string, Shader>();
+                    shaders["Sprites/Default"] = new Shader { name = "Sprites/Default", properties = { "_MainTex", "_Color" } };
                     if (Directory.Exists(Application.dataPath))
                         foreach (string file in Directory.GetFiles(Application.dataPath, "*.shader", SearchOption.AllDirectories))
                         {

@@ -5,8 +5,10 @@
 //   .shader          Shader, from ShaderLab source (its name and the names in its Properties block)
 //   .ttf .otf        Font (dynamic: the file's contents are not read; text is measured with GUIStyle's plain metrics)
 //   .wav .ogg        AudioClip, the length read from the header
+//   .obj             Mesh, from Wavefront text: "v x y z" vertices and "f a b c ..." faces (1-based, split into triangle fans)
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
@@ -46,6 +48,8 @@ namespace UnityEngine
                 case ".wav":
                 case ".ogg":
                     return new AudioClip { name = name, length = AudioClip.ReadLength(File.ReadAllBytes(file)) };
+                case ".obj":
+                    return LoadMesh(name, File.ReadAllLines(file));
             }
             return null;
         }
@@ -70,6 +74,25 @@ namespace UnityEngine
                     foreach (JsonProperty p in part.EnumerateObject()) material.SetTexture(p.Name, Resources.Load<Texture>(p.Value.GetString()));
                 return material;
             }
+        }
+
+        static Mesh LoadMesh(string name, string[] lines)
+        {
+            List<Vector3> vertices = new List<Vector3>();
+            List<int> triangles = new List<int>();
+            foreach (string line in lines)
+            {
+                string[] p = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                if (p.Length > 3 && p[0] == "v")
+                    vertices.Add(new Vector3(float.Parse(p[1], CultureInfo.InvariantCulture), float.Parse(p[2], CultureInfo.InvariantCulture), float.Parse(p[3], CultureInfo.InvariantCulture)));
+                else if (p.Length > 3 && p[0] == "f")
+                    for (int i = 3; i < p.Length; i++)
+                        foreach (string corner in new[] { p[1], p[i - 1], p[i] })
+                            triangles.Add(int.Parse(corner.Split('/')[0], CultureInfo.InvariantCulture) - 1);
+            }
+            Mesh mesh = new Mesh { name = name, vertices = vertices.ToArray(), triangles = triangles.ToArray() };
+            mesh.RecalculateBounds();
+            return mesh;
         }
 
         // An asset file in any format that Resources reads (these above, then prefabs and text assets).
