@@ -21,26 +21,26 @@ public class SearchTests : IDisposable
 		}
 	}
 
-	// An outside search that answers at the next frame with the names that contain the text.
+	// An outside search whose answer comes later, when the test gives it.
 	private class Source : IExternalSearchSource
 	{
 		public event Action<IEnumerable<SearchItem>> Found;
 		public bool IsSearching { get; private set; }
-		public List<SearchItem> Finds = new List<SearchItem>();
 
 		public void StartSearching(string searchText)
 		{
 			IsSearching = true;
-			EngineHost.Post(() =>
-			{
-				IsSearching = false;
-				Found(Finds.Where(item => item.name.ToLowerInvariant().Contains(searchText)).ToList());
-			});
 		}
 
 		public void StopSearching()
 		{
 			IsSearching = false;
+		}
+
+		public void Answer(params SearchItem[] items)
+		{
+			IsSearching = false;
+			Found(items);
 		}
 	}
 
@@ -55,7 +55,9 @@ public class SearchTests : IDisposable
 			stars[0][2].AddChildren(Tab("Lyra", false, Item("Vega"), Item("Sheliak")), stars);
 			stars[0][3].AddChildren(Tab("Orion", false, Item("Rigel")), stars);
 			Tabs.Add(stars);
-			Tabs.Add(Tab("Planets", true, Item("Mars"), Item("Venus")));
+			Tabs.Add(new SearchTab("Planets", true));
+			Tabs[1].AddSection("Inner").AddItems(new[] { Item("Mars"), Item("Venus") });
+			Tabs[1][0][0].itemImage = new Texture2D(1, 1);
 			SearchResults.FindMoreItem = Item("Find more");
 			SearchResults.NoMoreItem = Item("No more");
 			SearchResults.NothingFoundItem = Item("Nothing found");
@@ -81,14 +83,16 @@ public class SearchTests : IDisposable
 		public override void FilterItems(string filterString, ref List<SearchItem> result)
 		{
 			result.Clear();
-			result.AddRange(Items.Where(item => item.name.ToLowerInvariant().Contains(filterString)).Distinct());
+			result.AddRange(Items.Where(item => item.name.ToLowerInvariant().Contains(filterString)));
 		}
 
 		public override bool SelectItem(SearchItem item)
 		{
 			if (item == SearchResults.FindMoreItem)
 			{
+				// The rows are made again so that find-more shows its wait wheel.
 				SearchResults.FindMore();
+				SearchResults.UpdateResults();
 			}
 			Selected = item;
 			return base.SelectItem(item);
@@ -177,6 +181,8 @@ public class SearchTests : IDisposable
 
 		Assert.Equal(new[] { "Mars", "Venus" }, Rows());
 		Assert.True(Find<CheckBox>("TabBar/Check Box 1").GetOn());
+		Assert.Contains("Inner", view.CurrentList.GetComponentsInChildren<SpriteText>().Select(text => text.Text));
+		Assert.IsType<Sprite>(Row("Mars").Left);
 	}
 
 	[Fact]
@@ -198,7 +204,6 @@ public class SearchTests : IDisposable
 	public void TypingShowsTheFilteredItemsThenFindMoreAndNothingFound()
 	{
 		Source source = new Source();
-		source.Finds.Add(Provider.Item("Sirius B"));
 		provider.SearchResults.ExternalSearchSource = source;
 
 		Type("si");
@@ -206,6 +211,9 @@ public class SearchTests : IDisposable
 		Assert.False(Find<TabControl>("TabBar").gameObject.activeSelf);
 
 		Tap(Row("Find more"));
+		Assert.IsType<SimpleWaitWheel>(Row("Find more").Left);
+		source.Answer(Provider.Item("Sirius B"));
+		EngineHost.Run(0.5f);
 		Assert.Equal(new[] { "Sirius", "Sirius B", "Find more" }, Rows());
 
 		provider.SearchResults.ExternalSearchSource = null;
