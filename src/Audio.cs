@@ -231,7 +231,7 @@ public class Audio : MonoBehaviour
 
   public static void PlayClick()
 	{
-		Audio.PlayOneOfCategory ("Buttons", true);
+		Audio.PlayOneOfCategory ("Buttons");
   }
 
 	private void PlayNextMusic()

@@ -754,12 +754,12 @@ public class StoreEntry {
 			}
 		}
 
-		Progress = CalculateProgress();
-
 		PlayerPrefs.SetInt(inappID + "_extracted", 0);
 		PlayerPrefs.Save();
 		
 		State = StoreItemState.StoreItemBought;
+		// Computed once the item is no longer installed, which counts its full size as loaded.
+		Progress = CalculateProgress();
 	}
 	
 	/// <summary>

@@ -211,10 +211,10 @@ public class StoreProvider
 			foreach (var storeEntry in storeEntries)
 			{
                 // A restore counts only for entries still Stored. Re-restoring an owned item
-                // changes nothing and does not trigger the prefs reload.
+                // changes nothing, and only a hidden one triggers the prefs reload.
                 if (storeEntry.HasStoreID(item) && storeEntry.State == StoreItemState.Stored)
 				{
-                    hadHiddenItem = true;
+                    hadHiddenItem = hadHiddenItem || storeEntry.Hidden;
                     OnPurchaseItem(storeEntry.entryIndex, Billing.PurchaseResult.Owned);
                     storeEntry.Install(false);
 					break;
@@ -830,10 +830,10 @@ public class StoreProvider
             {
                 se.parentIndex = storeEntries[i].parentIndex;
 
-                // Only a slot created as a child reaches here, and its parentIndex is then set. A
-                // child whose parent is already bought starts as bought, so it is never offered
-                // for sale on its own.
-                if (storeEntries[se.parentIndex].State != StoreItemState.Stored)
+                // A slot created as a child has its parentIndex set; an inappID listed twice at top
+                // level has none. A child whose parent is already bought starts as bought, so it is
+                // never offered for sale on its own.
+                if (se.parentIndex != -1 && storeEntries[se.parentIndex].State != StoreItemState.Stored)
                 {
                     se.State = StoreItemState.StoreItemBought;
                 }

@@ -89,8 +89,8 @@ namespace Evrerel.Interface
 				{
 					// Shows at most the pixels that fit on screen. For example, a 512-wide texture
 					// in a 200-unit control at PixelScale 2 gives ar = 400 and or = 200.
-					ar = Mathf.Min(_tWidth, (float)PixelScale * size.x);
-					ah = Mathf.Min(_tHeight, (float)PixelScale * size.y);
+					ar = Mathf.Min(_tWidth, size.x);
+					ah = Mathf.Min(_tHeight, size.y);
 					or = ar / (float)PixelScale;
 					oh = ah / (float)PixelScale;
                 
@@ -98,8 +98,8 @@ namespace Evrerel.Interface
 				}
 			case CropMode.CropY:
 				{
-					var w = size.x;
-					var h = size.y;
+					var w = size.x / PixelScale;
+					var h = size.y / PixelScale;
 					// Keeps the full width and cuts height to match the aspect. For example, a
 					// 400x200 texture in a 100x100 control gives oh = 50 and ah = 200.
 					var asr = (float)_tWidth / (float)_tHeight;
@@ -113,8 +113,8 @@ namespace Evrerel.Interface
 				}
 			case CropMode.CropX:
 				{
-					var w = size.x;
-					var h = size.y;
+					var w = size.x / PixelScale;
+					var h = size.y / PixelScale;
 					var asr = (float)_tWidth / (float)_tHeight;
 					oh = h;
 					or = Mathf.Min(w, h * asr);
@@ -124,10 +124,11 @@ namespace Evrerel.Interface
 					
 					break;
 				}
+			case CropMode.StoreBanner:
 			case CropMode.HorizontalBanner:
 				{
-					var w = size.x;
-					var h = size.y;
+					var w = size.x / PixelScale;
+					var h = size.y / PixelScale;
 					oh = h;
 					or = w;
 					// Scales to cover the whole control, then crops whichever axis overflows.

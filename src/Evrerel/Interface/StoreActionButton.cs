@@ -79,19 +79,16 @@ namespace Evrerel.Interface
 		{
 			set
 			{
-				// Labels are not rewritten during a transition so the fade is not disturbed. For
-				// example, a value of 0.456 shows as " (46%)".
-				if (!IsAnimating)
-				{
-					var percantage = Mathf.RoundToInt(value * 100);
-					var progress = string.Format(" ({0}%)", percantage);
+				// Labels are rewritten during a transition too, so the state it ends in shows the
+				// last progress. For example, a value of 0.456 shows as " (46%)".
+				var percantage = Mathf.RoundToInt(value * 100);
+				var progress = string.Format(" ({0}%)", percantage);
 
-					SetText(StoreActionButtonState.Download,
-					         percantage == 100 ? Localization.Localize("Extracting", "store") : Localization.Localize("Pause", "store") + progress);
+				SetText(StoreActionButtonState.Download,
+				         percantage == 100 ? Localization.Localize("Extracting", "store") : Localization.Localize("Pause", "store") + progress);
 
-					SetText(StoreActionButtonState.Pause,
-					        percantage == 0 ? Localization.Localize("Install", "store") : percantage == 100 ? Localization.Localize("Extract", "store") : Localization.Localize("Resume", "store") + progress);
-				}
+				SetText(StoreActionButtonState.Pause,
+				        percantage == 0 ? Localization.Localize("Install", "store") : percantage == 100 ? Localization.Localize("Extract", "store") : Localization.Localize("Resume", "store") + progress);
 			}
 		}
 

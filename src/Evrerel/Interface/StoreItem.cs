@@ -271,12 +271,7 @@ namespace Evrerel.Interface
 			actionButton.name = "storemenuButton_" + (!IsBanner ? string.Empty : ( "banner" + _se.bannerIndex + "_" ) ) + _se.inappID;
 			actionButton.Progress = data.Progress;
 
-			// This lambda cannot be removed by the unsubscribe above, so each call to LoadData
-			// adds one more handler to the same button.
-			actionButton.Clicked += (l) => {
-				Audio.PlayClick();
-				data.PerformAction(actionButton.name);
-			};
+			actionButton.Clicked += data.PerformAction;
 
 			data.StateChanged += StateChanged;
 			data.ProgressChanged += ProgressChanged;

@@ -164,9 +164,9 @@ namespace Evrerel.Interface
         {
             base.OnLayout();
             
-            itemTitle.SetExpectedWidth(size.x);
+            itemTitle.SetExpectedWidth(get_size(true).x);
             // Title width follows the tile width minus the title's own side borders.
-            itemTitle.DesignSize.x = size.x - itemTitle.BorderMax.x - itemTitle.BorderMin.x;
+            itemTitle.DesignSize.x = get_size(true).x - itemTitle.BorderMax.x - itemTitle.BorderMin.x;
         }
     }
 }

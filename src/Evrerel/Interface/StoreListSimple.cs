@@ -18,7 +18,7 @@ namespace Evrerel.Interface
             {
                 // Clamped to 1..2 columns; one column per roughly four row heights of width,
                 // rounded to nearest.
-                return Mathf.Min(Mathf.Max(1, (int)(this.size.x / (4.0f * GetItemSpace(0, 0)) + 0.5f)), 2);
+                return Mathf.Min(Mathf.Max(1, (int)(get_size(true).x / (4.0f * GetItemSpace(0, 0)) + 0.5f)), 2);
             }
         }
 
@@ -40,7 +40,7 @@ namespace Evrerel.Interface
             comp.name = "Row " + index;
             string itemName = "Prefabs/Interface/Store/StoreItem";
             GameObject asset = (GameObject)Resources.Load(itemName);
-            float itemWidth = this.size.x / ItemsInRow;
+            float itemWidth = get_size(true).x / ItemsInRow;
             for (int i = 0; i < ItemsInRow; i++)
             {
                 // Entry index is row*columns+column, e.g. row 2, column 1 with 2 columns gives 5.

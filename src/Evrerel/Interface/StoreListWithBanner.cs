@@ -54,7 +54,7 @@ namespace Evrerel.Interface
             GameObject asset = (GameObject)Resources.Load(itemName);
             // Centres the row: the leftover width is split evenly on both sides, plus half a gap
             // before the first tile.
-            float startX = (this.size.x - ItemsInRow * (ItemWidth + X_SPACE)) / 2.0f;
+            float startX = (get_size(true).x - ItemsInRow * (ItemWidth + X_SPACE)) / 2.0f;
             float sizeX = ItemWidth + X_SPACE;
             float pos = startX + X_SPACE / 2;
             for (int i = 0; i < ItemsInRow; i++)

@@ -83,7 +83,7 @@ namespace Evrerel.Interface
             }
 
             float totalWidth = 0;
-            float size = this.size.x;
+            float size = get_size(true).x;
             if (tabItems.Count == 0)
             {
                 // тут даже вкладок нет.

@@ -55,13 +55,13 @@ namespace Evrerel.Interface
         }
 
         /// <summary>
-        /// Hides the previously selected content before showing the new one. Content is keyed by
-        /// title, matched to the tab's object name.
+        /// Hides the contents before showing the new one; the header has already selected the new
+        /// tab. Content is keyed by title, matched to the tab's object name.
         /// </summary>
         private void TabSelected(TabControl who, CheckBox sender)
         {
             Audio.PlayClick();
-            contentObjects[tabHeader.Selected].SetActive(false);
+            foreach (GameObject content in contentObjects.Values) content.SetActive(false);
             if (TabSelectionChanged != null)
                 TabSelectionChanged(tabHeader.SelectedIndex);
             contentObjects[sender.name].SetActive(true);
