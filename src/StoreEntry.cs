@@ -758,7 +758,7 @@ public class StoreEntry {
 		PlayerPrefs.Save();
 		
 		State = StoreItemState.StoreItemBought;
-		// Computed once the item is no longer installed, which counts its full size as loaded.
+		// Computed after the state leaves Installed, in which the full size counts as loaded.
 		Progress = CalculateProgress();
 	}
 	
