@@ -108,7 +108,7 @@ namespace Evrerel.Interface
             float newon = val ? 1 : 0;
             // A zero duration means the unanimated path still goes through the animation, so
             // OnLayout reads the final value the same way in both cases.
-            switcherAnimation.StartAnimation(newon, switcherAnimation.target, Curve.NonLinear, animated ? 0.25f : 0);
+            switcherAnimation.StartAnimation(newon, switcherAnimation.Current, Curve.NonLinear, animated ? 0.25f : 0);
         }
 
         #region Dragging
