@@ -563,8 +563,8 @@ namespace Evrerel.Interface
 
 
         /// <summary>
-        /// Lays out _text for the Dynamic truncate mode and fills displayString with the text to
-        /// draw. Other modes, and IsSimple, go to ProcessStringSimple. If ShouldResizeToFit is set
+        /// Lays out _text for the Truncate and Dynamic modes and fills displayString with the text
+        /// to draw. Resize, DoNothing and IsSimple go to ProcessStringSimple. If ShouldResizeToFit is set
         /// and the text overflows, it lowers RealCharacterSize by one and calls itself again.
         /// Otherwise it copies the text one character at a time. It inserts a newline wherever the
         /// measured cursor drops to a new row, and cuts the text with "..." once the box is
@@ -575,7 +575,7 @@ namespace Evrerel.Interface
 
             if (font==null) return;
 
-            if (IsSimple || TruncateMode != TruncateMode.Dynamic) {
+            if (IsSimple || TruncateMode == TruncateMode.Resize || TruncateMode == TruncateMode.DoNothing) {
                 ProcessStringSimple(str);
                 return;
             }
@@ -842,7 +842,7 @@ namespace Evrerel.Interface
 
 		public Vector2 GetTextSizeSimple(string str)
 		{
-            if (font == null && string.IsNullOrEmpty(str))
+            if (font == null || string.IsNullOrEmpty(str))
             {
                 return Vector2.zero;
             }
