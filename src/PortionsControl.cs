@@ -28,7 +28,7 @@ public class PortionsControl : Control
 
 	private void OnTransformChildrenChanged()
 	{
-		Layout(gameObject.transform.GetComponentInParent<Control>());
+		Layout(get_parent());
 	}
 
 	public override void OnLayout()

@@ -162,10 +162,12 @@ namespace Evrerel.Interface {
 		  if (_scrolledControl != null) {
         _scrolledControl.OnMove(pos, deltaPos);
         if (_scrolledControl != _currentControl) {
-          // Once the drag passes the click limit, the press moves from the child to the scrolling
-          // ancestor, which then gets OnBegin and focus.
-          if (moveDistance >= _currentControl.ClickLimit()) {
-            _currentControl.OnEnd();
+          // Once the drag passes the click limit, or the pressed child has gone, the press moves
+          // from the child to the scrolling ancestor, which then gets OnBegin and focus.
+          if (_currentControl == null || moveDistance >= _currentControl.ClickLimit()) {
+            if (_currentControl != null) {
+              _currentControl.OnEnd();
+            }
             _currentControl = _scrolledControl;
             _currentControl.OnBegin(pos);
             SetFocus(_currentControl);

@@ -41,6 +41,7 @@ namespace UnityEngine
             Vector3 worldPos = position;
             Quaternion worldRot = rotation;
             Vector3 worldScale = lossyScale;
+            Transform old = parentTransform;
             if (parentTransform != null) parentTransform.children.Remove(this);
             parentTransform = p;
             if (p != null) p.children.Add(this);
@@ -52,6 +53,16 @@ namespace UnityEngine
                 localScale = new Vector3(Divide(worldScale.x, ps.x), Divide(worldScale.y, ps.y), Divide(worldScale.z, ps.z));
             }
             EngineHost.Refresh(gameObject);
+            ChildrenChanged(old);
+            ChildrenChanged(p);
+        }
+
+        // Tells the scripts of a transform whose list of children changed, as Unity does.
+        static void ChildrenChanged(Transform t)
+        {
+            if (t == null || !t.gameObject.activeInHierarchy) return;
+            foreach (Component c in t.gameObject.components.ToArray())
+                if (c is MonoBehaviour && c.awoken && ((MonoBehaviour)c).isActiveAndEnabled) Messages.Call((MonoBehaviour)c, "OnTransformChildrenChanged");
         }
 
         // Releases the parent link of a destroyed transform.

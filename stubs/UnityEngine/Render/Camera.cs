@@ -126,11 +126,14 @@ namespace UnityEngine
             return ViewportToWorldPoint(ScreenToViewportPoint(position));
         }
 
-        // Draws nothing; a target texture is cleared as the clear flags say.
+        // Draws nothing; a target texture is cleared as the clear flags say, then the camera's
+        // scripts get OnPostRender.
         public void Render()
         {
             if (targetTexture != null && (clearFlags == CameraClearFlags.SolidColor || clearFlags == CameraClearFlags.Skybox))
                 targetTexture.Fill(backgroundColor);
+            foreach (Component c in gameObject.components.ToArray())
+                if (c is MonoBehaviour && ((MonoBehaviour)c).isActiveAndEnabled) Messages.Call((MonoBehaviour)c, "OnPostRender");
         }
     }
 }

@@ -37,6 +37,7 @@ namespace UnityEngine
         public void SetColor(string propertyName, Color value) { values[propertyName] = value; }
         public Color GetColor(string propertyName) { return Get(propertyName, new Color(0f, 0f, 0f, 0f)); }
         public void SetFloat(string propertyName, float value) { values[propertyName] = value; }
+        public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
         public void SetVector(string propertyName, Vector4 value) { values[propertyName] = value; }
         public void SetTexture(string propertyName, Texture value) { values[propertyName] = value; }
         public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
