@@ -124,6 +124,7 @@ namespace Evrerel.Interface
 					
 					break;
 				}
+			case CropMode.StoreBanner:
 			case CropMode.HorizontalBanner:
 				{
 					var w = size.x;
