@@ -3,7 +3,7 @@
  * and overlays blurred copies of the requested rectangles. Assigning bluredRects starts or ends
  * blurring through events, or by setting begin directly when no listener is attached. OnPostRender
  * reruns the full blur when needRedraw is set or the rectangles changed, and otherwise redraws
- * from the retained buffer. Each blur crops a padded region, shrinks it by downsample, runs blur
+ * from the retained buffers. Each blur crops a padded region, shrinks it by downsample, runs blur
  * passes and draws it back with the padding trimmed and intensity as alpha.
  */
 using UnityEngine;
@@ -102,9 +102,11 @@ public class BlurManager : MonoBehaviour
 	
 	BluredRect[] lastBluredRects;
 	/// <summary>
-	/// Blurred texture kept between frames; released and cleared once begin turns false.
+	/// Blurred textures kept between frames, one a rectangle (buffer is the one being made);
+	/// released and cleared once begin turns false.
 	/// </summary>
 	RenderTexture buffer;
+	RenderTexture[] buffers = new RenderTexture[0];
 	Material m_ScreenMaterial = null;
 	protected Material screenMaterial {
 		get {
@@ -188,9 +190,10 @@ public class BlurManager : MonoBehaviour
         // When inactive, frees the buffer and forces a full redraw on the next start.
         if(!begin) 
         {
-            if(buffer != null) 
+            if(buffers.Length > 0) 
             {
-                RenderTexture.ReleaseTemporary(buffer);
+                foreach (var b in buffers) RenderTexture.ReleaseTemporary(b);
+                buffers = new RenderTexture[0];
                 buffer = null;
                 lastBluredRects = null;
                 needRedraw = true;
@@ -217,8 +220,9 @@ public class BlurManager : MonoBehaviour
 		var bg = gameObject.GetComponent<Camera> ().targetTexture;
 		Graphics.Blit (screenTexture, bg);
 		
-		foreach(var i in m_bluredRects) {
-			BlurLast (screenTexture, bg, i, i.intensity);
+		for(int i = 0; i != m_bluredRects.Length; ++i) {
+			buffer = buffers[i];
+			BlurLast (screenTexture, bg, m_bluredRects[i], m_bluredRects[i].intensity);
 		}
 	}
 
@@ -227,8 +231,12 @@ public class BlurManager : MonoBehaviour
 		var bg = gameObject.GetComponent<Camera> ().targetTexture;
 		Graphics.Blit (screenTexture, bg);
 		
-		foreach(var i in m_bluredRects) {
-			Blur (screenTexture, bg, i, i.intensity);
+		foreach (var b in buffers) RenderTexture.ReleaseTemporary(b);
+		buffers = new RenderTexture[m_bluredRects.Length];
+		for(int i = 0; i != buffers.Length; ++i) {
+			buffer = null;
+			Blur (screenTexture, bg, m_bluredRects[i], m_bluredRects[i].intensity);
+			buffers[i] = buffer;
         }
 
         lastBluredRects = m_bluredRects;
