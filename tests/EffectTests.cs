@@ -89,7 +89,8 @@ public class EffectTests : IDisposable
 			// One picture of the 2x4 atlas.
 			Assert.Equal(new Vector2(0.5f, 0.25f), uv[i + 3] - uv[i]);
 		}
-		Assert.Equal(1, material.mainTexture.width);
+		// The star pictures, smallest first, make one texture: the largest (2x2) is its top level.
+		Assert.Equal(2, material.mainTexture.width);
 		Assert.Equal(20 * 3, material.GetFloat("_Scale"));
 		Assert.Equal(32 * 3, material.GetFloat("_MaxRadius"));
 	}
