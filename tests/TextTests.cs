@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Evrerel.Interface;
 using UnityEngine;
 using Xunit;
-using anchor = Evrerel.Interface.Control.anchor;
+using Side = Evrerel.Interface.Control.anchor;
 
 public class TextTests : IDisposable
 {
@@ -135,7 +135,7 @@ public class TextTests : IDisposable
 	public void ACrossedTextStrikesItsWholeWidth()
 	{
 		CrossedText price = Ui.Make<CrossedText>(root, "Price", 0, 20);
-		Ui.On(Ui.Text<SpriteText>(price, "Text", 0, 0, 16, anchor.BOTH_SIDE, anchor.BOTH_SIDE));
+		Ui.On(Ui.Text<SpriteText>(price, "Text", 0, 0, 16, Side.BOTH_SIDE, Side.BOTH_SIDE));
 		Ui.On(Ui.Make<Evrerel.Interface.Sprite>(price, "Line", 0, 1));
 		Ui.On(price);
 		price.Text = "$4.99";
