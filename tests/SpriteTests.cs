@@ -89,12 +89,12 @@ public class SpriteTests : IDisposable
 	}
 
 	[Theory]
-	[InlineData(CropMode.CropAll, 40, 40, 0f, 0f, 1f, 1f)]
-	[InlineData(CropMode.CropX, 40, 40, 0.25f, 0f, 0.5f, 1f)]
-	[InlineData(CropMode.CropY, 40, 10, 0f, 0.25f, 1f, 0.5f)]
-	[InlineData(CropMode.HorizontalBanner, 40, 10, 0f, 0.25f, 1f, 0.5f)]
-	[InlineData(CropMode.StoreBanner, 40, 40, 0.25f, 0f, 0.5f, 1f)]
-	public void ACroppedSpriteCutsItsArtAroundTheCentre(CropMode mode, float width, float height, float left, float top, float uvWidth, float uvHeight)
+	[InlineData(CropMode.CropAll, 40, 40, 0f, 0f, 1f, 1f, 32, 16)]
+	[InlineData(CropMode.CropX, 40, 40, 0.25f, 0f, 0.5f, 1f, 40, 40)]
+	[InlineData(CropMode.CropY, 40, 10, 0f, 0.25f, 1f, 0.5f, 40, 10)]
+	[InlineData(CropMode.HorizontalBanner, 40, 10, 0f, 0.25f, 1f, 0.5f, 40, 10)]
+	[InlineData(CropMode.StoreBanner, 40, 40, 0.25f, 0f, 0.5f, 1f, 40, 40)]
+	public void ACroppedSpriteCutsItsArtAroundTheCentre(CropMode mode, float width, float height, float left, float top, float uvWidth, float uvHeight, float imageWidth, float imageHeight)
 	{
 		// The 2:1 art (96x48 pixels) in a square or a 4:1 control.
 		CroppedSprite cropped = Ui.Make<CroppedSprite>(root, "Banner", width, height);
@@ -109,10 +109,7 @@ public class SpriteTests : IDisposable
 
 		Assert.Equal(new[] { left, top, uvWidth, uvHeight }, new[] { sprite.uv_left, sprite.uv_top, sprite.uv_width, sprite.uv_height });
 		Assert.Equal(new[] { new Vector2(left, 1 - top - uvHeight), new Vector2(left, 1 - top), new Vector2(left + uvWidth, 1 - top - uvHeight), new Vector2(left + uvWidth, 1 - top) }, MeshOf(sprite).uv);
-		if (mode == CropMode.CropAll)
-		{
-			// The whole art at its own size, 32x16 units, inside the 40x40 control.
-			Assert.Equal(new Vector2(32, 16), cropped.ImageSize);
-		}
+		// CropAll shows the whole art at its own size, 32x16 units; the others fill the control.
+		Assert.Equal(new Vector2(imageWidth, imageHeight), cropped.ImageSize);
 	}
 }
