@@ -754,12 +754,12 @@ public class StoreEntry {
 			}
 		}
 
-		Progress = CalculateProgress();
-
 		PlayerPrefs.SetInt(inappID + "_extracted", 0);
 		PlayerPrefs.Save();
 		
 		State = StoreItemState.StoreItemBought;
+		// Computed after the state leaves Installed, in which the full size counts as loaded.
+		Progress = CalculateProgress();
 	}
 	
 	/// <summary>

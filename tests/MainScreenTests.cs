@@ -15,8 +15,6 @@ using Xunit;
 
 public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 {
-	private const string Config = "{\"SolarWalk\": {\"show\": true, \"free\": true}, \"StarWalk\": {\"show\": true, \"free\": false}}";
-
 	private readonly ServerStandIn server;
 	private readonly StringWriter log = new StringWriter();
 	private readonly TextWriter console = Console.Out;
@@ -33,7 +31,6 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 				File.Delete(file);
 			}
 		}
-		Serve("config.example", "space-museum/AndroidConfig", Config);
 		Console.SetOut(log);
 	}
 
@@ -60,7 +57,7 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 	}
 
 	// Runs frames until the downloads from the server stand-in have done what is awaited.
-	private static void Until(Func<bool> done)
+	private void Until(Func<bool> done)
 	{
 		Stopwatch clock = Stopwatch.StartNew();
 		while (!done() && clock.Elapsed.TotalSeconds < 20)
@@ -68,7 +65,7 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 			EngineHost.Step();
 			Thread.Sleep(5);
 		}
-		Assert.True(done());
+		Assert.True(done(), log.ToString());
 	}
 
 	private static void Do(string command)
@@ -130,6 +127,7 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 	[Fact]
 	public void CompanionButtonsFollowTheConfigAndOpenTheAppOrItsMarketPage()
 	{
+		Serve("config.example", "space-museum/AndroidConfig", "{\"SolarWalk\": {\"show\": true, \"free\": true}, \"StarWalk\": {\"show\": true, \"free\": false}}");
 		Launch();
 		Until(() => Part<Button>("StarWalk").gameObject.activeSelf);
 		Assert.False(Part<Button>("SolarWalk").gameObject.activeSelf);
@@ -164,7 +162,7 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 			" \"ok_button\": {\"title\": \"OK\", \"action\": \"http://museum.example/news\", \"check\": null}, \"cancel_button\": {\"title\": \"Cancel\"}}");
 		Launch();
 		Assert.False(AlertManager.Instance.IsAnyOpened);
-		Until(() => File.Exists(Path.Combine(Application.persistentDataPath, "RateRules.json"))
+		Until(() => File.Exists(Path.Combine(Application.persistentDataPath, "RateRules.json.etag"))
 			&& File.Exists(Path.Combine(Application.temporaryCachePath, "notifications.json")));
 
 		Launch();

@@ -37,6 +37,7 @@ namespace UnityEngine
         public void SetColor(string propertyName, Color value) { values[propertyName] = value; }
         public Color GetColor(string propertyName) { return Get(propertyName, new Color(0f, 0f, 0f, 0f)); }
         public void SetFloat(string propertyName, float value) { values[propertyName] = value; }
+        public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
         public void SetVector(string propertyName, Vector4 value) { values[propertyName] = value; }
         public void SetTexture(string propertyName, Texture value) { values[propertyName] = value; }
         public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
@@ -64,7 +65,7 @@ namespace UnityEngine
         static Dictionary<string, Shader> shaders;
         internal readonly List<string> properties = new List<string>();
 
-        // A shader by its ShaderLab name, from the .shader files under Assets; null when none has that name.
+        // A shader by its ShaderLab name, from the engine's built-in ones that src names and the .shader files under Assets; null when none has that name.
         public static Shader Find(string name)
         {
             lock (typeof(Shader))
@@ -72,6 +73,7 @@ namespace UnityEngine
                 if (shaders == null)
                 {
                     shaders = new Dictionary<string, Shader>();
+                    shaders["Sprites/Default"] = new Shader { name = "Sprites/Default", properties = { "_MainTex", "_Color" } };
                     if (Directory.Exists(Application.dataPath))
                         foreach (string file in Directory.GetFiles(Application.dataPath, "*.shader", SearchOption.AllDirectories))
                         {
