@@ -71,7 +71,7 @@ namespace Evrerel.Interface.Menu
                         try
                         {
                             // A bad index or unknown app drops the item by returning null, which
-                            // the list's Init then calls Init on.
+                            // the list's Init then leaves out.
                             index = System.Convert.ToInt32(GetString(dict, "index"));
                         }
                         catch (System.Exception)
