@@ -50,8 +50,7 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 	// the menu builder of the last one, whose cached objects Reset destroyed, goes with it.
 	private static void Launch()
 	{
-		EngineHost.Reset();
-		typeof(MenuBuilder).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		AppProcess.New();
 		Program.Boot();
 		EngineHost.Run(4);
 	}

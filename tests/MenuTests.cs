@@ -46,8 +46,7 @@ public class MenuTests : IClassFixture<ServerStandIn>, IDisposable
 	// A new start of the app (its menu builder goes with the last one), then the menu button.
 	private static void OpenMenu()
 	{
-		EngineHost.Reset();
-		typeof(MenuBuilder).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		AppProcess.New();
 		Program.Boot();
 		EngineHost.Run(4);
 		Do("tap MenuButton");
