@@ -107,10 +107,9 @@ public class Market
                                 {
                                     string appid = pkg.Get<string>("packageName");
 
-                                    // The prefix check is case-sensitive and runs on the name
-                                    // before lowercasing, so the fast lookup only ever finds
-                                    // packages with this exact prefix.
-                                    if (appid.StartsWith("com.evrerel"))
+                                    // Only the known apps are kept; the check runs on the name
+                                    // before lowercasing.
+                                    if (Evrerel.AppIds.AppIdByBundleId(appid) != null)
                                     {
                                         installedItems.Add(appid.ToLower());
                                     }

@@ -324,7 +324,7 @@ public class PhoneServicesTests : IDisposable
 	[Fact]
 	public void TheMarketOpensStorePagesAndFindsInstalledApps()
 	{
-		Set("STUB_INSTALLED_PACKAGES", "com.example.other," + Versions.BundleId.ToUpperInvariant());
+		Set("STUB_INSTALLED_PACKAGES", "com.example.other," + Versions.BundleId.ToUpperInvariant() + "," + Evrerel.AppIds.AppIdByName("StarWalk2"));
 
 		Market.OpenMarket(Versions.BundleId);
 		Market.OpenMarket("%EVREREL_APPS%", true, "menu", "museum");
@@ -334,6 +334,9 @@ public class PhoneServicesTests : IDisposable
 		Assert.True(Market.IsAppInstalledByID(Versions.BundleId));
 		Assert.False(Market.IsAppInstalledByID("com.example.missing"));
 		Assert.False(Market.IsAppInstalled("%BUNDLE_ID%"));
+		// The fast lookup keeps the known apps of the installed ones.
+		Market.PrepareInstalledItems();
+		Assert.True(Market.IsAppInstalledByIDFast(Evrerel.AppIds.AppIdByName("StarWalk2")));
 	}
 
 	[Fact]
