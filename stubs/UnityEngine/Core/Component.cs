@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Component and Behaviour: a part of a GameObject, forwarding lookups to it.
-using System;
 
 namespace UnityEngine
 {
@@ -20,11 +19,9 @@ namespace UnityEngine
         internal override void SetName(string value) { if (owner != null) owner.name = value; else base.SetName(value); }
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
     }
 
     public class Behaviour : Component

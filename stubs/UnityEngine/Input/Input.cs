@@ -24,11 +24,9 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
         public float pressure { get; set; }
         public float maximumPossiblePressure { get; set; }
@@ -109,7 +107,7 @@ namespace UnityEngine
             {
                 if (touching) return;
                 touching = true;
-                touch = new Touch { fingerId = 0, position = e.point, tapCount = 1, phase = TouchPhase.Began, pressure = 1f, maximumPossiblePressure = 1f };
+                touch = new Touch { position = e.point, phase = TouchPhase.Began, pressure = 1f, maximumPossiblePressure = 1f };
             }
             else
             {

@@ -26,7 +26,6 @@ namespace UnityEngine
             this.format = format;
         }
 
-        public static RenderTexture GetTemporary(int width, int height) { return GetTemporary(width, height, 0, RenderTextureFormat.Default); }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default); }
 
         // A released texture of the same size and format is reused, as Unity's pool does.
