@@ -64,8 +64,7 @@ namespace UnityEngine
         // never overshooting, with speed limited to maxSpeed; the 4-argument form steps by the frame time.
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
         {
-            // The stand-in's frame step (EngineHost.FrameTime), which is Time.deltaTime in every frame.
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, 1f / 60f);
+            return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
         }
 
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
