@@ -111,8 +111,8 @@ namespace UnityEngine.Java
 
     internal class DisplayMetrics
     {
-        public int widthPixels = int.Parse(AndroidBridge.Setting("STUB_SCREEN_WIDTH", "1080"));
-        public float density = float.Parse(AndroidBridge.Setting("STUB_SCREEN_DPI", "420"), System.Globalization.CultureInfo.InvariantCulture) / 160f;
+        public int widthPixels = Screen.width;
+        public float density = Screen.dpi / 160f;
     }
 
     internal class PackageManager
