@@ -93,14 +93,7 @@ namespace UnityEngine
         // Nothing is drawn, so the capture is a blank PNG of the screen's size in the persistent folder.
         public static void CaptureScreenshot(string filename)
         {
-            int width = 1080, height = 1920;
-            Type screen = typeof(Application).Assembly.GetType("UnityEngine.Screen");
-            if (screen != null)
-            {
-                width = (int)screen.GetProperty("width").GetValue(null);
-                height = (int)screen.GetProperty("height").GetValue(null);
-            }
-            File.WriteAllBytes(Path.Combine(persistentDataPath, filename), BlankPng(width, height));
+            File.WriteAllBytes(Path.Combine(persistentDataPath, filename), BlankPng(Screen.width, Screen.height));
         }
 
         static byte[] BlankPng(int width, int height)
@@ -108,43 +101,19 @@ namespace UnityEngine
             MemoryStream png = new MemoryStream();
             png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
             byte[] header = new byte[13];
-            WriteInt(header, 0, width);
-            WriteInt(header, 4, height);
+            ImageHeader.WriteInt(header, 0, width);
+            ImageHeader.WriteInt(header, 4, height);
             header[8] = 8;
-            WriteChunk(png, "IHDR", header);
+            ImageHeader.WriteChunk(png, "IHDR", header);
             MemoryStream pixels = new MemoryStream();
             using (ZLibStream z = new ZLibStream(pixels, CompressionLevel.Fastest, true))
             {
                 byte[] row = new byte[width + 1];
                 for (int y = 0; y < height; y++) z.Write(row, 0, row.Length);
             }
-            WriteChunk(png, "IDAT", pixels.ToArray());
-            WriteChunk(png, "IEND", new byte[0]);
+            ImageHeader.WriteChunk(png, "IDAT", pixels.ToArray());
+            ImageHeader.WriteChunk(png, "IEND", new byte[0]);
             return png.ToArray();
-        }
-
-        static void WriteInt(byte[] buffer, int offset, int value)
-        {
-            buffer[offset] = (byte)(value >> 24);
-            buffer[offset + 1] = (byte)(value >> 16);
-            buffer[offset + 2] = (byte)(value >> 8);
-            buffer[offset + 3] = (byte)value;
-        }
-
-        static void WriteChunk(Stream png, string type, byte[] data)
-        {
-            byte[] chunk = new byte[data.Length + 12];
-            WriteInt(chunk, 0, data.Length);
-            for (int i = 0; i < 4; i++) chunk[4 + i] = (byte)type[i];
-            Array.Copy(data, 0, chunk, 8, data.Length);
-            uint crc = 0xFFFFFFFF;
-            for (int i = 4; i < chunk.Length - 4; i++)
-            {
-                crc ^= chunk[i];
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-            }
-            WriteInt(chunk, chunk.Length - 4, (int)~crc);
-            png.Write(chunk, 0, chunk.Length);
         }
     }
 }
