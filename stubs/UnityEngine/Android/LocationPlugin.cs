@@ -38,6 +38,7 @@ namespace UnityEngine.Java
             return AndroidBridge.Setting("STUB_LOCATION", "").Split(',');
         }
 
+        // The setting gives no altitude; Android's Location answers 0 when it has none.
         public double GetAltitude()
         {
             return 0;

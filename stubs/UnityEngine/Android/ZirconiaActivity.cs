@@ -24,6 +24,8 @@ namespace UnityEngine.Java
             UnityPlayer.UnitySendMessage("Zirconia", "LicenseCheckedAsInvalid", "not licensed");
         }
 
+        // The check refuses whatever the device id and needs no thread of its own, so these two
+        // settings change nothing.
         public void setBogusIMEI(string bogusIMEI)
         {
         }

@@ -35,6 +35,7 @@ namespace UnityEngine
         // True once an answer came; a ping without answer stays not done.
         public bool isDone { get { return done; } }
 
+        // The background ping ends by itself within its timeout; nothing else is held.
         public void DestroyPing() { }
     }
 }
