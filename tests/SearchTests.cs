@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Evrerel;
 using Evrerel.Interface;
 using UnityEngine;
@@ -10,17 +9,6 @@ using Xunit;
 
 public class SearchTests : IDisposable
 {
-	// The caller's screen: hands touches and keys to the controls and lays out, as InterfaceScript does.
-	private class Caller : Control
-	{
-		void Update()
-		{
-			MouseManager.Update();
-			HardwareInputManager.Update();
-			Layout();
-		}
-	}
-
 	// An outside search whose answer comes later, when the test gives it.
 	private class Source : IExternalSearchSource
 	{
@@ -107,13 +95,14 @@ public class SearchTests : IDisposable
 	{
 		EngineHost.Reset();
 		new GameObject("Camera").AddComponent<Camera>().orthographic = true;
-		Caller screen = new GameObject("Interface").AddComponent<Caller>();
+		// The caller's screen: hands touches and keys to the controls and lays out, as InterfaceScript does.
+		Ui.Root screen = new GameObject("Interface").AddComponent<Ui.Root>();
 		screen.Anchor = new[] { Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE };
 		GameObject manager = new GameObject("Panels");
 		manager.SetActive(false);
 		panels = manager.AddComponent<PanelManager>();
 		panels.orientation = manager.AddComponent<Orientation>();
-		typeof(PanelManager).GetField("_parentTransform", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panels, screen.transform);
+		Ui.Set(panels, "_parentTransform", screen.transform);
 		manager.SetActive(true);
 		Dispatcher.EnsureDispatcher();
 
@@ -152,7 +141,7 @@ public class SearchTests : IDisposable
 
 	private void Tap(Control control)
 	{
-		Vector2 point = control.get_position() + new Vector2(Screen.width, Screen.height) / 2;
+		Vector2 point = Ui.At(control);
 		EngineHost.TouchDown(point.x, point.y);
 		EngineHost.TouchUp(point.x, point.y);
 		EngineHost.Run(1);

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -18,18 +17,6 @@ using Xunit;
 
 public class StoreTests : IDisposable
 {
-	// The caller's scene script: as the app's InterfaceScript does, it hands touches and keys to the
-	// controls and lays them out every frame.
-	private class Caller : Control
-	{
-		private void Update()
-		{
-			MouseManager.Update();
-			HardwareInputManager.Update();
-			Layout();
-		}
-	}
-
 	private readonly ServerStandIn server = new ServerStandIn();
 	private readonly PanelManager panels;
 	private readonly List<string> purchases = new List<string>();
@@ -47,11 +34,12 @@ public class StoreTests : IDisposable
 		GameObject scene = new GameObject("Interface");
 		scene.SetActive(false);
 		scene.AddComponent<Camera>().orthographic = true;
-		scene.AddComponent<Caller>().Anchor = new[] { Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE };
+		// The caller's scene script: as the app's InterfaceScript does, it hands touches and keys to the
+		// controls and lays them out every frame.
+		scene.AddComponent<Ui.Root>().Anchor = new[] { Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE };
 		panels = scene.AddComponent<PanelManager>();
 		panels.orientation = scene.AddComponent<Orientation>();
-		// Set as Unity's scene loader sets a serialized field.
-		typeof(PanelManager).GetField("_parentTransform", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panels, scene.transform);
+		Ui.Set(panels, "_parentTransform", scene.transform);
 		scene.SetActive(true);
 
 		StoreProvider.StoreKey = () => "YOUR_GOOGLE_PLAY_PUBLIC_KEY";
@@ -106,14 +94,9 @@ public class StoreTests : IDisposable
 			.Select(go => go.GetComponent<SpriteText>()).OrderByDescending(t => t.get_position().y).Select(t => t.Text).ToArray();
 	}
 
-	private static Vector2 OnScreen(Control control)
-	{
-		return control.get_position() + new Vector2(Screen.width, Screen.height) / 2;
-	}
-
 	private static void Tap(Control control)
 	{
-		Vector2 point = OnScreen(control);
+		Vector2 point = Ui.At(control);
 		EngineHost.TouchDown(point.x, point.y);
 		EngineHost.TouchUp(point.x, point.y);
 		EngineHost.Run(0.5f);
@@ -168,7 +151,7 @@ public class StoreTests : IDisposable
 		Assert.Equal(banner.GetChild<Control>("Border/Image").get_size(false), banner.GetChild<Control>("Border/Image/Banner/Sprite").get_size(false));
 
 		StoreListSimple list = Find<StoreListSimple>("StoreList");
-		Vector2 from = OnScreen(list);
+		Vector2 from = Ui.At(list);
 		EngineHost.TouchDown(from.x, from.y);
 		for (int step = 1; step <= 10; step++)
 		{
