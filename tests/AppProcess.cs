@@ -4,6 +4,7 @@ using System.Reflection;
 using Evrerel.Interface;
 using Evrerel.Interface.Menu;
 using UnityEngine;
+using Xunit;
 
 public static class AppProcess
 {
@@ -15,5 +16,19 @@ public static class AppProcess
 		EngineHost.Reset();
 		typeof(MenuBuilder).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		typeof(HardwareInputManager).GetField("BackPressed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+	}
+
+	// A start of the app, as the start makes it, and its first seconds.
+	public static void Launch()
+	{
+		New();
+		Program.Boot();
+		EngineHost.Run(4);
+	}
+
+	// One command of the start's input.
+	public static void Do(string command)
+	{
+		Assert.True(Program.Run(command.Split(' ')));
 	}
 }

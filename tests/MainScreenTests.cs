@@ -4,7 +4,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using Evrerel;
@@ -12,6 +11,7 @@ using Evrerel.Interface;
 using Evrerel.Interface.Menu;
 using UnityEngine;
 using Xunit;
+using static AppProcess;
 
 public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 {
@@ -46,15 +46,6 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 		server.Serve(host, path, Encoding.UTF8.GetBytes(text));
 	}
 
-	// A start of the app, as the start makes it, and its first seconds. A start is a new process:
-	// the menu builder of the last one, whose cached objects Reset destroyed, goes with it.
-	private static void Launch()
-	{
-		AppProcess.New();
-		Program.Boot();
-		EngineHost.Run(4);
-	}
-
 	// Runs frames until the downloads from the server stand-in have done what is awaited.
 	private void Until(Func<bool> done)
 	{
@@ -65,11 +56,6 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 			Thread.Sleep(5);
 		}
 		Assert.True(done(), log.ToString());
-	}
-
-	private static void Do(string command)
-	{
-		Assert.True(Program.Run(command.Split(' ')));
 	}
 
 	private static T Part<T>(string name) where T : Component

@@ -3,13 +3,13 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using Evrerel;
 using Evrerel.Interface;
 using Evrerel.Interface.Menu;
 using UnityEngine;
 using Xunit;
+using static AppProcess;
 
 public class MenuTests : IClassFixture<ServerStandIn>, IDisposable
 {
@@ -46,16 +46,9 @@ public class MenuTests : IClassFixture<ServerStandIn>, IDisposable
 	// A new start of the app (its menu builder goes with the last one), then the menu button.
 	private static void OpenMenu()
 	{
-		AppProcess.New();
-		Program.Boot();
-		EngineHost.Run(4);
+		Launch();
 		Do("tap MenuButton");
 		EngineHost.Run(1);
-	}
-
-	private static void Do(string command)
-	{
-		Assert.True(Program.Run(command.Split(' ')));
 	}
 
 	private static NewMenuView Menu
@@ -83,7 +76,7 @@ public class MenuTests : IClassFixture<ServerStandIn>, IDisposable
 	// A tap where the user sees the control, as "show" prints it.
 	private static void Tap(Control control)
 	{
-		Vector2 at = new Vector2(Screen.width / 2f, Screen.height / 2f) + control.get_position();
+		Vector2 at = Ui.At(control);
 		Do("tap " + at.x + " " + at.y);
 	}
 
