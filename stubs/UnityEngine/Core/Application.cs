@@ -13,7 +13,7 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 
-        // Set by the start; the stand-in does not use them.
+        // Kept as the start and the app set them; the stand-in does not use them. The phone is on a local network.
         public static string productName { get; set; } = "App";
         public static int targetFrameRate { get; set; } = -1;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
