@@ -33,7 +33,7 @@ public static class Program
 	// The player's settings and the boot scene, then its first frame.
 	public static void Boot()
 	{
-		Application.productName = "Space Museum";
+		Application.productName = "Museum";
 		EngineHost.RegisterScene("Main", MainScene.Build);
 		GameObject boot = new GameObject("BootCamera");
 		boot.AddComponent<Camera>();

@@ -154,7 +154,7 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 		Assert.True(AlertManager.Instance.RateView.IsOpened);
 		Do("tap Star2");
 		Do("tap ButtonOk");
-		Assert.Contains("Share: email to support@support.example, subject \"Space Museum: my rating 2/5\"", log.ToString());
+		Assert.Contains("Share: email to support@support.example, subject \"Museum: my rating 2/5\"", log.ToString());
 
 		Launch();
 		Assert.True(AlertManager.Instance.OkCancel.IsOpened);

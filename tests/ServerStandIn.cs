@@ -24,6 +24,8 @@ public sealed class ServerStandIn : IDisposable
 		start.RedirectStandardOutput = true;
 		server = Process.Start(start);
 		string proxy = "http://127.0.0.1:" + server.StandardOutput.ReadLine().Substring("port ".Length);
+		// The server prints a line a request: read on, so its output never fills up.
+		System.Threading.Tasks.Task.Run(() => server.StandardOutput.ReadToEnd());
 		HttpClient.DefaultProxy = new WebProxy(proxy);
 		WebRequest.DefaultWebProxy = new WebProxy(proxy);
 	}
