@@ -25,22 +25,14 @@ public class StoreTests : IDisposable
 
 	public StoreTests()
 	{
-		EngineHost.Reset();
+		// The caller is the app's scene, as the start builds it.
+		AppProcess.Launch();
 		// The billing plug-in answers to an object the app keeps for its whole run; Reset destroys it.
 		if (Billing.Instance != null && GameObject.Find("BillingGameObject") == null)
 		{
 			new GameObject("BillingGameObject").AddComponent<BillingHandler>();
 		}
-		GameObject scene = new GameObject("Interface");
-		scene.SetActive(false);
-		scene.AddComponent<Camera>().orthographic = true;
-		// The caller's scene script: as the app's InterfaceScript does, it hands touches and keys to the
-		// controls and lays them out every frame.
-		scene.AddComponent<Ui.Root>().Anchor = new[] { Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE };
-		panels = scene.AddComponent<PanelManager>();
-		panels.orientation = scene.AddComponent<Orientation>();
-		Ui.Set(panels, "_parentTransform", scene.transform);
-		scene.SetActive(true);
+		panels = GameObject.Find("PanelManager").GetComponent<PanelManager>();
 
 		StoreProvider.StoreKey = () => "YOUR_GOOGLE_PLAY_PUBLIC_KEY";
 		panels.RegisterPanel<StoreView>("Store/StoreView");
@@ -77,9 +69,10 @@ public class StoreTests : IDisposable
 		get { return panels.GetPanel<StoreView>(); }
 	}
 
-	private static T Find<T>(string name) where T : Component
+	// The active object of that name in the store.
+	private T Find<T>(string name) where T : Component
 	{
-		return EngineHost.SceneObjects().First(go => go.name == name && go.activeInHierarchy).GetComponent<T>();
+		return Store.GetComponentsInChildren<Transform>().First(t => t.name == name).GetComponent<T>();
 	}
 
 	private static StoreEntry Entry(string inappID)
@@ -102,7 +95,7 @@ public class StoreTests : IDisposable
 		EngineHost.Run(0.5f);
 	}
 
-	private static void Tap(string name)
+	private void Tap(string name)
 	{
 		Tap(Find<Control>(name));
 	}
