@@ -93,17 +93,9 @@ public class SearchTests : IDisposable
 
 	public SearchTests()
 	{
-		EngineHost.Reset();
-		new GameObject("Camera").AddComponent<Camera>().orthographic = true;
-		// The caller's screen: hands touches and keys to the controls and lays out, as InterfaceScript does.
-		Ui.Root screen = new GameObject("Interface").AddComponent<Ui.Root>();
-		screen.Anchor = new[] { Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE };
-		GameObject manager = new GameObject("Panels");
-		manager.SetActive(false);
-		panels = manager.AddComponent<PanelManager>();
-		panels.orientation = manager.AddComponent<Orientation>();
-		Ui.Set(panels, "_parentTransform", screen.transform);
-		manager.SetActive(true);
+		// The caller is the app's scene, as the start builds it.
+		AppProcess.Launch();
+		panels = GameObject.Find("PanelManager").GetComponent<PanelManager>();
 		Dispatcher.EnsureDispatcher();
 
 		panels.RegisterPanel<SearchView>("Search/SearchView");
@@ -279,5 +271,17 @@ public class SearchTests : IDisposable
 
 		// The costs are weighted: one changed letter is one substitution, 5. The last letter counts.
 		Assert.Equal(5, index.FindMinDiff("cax", ref found));
+	}
+
+	[Fact]
+	public void TheIndexSkipsOnlyTheSubtreeThatCannotMatch()
+	{
+		// "io" is cut off after its first letter; "nix", beside it, still counts.
+		SearchItem io = Provider.Item("Io"), nix = Provider.Item("Nix");
+		SearchIndex index = Index(io, Provider.Item("Neptune"), nix);
+		List<SearchItem> found = new List<SearchItem>();
+
+		Assert.Equal(4, index.FindMinDiff("ix", ref found));
+		Assert.Equal(nix, found[0]);
 	}
 }

@@ -371,9 +371,9 @@ namespace Evrerel.Interface
 				}
 				else
 				{
-					// too bad solution
+					// too bad solution: the subtree is skipped, its siblings are not
 					child = null;
-					sibling = null;
+					sibling = currentNode.getSibling();
 				}
 
 				if (child != null && sibling != null)
