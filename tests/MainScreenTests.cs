@@ -166,7 +166,7 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 		Launch();
 		Do("tap Star5");
 		Do("tap ButtonOk");
-		Assert.Equal("market://search?q=pub:" + Versions.BundleId, Application.OpenedURLs.Last());
+		Assert.Equal("market://details?id=" + Versions.BundleId, Application.OpenedURLs.Last());
 	}
 
 	[Fact]

@@ -330,10 +330,12 @@ public class PhoneServicesTests : IDisposable
 		Market.OpenMarket("%EVREREL_APPS%", true, "menu", "museum");
 		Market.OpenMarket("http://example.com/apps");
 
-		Assert.Equal(new[] { "market://search?q=pub:" + Versions.BundleId, "market://search?q=pub:Evrerel%20Technology", "http://example.com/apps" }, Application.OpenedURLs);
+		Assert.Equal(new[] { "market://details?id=" + Versions.BundleId, "market://search?q=pub:Evrerel%20Technology", "http://example.com/apps" }, Application.OpenedURLs);
 		Assert.True(Market.IsAppInstalledByID(Versions.BundleId));
 		Assert.False(Market.IsAppInstalledByID("com.example.missing"));
-		Assert.False(Market.IsAppInstalled("%BUNDLE_ID%"));
+		Assert.True(Market.IsAppInstalled("%BUNDLE_ID%"));
+		// An id that no known app has is not looked for.
+		Assert.False(Market.IsAppInstalled("com.example.other"));
 		// The fast lookup keeps the known apps of the installed ones.
 		Market.PrepareInstalledItems();
 		Assert.True(Market.IsAppInstalledByIDFast(Evrerel.AppIds.AppIdByName("StarWalk2")));
