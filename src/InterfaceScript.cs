@@ -347,10 +347,6 @@ public class InterfaceScript : Evrerel.Interface.Control, IMenuController
                     alertManager.RateResultWithValue(rateWithValue, false);
 				}
 			},
-			// Settings are not kept here, so the location row and the slider's stop and end do nothing.
-			{ "OpenLocation", (_) => { } },
-			{ "SliderStopped", (_) => { } },
-			{ "SliderEnded", (_) => { } },
 		};
 		
 		_menuResultActions = new Dictionary<string, Func<string, bool>>

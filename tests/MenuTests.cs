@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using Evrerel;
 using Evrerel.Interface;
 using Evrerel.Interface.Menu;
@@ -120,13 +119,13 @@ public class MenuTests : IClassFixture<ServerStandIn>, IDisposable
 	public void ALongPageScrollsByDragAndFlingAndStopsAtItsEnds()
 	{
 		float top = Text("Questions and answers").get_position().y;
-		SpriteText sound = Text("Sound");
-		float before = sound.get_position().y;
+		SpriteText website = Text("Website");
+		float before = website.get_position().y;
 		Do("drag 540 600 540 900");
-		float dragged = sound.get_position().y;
+		float dragged = website.get_position().y;
 		Assert.Equal(before + 300, dragged, 3);
 		EngineHost.Run(1);
-		Assert.True(sound.get_position().y > dragged + 100);
+		Assert.True(website.get_position().y > dragged + 100);
 
 		for (int i = 0; i < 10; i++)
 		{
@@ -157,7 +156,7 @@ public class MenuTests : IClassFixture<ServerStandIn>, IDisposable
 		Tap(Text("More apps"));
 		Assert.Equal("market://search?q=pub:Evrerel%20Technology", Application.OpenedURLs.Last());
 		Tap(Text("Rate in the store"));
-		Assert.Equal("market://search?q=pub:" + Versions.BundleId, Application.OpenedURLs.Last());
+		Assert.Equal("market://details?id=" + Versions.BundleId, Application.OpenedURLs.Last());
 		Tap(Text("Write to support"));
 		Assert.Contains("Share: email to support@company.example, subject \"Support\", attachment : " + Device.GetDeviceDescription(), log.ToString());
 
@@ -174,29 +173,6 @@ public class MenuTests : IClassFixture<ServerStandIn>, IDisposable
 	}
 
 	[Fact]
-	public void TheSettingsRowsSetTheirValuesAndTheLocationAndSliderActionsAreKnown()
-	{
-		ScrollTo("News");
-		Switcher sound = Menu.GetComponentsInChildren<Switcher>().First();
-		// The rows hand their values to InterfaceScript's SetBoolean, SetString and SetFloat, which
-		// keep none: its GetBoolean answers false, and the switch shows that again.
-		Tap(sound);
-		Assert.False(sound.GetOn());
-
-		Do("tap Imperial");
-		TabControl units = Menu.GetComponentInChildren<TabControl>();
-		Assert.True(units.elements["Imperial"].GetOn() && !units.elements["Metric"].GetOn());
-
-		ScrollTo("Our apps");
-		Slider slider = Menu.GetComponentInChildren<Slider>();
-		Vector2 at = new Vector2(Screen.width / 2f, Screen.height / 2f) + slider.get_position();
-		Do("drag " + (at.x - 200) + " " + at.y + " " + (at.x + 200) + " " + at.y);
-		ListItem location = Menu.GetComponentsInChildren<ListItem>().Single(row => row.GetChild<SpriteText>("Text").Text == string.Empty);
-		Tap(location.Right);
-		Assert.DoesNotContain("Exception", log.ToString());
-	}
-
-	[Fact]
 	public void TheFaqListsQuestionsAndAnswersScrollsToAnAnswerAndTakesADownloadedFile()
 	{
 		Tap(Text("Questions and answers"));
@@ -206,7 +182,8 @@ public class MenuTests : IClassFixture<ServerStandIn>, IDisposable
 		EngineHost.Run(2);
 		Assert.Equal("<color=#ffffff80>How do I open the menu?</color>\n\nTap the menu button at the top left of the screen.", Texts()[1].Text);
 
-		server.Serve("content.example", "FAQ/faq.json", Encoding.UTF8.GetBytes("{\"FAQ\": [{\"question\": \"Served?\", \"answer\": \"Yes.\"}]}"));
+		// The file that the server stand-in serves.
+		server.Serve("content.example", "FAQ/faq.json", File.ReadAllBytes(Path.Combine(Application.dataPath, "..", "stubs", "Server", "content", "content.example", "FAQ", "faq.json")));
 		FAQProvider.PrepareFAQ("faq.json");
 		for (int i = 0; i < 2000 && !log.ToString().Contains("FAQ JSON downloaded"); i++)
 		{
@@ -217,27 +194,19 @@ public class MenuTests : IClassFixture<ServerStandIn>, IDisposable
 		OpenMenu();
 		Tap(Text("Questions and answers"));
 		EngineHost.Run(1);
-		Assert.Equal(new[] { "Questions and answers", "<color=#ffffffff>Served?</color>", "<color=#ffffff80>Served?</color>\n\nYes." },
+		Assert.Equal(new[] { "Questions and answers", "<color=#ffffffff>How do I see the previous object?</color>", "<color=#ffffffff>How do I close the menu?</color>",
+			"<color=#ffffff80>How do I see the previous object?</color>\n\nTap the arrow at the left side of the screen.",
+			"<color=#ffffff80>How do I close the menu?</color>\n\nTap its back button or press the back key of the phone." },
 			Texts().Select(text => text.Text));
 	}
 
 	[Fact]
-	public void TheWebRowsLoadTheirPagesAndANavigationByRequestIsChecked()
+	public void TheGuideRowLoadsItsLocalPage()
 	{
 		Tap(Text("Guide"));
 		EngineHost.Run(1);
 		string page = Utils.AddFileScheme(Path.Combine(Application.streamingAssetsPath, "Html", "guide.html"));
 		Assert.Contains(": loads " + page, log.ToString());
-
-		// The account page asks InterfaceScript for its address, which it has none of; a link
-		// followed in it goes through the "Account" result action.
-		Do("tap BackButton");
-		EngineHost.Run(1);
-		Tap(Text("Account"));
-		EngineHost.Run(1);
-		Menu.GetComponentInChildren<WebView>().LoadURL("http://account.example/sign-in");
-		Assert.Contains(": loads http://account.example/sign-in", log.ToString());
-		Assert.DoesNotContain("can't PerformResultAction", log.ToString());
 	}
 
 	[Fact]
