@@ -129,6 +129,19 @@ public class ResourceLoadingTests : IDisposable
 	}
 
 	[Fact]
+	public void EachLowerLevelIsLookedForInEverySourceAgain()
+	{
+		// Level 1 is looked for in every source, a local file last; level 0 is in a local bundle.
+		Put("Main/Earth00.unity3d", Bundle("Earth00.png", new Texture2D(4, 4).EncodeToPNG()));
+		LodResource<Texture> texture = null;
+
+		loader.LoadTextureAsync(name + "/Main/Earth", 1, result => texture = result);
+		Wait(() => texture != null);
+
+		Assert.Equal(0, texture.Lod);
+	}
+
+	[Fact]
 	public void DownloadsAMissingBundleFromTheCdn()
 	{
 		using (var server = new ServerStandIn())
@@ -171,6 +184,24 @@ public class ResourceLoadingTests : IDisposable
 		Assert.True(mesh);
 		LodResourceCache.RemoveAndDisposeUnusedPersistentResources();
 		EngineHost.Run(0.1f);
+		Assert.False(mesh);
+	}
+
+	[Fact]
+	public void ALoadAnsweredFromTheCacheIsPinnedOnlyWhenAskedTo()
+	{
+		Put("Mesh/Earth01.unity3d", Bundle("Earth01.obj", Obj(3)));
+		LodResource<Mesh> first = null;
+		loader.LoadMeshAsync(name + "/Earth", 1, result => first = result);
+		Wait(() => first != null);
+		Mesh mesh = first.Asset;
+
+		var cached = loader.LoadMeshAsync(name + "/Earth", 1, null, null, null, false);
+		Assert.True(cached.IsCompleted);
+		cached.LoadedResource.Dispose();
+		first.Dispose();
+		EngineHost.Run(0.1f);
+
 		Assert.False(mesh);
 	}
 

@@ -940,8 +940,8 @@ namespace Evrerel
             while (resource == null && enumerator.MoveNext())
             {
               sourceType = enumerator.Current;
-              // loadParams is mutated and shared between attempts, so the params always show the
-              // source being tried at that moment.
+              // loadParams is shared between attempts, so the params show the source being tried
+              // at that moment; the LOD lookup sets it back before each level.
               loadParams.SourceType = sourceType;
 
               var nextStepWork = LoadSimpleResourceAsyncSwitch(loadParams, step);
@@ -1029,6 +1029,9 @@ namespace Evrerel
       {
         work = CreateLoadWork<T>();
         var lodEnumerator = EnumerateLodsToLookup(lod.Value).GetEnumerator();
+        // The source lookup writes the source it tries into loadParams; each level starts again
+        // from the sources the caller asked for.
+        ResourceSourceType? sourceType = loadParams.SourceType;
 
         bool asyncCallback = false;
         Action<LodSimpleResource<T>> step = null;
@@ -1044,6 +1047,7 @@ namespace Evrerel
               int? loadLod = lodEnumerator.Current;
 
               loadParams.Lod = loadLod;
+              loadParams.SourceType = sourceType;
               lod = loadLod;
 
               var nextStepWork = LoadSimpleResourceAsyncSourceLookup(loadParams, step);

@@ -49,10 +49,8 @@ namespace Evrerel
 					callback(resource);
 			}) : callback);
 
-			// A load that finishes synchronously is pinned here as well. This runs even when
-			// makePersistent is false, and it can add the resource a second time if the wrapped
-			// callback has already fired.
-			if (work.IsCompleted)
+			// A load that finishes synchronously does not call back, so it is pinned here.
+			if (makePersistent && work.IsCompleted)
 				LodResourceCache.AddPersistentResource(work.LoadedResource);
 
 			return work;
