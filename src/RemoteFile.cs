@@ -73,6 +73,8 @@ public class RemoteFile
 		}
 		cancel = new CancellationTokenSource();
 		CancellationToken token = cancel.Token;
+		// The bytes already on disk are the first progress reported.
+		Interlocked.Exchange(ref loadedBytes, File.Exists(localPath) ? new FileInfo(localPath).Length : 0);
 		Task<bool> task = transfer = Task.Run(() => Fetch(token));
 		long reported = -1;
 		while (true)
@@ -114,8 +116,7 @@ public class RemoteFile
 		try
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(localPath)));
-			long existing = File.Exists(localPath) ? new FileInfo(localPath).Length : 0;
-			Interlocked.Exchange(ref loadedBytes, existing);
+			long existing = Interlocked.Read(ref loadedBytes);
 			using (HttpClient client = new HttpClient())
 			using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, url))
 			{

@@ -62,9 +62,12 @@ public class RemoteFileTests : IDisposable
 		Directory.CreateDirectory(folder);
 		File.WriteAllBytes(local, part);
 
-		var status = Download(new RemoteFile(url, local), bytes => { });
+		long first = -1;
+		var status = Download(new RemoteFile(url, local), bytes => first = first < 0 ? bytes : first);
 
 		Assert.Equal(RemoteFile.LoadStatus.Good, status);
 		Assert.Equal(part.Concat(served.Skip(part.Length)), File.ReadAllBytes(local));
+		// The first progress counts the bytes already on disk.
+		Assert.Equal(part.Length, first);
 	}
 }
