@@ -276,7 +276,7 @@ public class SearchTests : IDisposable
 	[Fact]
 	public void TheIndexSkipsOnlyTheSubtreeThatCannotMatch()
 	{
-		// "io" is cut off after its first letter; "nix", beside it, still counts.
+		// The branch of "neptune" is pruned; "nix", its sibling under "n", is still looked at.
 		SearchItem io = Provider.Item("Io"), nix = Provider.Item("Nix");
 		SearchIndex index = Index(io, Provider.Item("Neptune"), nix);
 		List<SearchItem> found = new List<SearchItem>();
