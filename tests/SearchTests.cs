@@ -167,6 +167,22 @@ public class SearchTests : IDisposable
 	}
 
 	[Fact]
+	public void APanelMadeAgainBuildsItsRowsAfterTheOldOnesRowsWereParked()
+	{
+		// The switch parks the four star rows; two of them are still parked when the panel goes.
+		Tap(Find<CheckBox>("TabBar/Check Box 1"));
+		UnityEngine.Object.Destroy(view.gameObject);
+		EngineHost.Run(0.1f);
+
+		SearchView again = panels.GetPanel<SearchView>();
+		again.SearchProvider = provider;
+		panels.Open<SearchView>();
+		EngineHost.Run(1);
+		Assert.Equal(new[] { "Sirius", "Vega", "Lyra", "Orion" }, again.CurrentList.GetComponentsInChildren<ListItem>()
+			.OrderByDescending(row => row.transform.position.y).Select(row => row.GetChild<SpriteText>("Text").Text));
+	}
+
+	[Fact]
 	public void AGroupRowOrItsDetailsButtonOpensTheGroupAndBackReturns()
 	{
 		Tap(Row("Lyra"));
