@@ -159,7 +159,7 @@ namespace Evrerel.Interface
                 // The tab bar is split evenly. For example, a 300-wide bar with 3 tabs gives boxes
                 // 100 wide, at x = 0, 100 and 200.
                 checkBox.DesignSize.x = _tabBar.DesignSize.x / SearchProvider.NumTabs;
-                checkBox.BorderMin = i * checkBox.DesignSize;
+                checkBox.BorderMin = new Vector2(i * checkBox.DesignSize.x, 0);
 
                 _tabBar.AddElement(checkBox, true);
 
@@ -276,7 +276,7 @@ namespace Evrerel.Interface
 			_moveLeft = moveLeft;
 			_shiftAnimation.StartAnimation(1, 0, Curve.Linear, _animationTime);
 			// Places both views at Shift 0, with no wait for the first animation frame. The frames
-			// that follow set Shift from the animation value, which runs from 1 to 0.
+			// that follow set Shift from the animation value, which runs from 0 to 1.
 			Shift = 0;
 		}
 

@@ -173,7 +173,7 @@ namespace Evrerel.Interface.Menu {
 			}
 			_rightTab = _tabs[itemName];
 			_rightTab.Title = Localization.Localize(title ?? itemName);
-			// The new tab starts one width to the right, matching animation value -1, so it does
+			// The new tab starts one width to the right, matching animation value 0, so it does
 			// not flash at its final place.
 			_rightTab.Shift = Width;
 			_rightTab.SetActive(true);
@@ -218,7 +218,7 @@ namespace Evrerel.Interface.Menu {
 				_leftTab = CurrentTab;
 				_leftTab.SetActive(true);
 				_leftTab.Open();
-				// The revealed tab starts one width to the left and the animation runs 0 to -1 to
+				// The revealed tab starts one width to the left and the animation runs -1 to 0 to
 				// slide both tabs right.
 				_leftTab.Shift = -Width;
 				_shiftAnimation = new Evrerel.MathLib.AnimatedFloat();
