@@ -30,7 +30,7 @@ namespace Evrerel.Interface
 
 		private ISearchProvider _searchProvider;
 		/// <summary>
-		/// Runs from 1 down to 0 over _animationTime, and its value feeds Shift.
+		/// Runs from 0 up to 1 over _animationTime, and its value feeds Shift.
 		/// </summary>
 		private AnimatedFloat _shiftAnimation = new AnimatedFloat();
 		private Dictionary<CheckBox, SearchTab> _checkBoxToTab;
