@@ -185,7 +185,13 @@ public class SearchTests : IDisposable
 	[Fact]
 	public void AGroupRowOrItsDetailsButtonOpensTheGroupAndBackReturns()
 	{
-		Tap(Row("Lyra"));
+		// Half way through the slide the group's view stands half a screen in.
+		Vector2 point = Ui.At(Row("Lyra"));
+		EngineHost.TouchDown(point.x, point.y);
+		EngineHost.TouchUp(point.x, point.y);
+		EngineHost.Run(0.15f);
+		Assert.InRange(Ui.At(Find<SearchTabView>("NextTab")).x, Screen.width - 120, Screen.width + 120);
+		EngineHost.Run(1);
 		Assert.Equal(new[] { "Vega", "Sheliak" }, Rows());
 		Assert.Equal("Lyra", Find<SpriteText>("CurrentTab/NavigationBar/Title").Text);
 

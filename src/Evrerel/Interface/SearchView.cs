@@ -313,7 +313,7 @@ namespace Evrerel.Interface
 				// At Shift 0 the current view sits at 0 and the next view is one panel width off
 				// screen. At Shift 1 they trade places. For example, with width 800, moving right
 				// and Shift 0.5, cur is 400 and next is -400.
-				var width = size.x;
+				var width = size.x / PixelScale;
 				var cur = Mathf.Lerp(0, (_moveLeft ? -width : width), Shift);
 				var next = Mathf.Lerp((_moveLeft ? width : -width), 0, Shift);
 
@@ -330,7 +330,7 @@ namespace Evrerel.Interface
             // Advances the search index by a fixed amount of work on every frame.
             SearchIndex.Instance.UpdateIndex(100);
 
-			var width = size.x;
+			var width = size.x / PixelScale;
 			if (_shiftAnimation.Processing)
 			{
 				var value = _shiftAnimation.Update(Time.deltaTime);
