@@ -47,7 +47,7 @@ public class Market
             // and campaign "b" give "&referrer=utm_source%3Da%26utm_campaign%3Db".
             if (!string.IsNullOrEmpty (campaign) && !string.IsNullOrEmpty (source)) path += "&referrer=utm_source%3D" + source + "%26utm_campaign%3D" + campaign;
         }
-        else if (!path.StartsWith("http://"))
+        else if (!path.StartsWith("http://") && !path.StartsWith("https://"))
         {
             path = "market://search?q=pub:" + path;
         }

@@ -329,8 +329,9 @@ public class PhoneServicesTests : IDisposable
 		Market.OpenMarket(Versions.BundleId);
 		Market.OpenMarket("%EVREREL_APPS%", true, "menu", "museum");
 		Market.OpenMarket("http://example.com/apps");
+		Market.OpenMarket("https://example.com/apps");
 
-		Assert.Equal(new[] { "market://details?id=" + Versions.BundleId, "market://search?q=pub:Evrerel%20Technology", "http://example.com/apps" }, Application.OpenedURLs);
+		Assert.Equal(new[] { "market://details?id=" + Versions.BundleId, "market://search?q=pub:Evrerel%20Technology", "http://example.com/apps", "https://example.com/apps" }, Application.OpenedURLs);
 		Assert.True(Market.IsAppInstalledByID(Versions.BundleId));
 		Assert.False(Market.IsAppInstalledByID("com.example.missing"));
 		Assert.True(Market.IsAppInstalled("%BUNDLE_ID%"));
