@@ -560,8 +560,9 @@ public class Sharing
 		if( screenshotCameras == null || screenshotCameras.Count == 0 )
 		{
 			// With no cameras assigned, Unity's built-in capture is used, and screenshotReady
-			// stays false on this path.
-			Application.CaptureScreenshot( "screenshot.png" );
+			// stays false on this path. It writes under the persistent folder, so the name is
+			// given relative to that folder.
+			Application.CaptureScreenshot( Path.GetRelativePath( Application.persistentDataPath, filename ) );
 		} else {
 
 			// A zero size falls back to the screen size: 0 x 0 on a 1080 x 1920 screen gives a

@@ -145,6 +145,12 @@ public class PhoneServicesTests : IDisposable
 
 		Assert.Equal(new[] { "Instagram Success", "Gallery Success" }, shared);
 		Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Pictures", "Museum", "Capture.png")));
+
+		// A capture given a file name writes that file.
+		string named = Path.Combine(Application.temporaryCachePath, "named.png");
+		runner.StartCoroutine(Sharing.CaptureScreenshot(null, null, named));
+		EngineHost.Run(0.1f);
+		Assert.True(File.Exists(named));
 	}
 
 	[Fact]
