@@ -52,13 +52,14 @@ public class SpeechRecognition {
 
     public SpeechRecognition()
 	{
-        callbackError = new OnRecognitionError(OnError);
-        callbackAvailability = new OnRecognitionAvailabilityChange(OnAvailability);
-        callbackPartial = new OnPartialRecognitionResult(OnPartialResult);
-        callbackResult = new OnRecognitionResult(OnResult);
+        callbackError = new OnRecognitionError(OnErrorStatic);
+        callbackAvailability = new OnRecognitionAvailabilityChange(OnAvailabilityStatic);
+        callbackPartial = new OnPartialRecognitionResult(OnPartialResultStatic);
+        callbackResult = new OnRecognitionResult(OnResultStatic);
 
-        // The pointers come from the stored delegates, so they stay valid while this object is
-        // alive.
+        // The pointers come from the stored delegates of the static entry points, which
+        // ahead-of-time compilation can call from native code; they stay valid while this object
+        // is alive.
         _Recognizer_RegisterErrorCallback(Marshal.GetFunctionPointerForDelegate(callbackError));
         _Recognizer_RegisterResultCallback(Marshal.GetFunctionPointerForDelegate(callbackResult));
         _Recognizer_RegisterPartialResultCallback(Marshal.GetFunctionPointerForDelegate(callbackPartial));
