@@ -112,12 +112,6 @@ public class Sharing
 	private GameObject go;
 	private SharingDispatcher dispatcher;
 
-	/// <summary>
-	/// Held in a field rather than a local so the anonymous handler built in ShareActivity can
-	/// refer to itself when it unsubscribes.
-	/// </summary>
-	private AndroidPermissions.PermissionResult onPermissionResultDelegate;
-
 	private Sharing()
 	{
 		if( go == null )
@@ -233,9 +227,16 @@ public class Sharing
 	{
 
 		// The handler is built first and subscribed only when a request is needed. It removes
-		// itself on the first result it receives, before checking the outcome, so one grant opens
-		// the panel once. On denial nothing is shown and no event fires.
+		// itself on the first storage result it receives, before checking the outcome, so one
+		// grant opens the panel once. On denial nothing is shown and no event fires. A local, so
+		// that each call's handler removes itself and not a later call's.
+		AndroidPermissions.PermissionResult onPermissionResultDelegate = null;
 		onPermissionResultDelegate = delegate(AndroidPermissions.RequestCode permissionCode, AndroidPermissions.Result resultCode) {
+
+			if( permissionCode != AndroidPermissions.RequestCode.STORAGE )
+			{
+				return;
+			}
 
 			AndroidPermissions.Instance.onPermissionResult -= onPermissionResultDelegate;
 
@@ -695,6 +696,11 @@ public class Sharing
 			AndroidPermissions.PermissionResult onPermissionResultDelegate = null;
 			onPermissionResultDelegate = delegate(AndroidPermissions.RequestCode permissionCode, AndroidPermissions.Result resultCode) {
 
+				if( permissionCode != AndroidPermissions.RequestCode.STORAGE )
+				{
+					return;
+				}
+
 				if( resultCode == AndroidPermissions.Result.Granted )
 				{
 					if( File.Exists( screenshotPath ) )
@@ -706,7 +712,7 @@ public class Sharing
 				}
 
 				// Unsubscribes after handling, on both grant and denial, so the handler serves one
-				// result only; on denial, action is skipped.
+				// storage result only; on denial, action is skipped.
 				AndroidPermissions.Instance.onPermissionResult -= onPermissionResultDelegate;
 			};
 

@@ -170,11 +170,16 @@ public class SpeechRecognition {
 	public void RequestAuthorization()
 	{
 		// Declared null before assignment so the anonymous method can unsubscribe itself on the
-		// first permission result it receives.
+		// first microphone permission result it receives.
 		AndroidPermissions.PermissionResult onPermissionResultDelegate = null;
 
 		onPermissionResultDelegate = delegate(AndroidPermissions.RequestCode permissionCode, AndroidPermissions.Result resultCode) {
 			
+			if( permissionCode != AndroidPermissions.RequestCode.RECORD_AUDIO )
+			{
+				return;
+			}
+
 			AndroidPermissions.Instance.onPermissionResult -= onPermissionResultDelegate;
 
 			// A denial raises onSpeechRecognitionError with code 1 before
