@@ -91,7 +91,7 @@ public class Localization
 		{
 			if (m_shortDateFormat == null)
 			{
-				m_shortDateFormat = ("dd.mm.yyyy");
+				m_shortDateFormat = ("dd.MM.yyyy");
 			}
 
 			return m_shortDateFormat;

@@ -53,10 +53,11 @@ public static class Versions
     {
         FilePath = Application.streamingAssetsPath + "/versions.json";
         var text = Utils.LoadTextFromStreamingAssets(FilePath);
+        // Text that is not a JSON object counts as a missing file.
+        var jsonData = text != null ? Json.Deserialize(text) as Dictionary<string, object> : null;
 
-        if (text != null)
+        if (jsonData != null)
         {
-            var jsonData = (Dictionary<string, object>)Json.Deserialize(text);
             // A missing version is filled with a Version object, and the string cast of that
             // object then throws. It lands in the catch and gives 0.0.0, just like a malformed
             // version.

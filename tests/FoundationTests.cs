@@ -2,6 +2,7 @@
 // Arabic shaping, bidi reordering, styles, downloads and archive extraction.
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using Evrerel;
 using Evrerel.MathLib;
@@ -75,6 +76,28 @@ public class FoundationTests : IDisposable
 		Assert.Equal("Cancel", "Cancel".Localize());
 		Assert.Contains("rate it.\nThank you", Localization.Localize("RATE_MESSAGE_PATTERN"));
 		Assert.Equal("NO_SUCH_KEY", Localization.Localize("NO_SUCH_KEY"));
+		Assert.Equal("05.03.2024", new DateTime(2024, 3, 5, 10, 7, 0).ToString(Localization.shortDateFormat));
+	}
+
+	[Fact]
+	public void VersionsFallBackWhenTheFileIsNoJsonObject()
+	{
+		FieldInfo assets = typeof(Application).GetField("assetsPath", BindingFlags.NonPublic | BindingFlags.Static);
+		object shipped = assets.GetValue(null);
+		Directory.CreateDirectory(Path.Combine(folder, "StreamingAssets"));
+		File.WriteAllText(Path.Combine(folder, "StreamingAssets", "versions.json"), "");
+		assets.SetValue(null, folder);
+		try
+		{
+			Versions.Init();
+			Assert.Equal(new Version("0.0.0"), Versions.Version);
+			Assert.Equal("Unknown", Versions.BundleId);
+		}
+		finally
+		{
+			assets.SetValue(null, shipped);
+			Versions.Init();
+		}
 	}
 
 	[Fact]
