@@ -151,7 +151,7 @@ public static class GLExt
         return quadMesh;
     }
 
-    public static void RoundToInt(this UnityEngine.Rect rect)
+    public static void RoundToInt(this ref UnityEngine.Rect rect)
     {
         // Mathf.RoundToInt rounds halves to the even integer, so 2.5 gives 2 and 3.5 gives 4.
         rect.x = UnityEngine.Mathf.RoundToInt(rect.x);

@@ -142,13 +142,11 @@ public class PluginFormatConverter : MonoBehaviour {
             case PluginTextureFormat.EAC_R:
                 result =  TextureFormat.EAC_R;
             break;
-            // These two cases map to Alpha8 rather than to their namesakes, so the texture gets a
-            // different layout from the one the name suggests.
             case PluginTextureFormat.EAC_R_SIGNED:
-                result =  TextureFormat.Alpha8;
+                result =  TextureFormat.EAC_R_SIGNED;
             break;
             case PluginTextureFormat.EAC_RG:
-            	result  = TextureFormat.Alpha8;
+            	result  = TextureFormat.EAC_RG;
             break;
             case PluginTextureFormat.EAC_RG_SIGNED:
                 result =  TextureFormat.EAC_RG_SIGNED;

@@ -124,6 +124,23 @@ public class FoundationTests : IDisposable
 		Assert.Equal(48, Styles.Instance.FontSizeByKey("Title"));
 	}
 
+	[Fact]
+	public void ARectIsRoundedInPlace()
+	{
+		Rect rect = new Rect(1.4f, 2.6f, 3.2f, 4.7f);
+		rect.RoundToInt();
+
+		Assert.Equal(new Rect(1f, 3f, 3f, 5f), rect);
+	}
+
+	[Fact]
+	public void PluginFormatCodesGiveTheirNamesakes()
+	{
+		// The plugin's codes 27 and 28: the signed single-channel and the two-channel EAC formats.
+		Assert.Equal(TextureFormat.EAC_R_SIGNED, PluginFormatConverter.unityFormat(27));
+		Assert.Equal(TextureFormat.EAC_RG, PluginFormatConverter.unityFormat(28));
+	}
+
 	private DownloadFile.DownloadStatus Wait(Action<DownloadFile.CompleteDelegate> load)
 	{
 		DownloadFile.DownloadStatus? status = null;
