@@ -9,6 +9,8 @@ public class FlurryAgent: IDisposable{
 	private static FlurryAgent _instance;
 
 	AndroidJavaClass cls_FlurryAgent = new AndroidJavaClass("com.flurry.android.FlurryAgent");
+	// The thread the agent was made on, Unity's main thread, stays attached to the Java VM.
+	int mainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
 
 	public static FlurryAgent Instance{
 		get{
@@ -65,7 +67,9 @@ public class FlurryAgent: IDisposable{
 		    throwable.Call("setStackTrace", (object)stackTraceElements);
 			cls_FlurryAgent.CallStatic("onError", errorId, message, throwable);
 		};
-		AndroidJNI.DetachCurrentThread();
+		if (System.Threading.Thread.CurrentThread.ManagedThreadId != mainThreadId) {
+			AndroidJNI.DetachCurrentThread();
+		}
 	}
 	
 	public void onPageView() {
