@@ -1,8 +1,8 @@
 /*
  * Shows a splash while the "Main" scene loads additively in the background, then fades the splash
  * out and removes itself. Awake creates the loading camera from Resources, Start lowers the
- * loading priority and frame rate, and Update starts the load once and drives the fade on every
- * frame.
+ * loading priority and frame rate, and Update starts the load once and, once it is done, drives
+ * the fade on every frame.
  */
 using UnityEngine;
 using System.Collections;
@@ -38,9 +38,11 @@ public class RunApplication : MonoBehaviour {
 	}
 	
 	private IEnumerator LoadLevel() {
-        Application.LoadLevelAdditiveAsync("Main");
-        yield break;
+        yield return Application.LoadLevelAdditiveAsync("Main");
+		loaded = true;
 	}
+
+	private bool loaded = false;
 
 	private bool cameraDontClear = false;
 	private float splashAlpha = 1.0f;
@@ -55,15 +57,15 @@ public class RunApplication : MonoBehaviour {
 			cameraDontClear = true;
 		}
 
-		// At zero the splash camera is hidden and this object, held in the static instance, is
-		// destroyed.
+		// The splash fades once the main scene has loaded. At zero the splash camera is hidden
+		// and this object, held in the static instance, is destroyed.
 		if (splashAlpha == 0.0f) {
 			if(loadingCam != null) {
 				loadingCam.gameObject.SetActive(false);
 			}
 			DestroyImmediate(instance.gameObject);
 			instance = null;
-		} else {
+		} else if (loaded) {
             float dt = Mathf.Clamp(Time.deltaTime, 0.0f, 0.03f);
 			MathEx.go_to(ref splashAlpha, 0.0f, dt);
 			if(loadingCam != null) {
