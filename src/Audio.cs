@@ -88,6 +88,8 @@ public class Audio : MonoBehaviour
 
 	private static Audio _instance;
 	private float playerStoppedTime = 0.0f;
+	// Set while LoadMusic waits for its clip, so no second load starts meanwhile.
+	private bool musicLoading = false;
 
 	public static System.Func<string> GetExternalCatalog;
 	public static System.Func<AssetBundle> GetExternalAssetBundle;
@@ -110,7 +112,7 @@ public class Audio : MonoBehaviour
 			return;
 		}
 
-		if (IsMusicOn () && !_backgroundSource.isPlaying)
+		if (IsMusicOn () && !_backgroundSource.isPlaying && !musicLoading)
 		{
 			// Music restarts about 0.2 seconds after the source stops, either on the frame the
 			// timer crosses 0.2 or on any later frame.
@@ -246,6 +248,7 @@ public class Audio : MonoBehaviour
 
 	private IEnumerator LoadMusic(string musicPath)
 	{
+		musicLoading = true;
 		if (_useExternalAudio) {
 			// Asset bundle entries are looked up by file name only, without the category folder.
 			musicPath = Path.GetFileName (musicPath);
@@ -271,6 +274,7 @@ public class Audio : MonoBehaviour
 			}
 			currentAudioClip = resourceRequest.asset as AudioClip;
 		}
+		musicLoading = false;
 		_backgroundSource.clip = currentAudioClip;
 		_backgroundSource.Play ();
 		// Resets the restart timer so the delay is counted from the moment playback begins.
