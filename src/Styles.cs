@@ -203,13 +203,13 @@ public class Styles {
 	}
 
 	public Color ColorByKey(string key) {
-		if(isLoaded == false) {
+		if(isLoaded == false || CurrentModeTag == null) {
 			return Color.yellow;
 		}
 
 		Color c;
-		// Reads modes by the current tag; returns yellow when styles are not loaded or the key is
-		// missing.
+		// Reads modes by the current tag; returns yellow when styles are not loaded, no mode is
+		// set or the key is missing.
 		if(modes[CurrentModeTag].colors.TryGetValue(key, out c)) {
 			return c;
 		} else {
@@ -220,7 +220,7 @@ public class Styles {
 	
 	//is more safely
 	public bool ColorByKey(string key, out Color c) {
-		if(isLoaded == true && modes[CurrentModeTag].colors.TryGetValue(key, out c)) {
+		if(isLoaded == true && CurrentModeTag != null && modes[CurrentModeTag].colors.TryGetValue(key, out c)) {
 			return true;
 		}
 		
@@ -230,7 +230,7 @@ public class Styles {
 	}
 
 	public Color ColorByKey(string key, string defaultKey) {
-		if(isLoaded == false) {
+		if(isLoaded == false || CurrentModeTag == null) {
 			return Color.yellow;
 		}
 		
