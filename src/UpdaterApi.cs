@@ -31,9 +31,9 @@ public class ThreadedExtractor
     private static MonoBehaviour _instance = null;
     /// <summary>
     /// Set as the worker's very last step, after result has its final value, so once it is true the
-    /// result no longer changes.
+    /// result no longer changes; volatile, so the thread that sees it true also sees that result.
     /// </summary>
-    private bool _isDone;
+    private volatile bool _isDone;
 
     public enum ExtractResult
     {
