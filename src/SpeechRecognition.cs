@@ -52,13 +52,14 @@ public class SpeechRecognition {
 
     public SpeechRecognition()
 	{
-        callbackError = new OnRecognitionError(OnError);
-        callbackAvailability = new OnRecognitionAvailabilityChange(OnAvailability);
-        callbackPartial = new OnPartialRecognitionResult(OnPartialResult);
-        callbackResult = new OnRecognitionResult(OnResult);
+        callbackError = new OnRecognitionError(OnErrorStatic);
+        callbackAvailability = new OnRecognitionAvailabilityChange(OnAvailabilityStatic);
+        callbackPartial = new OnPartialRecognitionResult(OnPartialResultStatic);
+        callbackResult = new OnRecognitionResult(OnResultStatic);
 
-        // The pointers come from the stored delegates, so they stay valid while this object is
-        // alive.
+        // The pointers come from the stored delegates of the static entry points, which
+        // ahead-of-time compilation can call from native code; they stay valid while this object
+        // is alive.
         _Recognizer_RegisterErrorCallback(Marshal.GetFunctionPointerForDelegate(callbackError));
         _Recognizer_RegisterResultCallback(Marshal.GetFunctionPointerForDelegate(callbackResult));
         _Recognizer_RegisterPartialResultCallback(Marshal.GetFunctionPointerForDelegate(callbackPartial));
@@ -169,11 +170,16 @@ public class SpeechRecognition {
 	public void RequestAuthorization()
 	{
 		// Declared null before assignment so the anonymous method can unsubscribe itself on the
-		// first permission result it receives.
+		// first microphone permission result it receives.
 		AndroidPermissions.PermissionResult onPermissionResultDelegate = null;
 
 		onPermissionResultDelegate = delegate(AndroidPermissions.RequestCode permissionCode, AndroidPermissions.Result resultCode) {
 			
+			if( permissionCode != AndroidPermissions.RequestCode.RECORD_AUDIO )
+			{
+				return;
+			}
+
 			AndroidPermissions.Instance.onPermissionResult -= onPermissionResultDelegate;
 
 			// A denial raises onSpeechRecognitionError with code 1 before

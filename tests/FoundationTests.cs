@@ -2,6 +2,7 @@
 // Arabic shaping, bidi reordering, styles, downloads and archive extraction.
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using Evrerel;
 using Evrerel.MathLib;
@@ -75,6 +76,28 @@ public class FoundationTests : IDisposable
 		Assert.Equal("Cancel", "Cancel".Localize());
 		Assert.Contains("rate it.\nThank you", Localization.Localize("RATE_MESSAGE_PATTERN"));
 		Assert.Equal("NO_SUCH_KEY", Localization.Localize("NO_SUCH_KEY"));
+		Assert.Equal("05.03.2024", new DateTime(2024, 3, 5, 10, 7, 0).ToString(Localization.shortDateFormat));
+	}
+
+	[Fact]
+	public void VersionsFallBackWhenTheFileIsNoJsonObject()
+	{
+		FieldInfo assets = typeof(Application).GetField("assetsPath", BindingFlags.NonPublic | BindingFlags.Static);
+		object shipped = assets.GetValue(null);
+		Directory.CreateDirectory(Path.Combine(folder, "StreamingAssets"));
+		File.WriteAllText(Path.Combine(folder, "StreamingAssets", "versions.json"), "");
+		assets.SetValue(null, folder);
+		try
+		{
+			Versions.Init();
+			Assert.Equal(new Version("0.0.0"), Versions.Version);
+			Assert.Equal("Unknown", Versions.BundleId);
+		}
+		finally
+		{
+			assets.SetValue(null, shipped);
+			Versions.Init();
+		}
 	}
 
 	[Fact]
@@ -99,6 +122,23 @@ public class FoundationTests : IDisposable
 	{
 		Assert.Equal(new Color(64 / 255f, 156 / 255f, 1f, 1f), Styles.Instance.ColorByKey("Href"));
 		Assert.Equal(48, Styles.Instance.FontSizeByKey("Title"));
+	}
+
+	[Fact]
+	public void ARectIsRoundedInPlace()
+	{
+		Rect rect = new Rect(1.4f, 2.6f, 3.2f, 4.7f);
+		rect.RoundToInt();
+
+		Assert.Equal(new Rect(1f, 3f, 3f, 5f), rect);
+	}
+
+	[Fact]
+	public void PluginFormatCodesGiveTheirNamesakes()
+	{
+		// The plugin's codes 27 and 28: the signed single-channel and the two-channel EAC formats.
+		Assert.Equal(TextureFormat.EAC_R_SIGNED, PluginFormatConverter.unityFormat(27));
+		Assert.Equal(TextureFormat.EAC_RG, PluginFormatConverter.unityFormat(28));
 	}
 
 	private DownloadFile.DownloadStatus Wait(Action<DownloadFile.CompleteDelegate> load)

@@ -145,6 +145,12 @@ public class PhoneServicesTests : IDisposable
 
 		Assert.Equal(new[] { "Instagram Success", "Gallery Success" }, shared);
 		Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Pictures", "Museum", "Capture.png")));
+
+		// A capture given a file name writes that file.
+		string named = Path.Combine(Application.temporaryCachePath, "named.png");
+		runner.StartCoroutine(Sharing.CaptureScreenshot(null, null, named));
+		EngineHost.Run(0.1f);
+		Assert.True(File.Exists(named));
 	}
 
 	[Fact]
@@ -329,8 +335,9 @@ public class PhoneServicesTests : IDisposable
 		Market.OpenMarket(Versions.BundleId);
 		Market.OpenMarket("%EVREREL_APPS%", true, "menu", "museum");
 		Market.OpenMarket("http://example.com/apps");
+		Market.OpenMarket("https://example.com/apps");
 
-		Assert.Equal(new[] { "market://details?id=" + Versions.BundleId, "market://search?q=pub:Evrerel%20Technology", "http://example.com/apps" }, Application.OpenedURLs);
+		Assert.Equal(new[] { "market://details?id=" + Versions.BundleId, "market://search?q=pub:Evrerel%20Technology", "http://example.com/apps", "https://example.com/apps" }, Application.OpenedURLs);
 		Assert.True(Market.IsAppInstalledByID(Versions.BundleId));
 		Assert.False(Market.IsAppInstalledByID("com.example.missing"));
 		Assert.True(Market.IsAppInstalled("%BUNDLE_ID%"));
