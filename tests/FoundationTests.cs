@@ -44,6 +44,36 @@ public class FoundationTests : IDisposable
 	}
 
 	[Fact]
+	public void CacheComputesOnTheFirstCallEvenForTheDefaultParameter()
+	{
+		var cache = new Cache<object, int, int>((obj, param) => param + 7);
+
+		Assert.Equal(7, cache.CachedData(null, 0));
+	}
+
+	[Fact]
+	public void MathfxSmoothDampTowardZeroTakesTheWholeGap()
+	{
+		// Target zero, from at least 1 away on either side: the gap counts as 1, so the step is
+		// Mathf's own.
+		foreach (float start in new[] { -5f, 100f }) {
+			float val = start, speed = 0f, mathfSpeed = 0f;
+			Mathfx.SmoothDamp(ref val, 0f, ref speed, 0.3f);
+			Assert.Equal(Mathf.SmoothDamp(start, 0f, ref mathfSpeed, 0.3f), val);
+		}
+	}
+
+	[Fact]
+	public void MathfxLineIntersectionGivesTheCrossingPoint()
+	{
+		Vector2 crossing = Vector2.zero;
+
+		Assert.True(Mathfx.LineIntersection(new Vector2(0, 0), new Vector2(2, 2), new Vector2(0, 2), new Vector2(2, 0), ref crossing));
+		Assert.Equal(1f, crossing.x, 5);
+		Assert.Equal(1f, crossing.y, 5);
+	}
+
+	[Fact]
 	public void SplineFollowsTheSampledCurve()
 	{
 		var spline = new SplineD();

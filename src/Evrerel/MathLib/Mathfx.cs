@@ -136,11 +136,11 @@ namespace Evrerel.MathLib {
 				return true;
 			}
 			
-			// Relative gap, so damping time shrinks near the target; when target is 0 the raw val
-			// is used, which is negative for negative val and snaps at once.
+			// Relative gap, so damping time shrinks near the target; when target is 0 the relative
+			// gap is always 1, so the gap of val to zero, at most 1, is used instead.
 			var dif = Mathf.Abs(val - target) / Mathf.Max(Mathf.Abs(val), Mathf.Abs(target));
 			if(target == 0) {
-				dif = val;
+				dif = Mathf.Min(Mathf.Abs(val), 1);
 			}
 
 			// Within 1% relative gap the value snaps to target.
@@ -267,7 +267,7 @@ namespace Evrerel.MathLib {
 
 			float d=By*Cx - Bx*Cy;			// alpha numerator//		
 			float f=Ay*Bx - Ax*By;			// both denominator//	
-			float num, offset;
+			float num;
 			
 			if(f>0) 
 			{			
@@ -296,23 +296,13 @@ namespace Evrerel.MathLib {
 			
 			num = d*Ax; // numerator //
 			
-			// Adds half of f before dividing so the quotient rounds rather than truncates.
-			if(SameSign(num, f)) offset = f*0.5f; // round direction //
-			else offset = -f*0.5f;				
-			
-			intersection.x = p1.x + (num+offset) / f;
+			intersection.x = p1.x + num / f;
 			
 			num = d*Ay;
-			if(SameSign(num, f)) offset=f*0.5f;
-			else offset = -f*0.5f;
 			
-			intersection.y = p1.y + (num+offset) / f;
+			intersection.y = p1.y + num / f;
 			
 			return true;
-		}
-		
-		private static bool SameSign(float a, float b) {
-			return (a*b) >= 0;
 		}
 
 	} // class Mathfx
