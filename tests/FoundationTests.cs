@@ -89,6 +89,49 @@ public class FoundationTests : IDisposable
 	}
 
 	[Fact]
+	public void SplinesResampleAfterTheirStepChanges()
+	{
+		// The regular spline takes its samples without the accuracy test; the float spline's point
+		// lies far along z, so its relative test lets samples of the old step pass too.
+		var spline = new SplineD();
+		spline.SetHashLimit(100);
+		spline.Regular = true;
+		spline.CalcVal = t => new Vector3D(t * t, Math.Sin(t), 1.0);
+		var floatSpline = new Spline();
+		floatSpline.CalcVal = t => new Vector3((float)(t * t), (float)Math.Sin(t), 100f);
+		spline.Step = 0.1;
+		floatSpline.Step = 0.1;
+		spline.GetValue(0.55);
+		floatSpline.GetValue(0.55);
+
+		// 0.55 lies in sample interval 5 at both steps.
+		spline.Step = 0.105;
+		floatSpline.Step = 0.105;
+
+		Assert.Equal(0.3025, spline.GetValue(0.55).x, 1e-4);
+		Assert.Equal(0.3025f, floatSpline.GetValue(0.55).x, 4);
+	}
+
+	[Fact]
+	public void SplinesKeepAStraightAxisStraightWhenRefinementRunsOutOfLevels()
+	{
+		// The second axis is too rough for any level to meet the accuracy, so every first call in
+		// an interval refines down to the last level; the first axis is a straight line.
+		var spline = new SplineD();
+		spline.SetHashLimit(100);
+		spline.CalcVal = t => new Vector3D(t, Math.Sin(t * 1e7), 0.0);
+		spline.Step = 0.01;
+		var floatSpline = new Spline();
+		floatSpline.CalcVal = t => new Vector3((float)t, (float)Math.Sin(t * 1e7), 0f);
+		floatSpline.Step = 0.01;
+
+		Assert.Equal(0.0026, spline.GetValue(0.0026).x, 1e-9);
+		Assert.Equal(0.0013, spline.GetValue(0.0013).x, 1e-9);
+		Assert.Equal(0.0026f, floatSpline.GetValue(0.0026).x, 6);
+		Assert.Equal(0.0013f, floatSpline.GetValue(0.0013).x, 6);
+	}
+
+	[Fact]
 	public void QuaternionTurnsForwardToTheRightAroundUp()
 	{
 		Vector3D turned = QuaternionD.AngleAxis(Math.PI / 2, Vector3D.up) * Vector3D.forward;

@@ -30,7 +30,7 @@ namespace Evrerel.MathLib
     /// <summary>
     /// ステップ
     /// </summary>
-    public double Step { get { return _step; } set { _step = value; _lastStep = _step; _stepLevel = 1; } }
+    public double Step { get { return _step; } set { _step = value; _lastStep = _step; _stepLevel = 1; _firstCall = true; _hashPositions.Clear(); } }
     #endregion
 
     #region Methods
@@ -124,7 +124,8 @@ namespace Evrerel.MathLib
 
           // The small constant keeps a true midpoint at the origin from dividing by zero.
           var diff = (hermite_mid - true_mid).magnitude / (true_mid.magnitude + 0.000005f);
-          if (diff < 0.01f)
+          // The last level stops the loop before halving, so the samples stay those of _lastStep.
+          if (diff < 0.01f || (_stepLevel >= 5 && _lastStep / 2 < 0.01f))
             break;
           else
           {

@@ -24,7 +24,7 @@ namespace Evrerel.MathLib
     #endregion
 
     #region Properties
-    public double Step { get { return _step; } set { _step = value; _lastStep = _step; _stepLevel = 1; } }
+    public double Step { get { return _step; } set { _step = value; _lastStep = _step; _stepLevel = 1; _firstCall = true; _hashPositions?.Clear(); } }
     #endregion
 
     #region Methods
@@ -145,10 +145,12 @@ namespace Evrerel.MathLib
           diffVector.x = diffVector.x / (Math.Abs(true_mid.x) + _epsilon * 0.001);
           diffVector.y = diffVector.y / (Math.Abs(true_mid.y) + _epsilon * 0.001);
           diffVector.z = diffVector.z / (Math.Abs(true_mid.z) + _epsilon * 0.001);
-          // The worst axis decides, so all three axes must fall below _epsilon for the loop to
-          // stop.
+          // The worst axis decides, so all three axes must fall below _epsilon for the test to
+          // pass.
           var diff = System.Math.Max(System.Math.Max(System.Math.Abs(diffVector.x), System.Math.Abs(diffVector.y)), System.Math.Abs(diffVector.z));
-          if (diff < _epsilon)
+          // The last level stops the loop before halving, so the samples and tangents stay those of
+          // _lastStep.
+          if (diff < _epsilon || (_stepLevel >= _maxStepLevel && _lastStep / 2 < _maxStep))
             break;
           else {
             _lastStep /= 2;
