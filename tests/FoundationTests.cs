@@ -142,6 +142,59 @@ public class FoundationTests : IDisposable
 	}
 
 	[Fact]
+	public void QuaternionLookRotationTakesAForwardOfAnyLength()
+	{
+		QuaternionD look = QuaternionD.LookRotation(new Vector3D(3.0, 0.0, 4.0));
+		Vector3D turned = look * Vector3D.forward;
+
+		Assert.Equal(1.0, QuaternionD.Dot(look, look), 9);
+		Assert.Equal(0.6, turned.x, 9);
+		Assert.Equal(0.0, turned.y, 9);
+		Assert.Equal(0.8, turned.z, 9);
+	}
+
+	[Fact]
+	public void QuaternionProductsOnTwoThreadsStayTheirOwn()
+	{
+		QuaternionD a = QuaternionD.AngleAxis(0.5, Vector3D.up), b = QuaternionD.AngleAxis(1.0, Vector3D.forward);
+		// Both threads multiply at the same time, each checking that it gets its own product.
+		int mixed = 0;
+		var together = new System.Threading.Barrier(2);
+		System.Threading.ThreadStart multiply(QuaternionD p, QuaternionD q) => () => {
+			QuaternionD expected = p * q;
+			together.SignalAndWait();
+			for (int i = 0; i < 3000000; i++) {
+				QuaternionD product = p * q;
+				if (product.x != expected.x || product.y != expected.y || product.z != expected.z || product.w != expected.w)
+					System.Threading.Interlocked.Increment(ref mixed);
+			}
+		};
+		var first = new System.Threading.Thread(multiply(a, b));
+		var second = new System.Threading.Thread(multiply(b, a));
+		first.Start();
+		second.Start();
+		first.Join();
+		second.Join();
+
+		Assert.Equal(0, mixed);
+	}
+
+	[Fact]
+	public void MatrixGivesBackTheRotationAndScaleOfATransform()
+	{
+		// A half-turn about a slanted axis, and a non-uniform scale under a quarter turn.
+		Quaternion halfTurn = Quaternion.AngleAxis(180f, new Vector3(1f, -1f, 0f));
+		Quaternion rotation = Matrix4x4.TRS(Vector3.zero, halfTurn, Vector3.one).CalcRotation();
+		Vector3 scale = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(90f, Vector3.forward), new Vector3(1f, 2f, 3f)).CalcScale();
+
+		Assert.True(rotation * new Vector3(1f, 0f, 0f) == new Vector3(0f, -1f, 0f));
+		Assert.True(rotation * new Vector3(0f, 1f, 0f) == new Vector3(-1f, 0f, 0f));
+		Assert.Equal(1f, scale.x, 5);
+		Assert.Equal(2f, scale.y, 5);
+		Assert.Equal(3f, scale.z, 5);
+	}
+
+	[Fact]
 	public void LocalizeReadsTheStringsFileAndKeepsMissingKeys()
 	{
 		Assert.Equal("Listening\u2026", Localization.Localize("SPEECH_RECOGNITION_LISTENING"));

@@ -5,14 +5,26 @@ namespace Evrerel.MathLib {
 		
 		public static Quaternion CalcRotation(this Matrix4x4 matrix)
 		{
-			// Valid only when the trace is above -1; rotations near 180° make w near zero and the
-			// divisions blow up.
-			float w = Mathf.Sqrt(1.0f + matrix.m00 + matrix.m11 + matrix.m22) / 2;
-			float w4 = (4.0f * w);
-			float x = (matrix.m21 - matrix.m12) / w4 ;
-			float y = (matrix.m02 - matrix.m20) / w4 ;
-			float z = (matrix.m10 - matrix.m01) / w4 ;
-			return new Quaternion(x, y, z, w);
+			// Solves first for the largest of w, x, y and z, so that rotations near 180° (w near
+			// zero) divide by a large value too.
+			if (matrix.m00 + matrix.m11 + matrix.m22 > 0) {
+				float w = Mathf.Sqrt(1.0f + matrix.m00 + matrix.m11 + matrix.m22) / 2;
+				float w4 = (4.0f * w);
+				float x = (matrix.m21 - matrix.m12) / w4 ;
+				float y = (matrix.m02 - matrix.m20) / w4 ;
+				float z = (matrix.m10 - matrix.m01) / w4 ;
+				return new Quaternion(x, y, z, w);
+			}
+			if (matrix.m00 >= matrix.m11 && matrix.m00 >= matrix.m22) {
+				float x4 = 2 * Mathf.Sqrt(1.0f + matrix.m00 - matrix.m11 - matrix.m22);
+				return new Quaternion(x4 / 4, (matrix.m01 + matrix.m10) / x4, (matrix.m02 + matrix.m20) / x4, (matrix.m21 - matrix.m12) / x4);
+			}
+			if (matrix.m11 > matrix.m22) {
+				float y4 = 2 * Mathf.Sqrt(1.0f - matrix.m00 + matrix.m11 - matrix.m22);
+				return new Quaternion((matrix.m01 + matrix.m10) / y4, y4 / 4, (matrix.m12 + matrix.m21) / y4, (matrix.m02 - matrix.m20) / y4);
+			}
+			float z4 = 2 * Mathf.Sqrt(1.0f - matrix.m00 - matrix.m11 + matrix.m22);
+			return new Quaternion((matrix.m02 + matrix.m20) / z4, (matrix.m12 + matrix.m21) / z4, z4 / 4, (matrix.m10 - matrix.m01) / z4);
 		}
 
 		public static Vector3 CalcPosition(this Matrix4x4 matrix) // без вычислений по идее
@@ -24,11 +36,10 @@ namespace Evrerel.MathLib {
 		}
 		
 		public static Vector3 CalcScale(this Matrix4x4 m) { 
-            // Takes row lengths rather than column lengths, so this matches the axis scale only
-            // when the scale is uniform or there is no rotation.
-            float scaleX = Mathf.Sqrt (m.m00 * m.m00 + m.m01 * m.m01 + m.m02 * m.m02);
-            float scaleY = Mathf.Sqrt (m.m10 * m.m10 + m.m11 * m.m11 + m.m12 * m.m12);
-            float scaleZ = Mathf.Sqrt (m.m20 * m.m20 + m.m21 * m.m21 + m.m22 * m.m22);
+            // Each axis scale is the length of its column, the rotated axis times its scale.
+            float scaleX = Mathf.Sqrt (m.m00 * m.m00 + m.m10 * m.m10 + m.m20 * m.m20);
+            float scaleY = Mathf.Sqrt (m.m01 * m.m01 + m.m11 * m.m11 + m.m21 * m.m21);
+            float scaleZ = Mathf.Sqrt (m.m02 * m.m02 + m.m12 * m.m12 + m.m22 * m.m22);
 
 			return new Vector3(scaleX,scaleY,scaleZ); 
 		}

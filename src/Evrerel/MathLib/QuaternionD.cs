@@ -12,9 +12,6 @@ namespace Evrerel.MathLib {
     public double z;
     public double w;
 
-    //optimization, allocates less without it
-    private static QuaternionD QQProduct = identity;
-
     #endregion Fields
 
     #region Constructors
@@ -142,6 +139,7 @@ namespace Evrerel.MathLib {
     public static QuaternionD LookRotation (Vector3D forward, Vector3D up) {
       // Up is rebuilt from forward and right so the three rows are orthogonal even when the given
       // up is not perpendicular to forward.
+      forward = forward.normalized;
       Vector3D right = Vector3D.Cross (up, forward).normalized;
       up = Vector3D.Cross (forward, right);
       double m00 = right.x;
@@ -434,6 +432,7 @@ namespace Evrerel.MathLib {
 
     public static QuaternionD operator * (QuaternionD q, QuaternionD q1) {
       // Hamilton product: the result applies q1 first, then q.
+      QuaternionD QQProduct;
       QQProduct.w = ( q.w * q1.w - q.x * q1.x - q.y * q1.y - q.z * q1.z );
       QQProduct.x = ( q.w * q1.x + q.x * q1.w + q.y * q1.z - q.z * q1.y );
       QQProduct.y = ( q.w * q1.y + q.y * q1.w + q.z * q1.x - q.x * q1.z );
