@@ -45,6 +45,36 @@ public class FoundationTests : IDisposable
 	}
 
 	[Fact]
+	public void CacheComputesOnTheFirstCallEvenForTheDefaultParameter()
+	{
+		var cache = new Cache<object, int, int>((obj, param) => param + 7);
+
+		Assert.Equal(7, cache.CachedData(null, 0));
+	}
+
+	[Fact]
+	public void MathfxSmoothDampTowardZeroTakesTheWholeGap()
+	{
+		// Target zero, from at least 1 away on either side: the gap counts as 1, so the step is
+		// Mathf's own.
+		foreach (float start in new[] { -5f, 100f }) {
+			float val = start, speed = 0f, mathfSpeed = 0f;
+			Mathfx.SmoothDamp(ref val, 0f, ref speed, 0.3f);
+			Assert.Equal(Mathf.SmoothDamp(start, 0f, ref mathfSpeed, 0.3f), val);
+		}
+	}
+
+	[Fact]
+	public void MathfxLineIntersectionGivesTheCrossingPoint()
+	{
+		Vector2 crossing = Vector2.zero;
+
+		Assert.True(Mathfx.LineIntersection(new Vector2(0, 0), new Vector2(2, 2), new Vector2(0, 2), new Vector2(2, 0), ref crossing));
+		Assert.Equal(1f, crossing.x, 5);
+		Assert.Equal(1f, crossing.y, 5);
+	}
+
+	[Fact]
 	public void SplineFollowsTheSampledCurve()
 	{
 		var spline = new SplineD();
@@ -60,6 +90,49 @@ public class FoundationTests : IDisposable
 	}
 
 	[Fact]
+	public void SplinesResampleAfterTheirStepChanges()
+	{
+		// The regular spline takes its samples without the accuracy test; the float spline's point
+		// lies far along z, so its relative test lets samples of the old step pass too.
+		var spline = new SplineD();
+		spline.SetHashLimit(100);
+		spline.Regular = true;
+		spline.CalcVal = t => new Vector3D(t * t, Math.Sin(t), 1.0);
+		var floatSpline = new Spline();
+		floatSpline.CalcVal = t => new Vector3((float)(t * t), (float)Math.Sin(t), 100f);
+		spline.Step = 0.1;
+		floatSpline.Step = 0.1;
+		spline.GetValue(0.55);
+		floatSpline.GetValue(0.55);
+
+		// 0.55 lies in sample interval 5 at both steps.
+		spline.Step = 0.105;
+		floatSpline.Step = 0.105;
+
+		Assert.Equal(0.3025, spline.GetValue(0.55).x, 1e-4);
+		Assert.Equal(0.3025f, floatSpline.GetValue(0.55).x, 4);
+	}
+
+	[Fact]
+	public void SplinesKeepAStraightAxisStraightWhenRefinementRunsOutOfLevels()
+	{
+		// The second axis is too rough for any level to meet the accuracy, so every first call in
+		// an interval refines down to the last level; the first axis is a straight line.
+		var spline = new SplineD();
+		spline.SetHashLimit(100);
+		spline.CalcVal = t => new Vector3D(t, Math.Sin(t * 1e7), 0.0);
+		spline.Step = 0.01;
+		var floatSpline = new Spline();
+		floatSpline.CalcVal = t => new Vector3((float)t, (float)Math.Sin(t * 1e7), 0f);
+		floatSpline.Step = 0.01;
+
+		Assert.Equal(0.0026, spline.GetValue(0.0026).x, 1e-9);
+		Assert.Equal(0.0013, spline.GetValue(0.0013).x, 1e-9);
+		Assert.Equal(0.0026f, floatSpline.GetValue(0.0026).x, 6);
+		Assert.Equal(0.0013f, floatSpline.GetValue(0.0013).x, 6);
+	}
+
+	[Fact]
 	public void QuaternionTurnsForwardToTheRightAroundUp()
 	{
 		Vector3D turned = QuaternionD.AngleAxis(Math.PI / 2, Vector3D.up) * Vector3D.forward;
@@ -67,6 +140,59 @@ public class FoundationTests : IDisposable
 		Assert.Equal(1.0, turned.x, 9);
 		Assert.Equal(0.0, turned.y, 9);
 		Assert.Equal(0.0, turned.z, 9);
+	}
+
+	[Fact]
+	public void QuaternionLookRotationTakesAForwardOfAnyLength()
+	{
+		QuaternionD look = QuaternionD.LookRotation(new Vector3D(3.0, 0.0, 4.0));
+		Vector3D turned = look * Vector3D.forward;
+
+		Assert.Equal(1.0, QuaternionD.Dot(look, look), 9);
+		Assert.Equal(0.6, turned.x, 9);
+		Assert.Equal(0.0, turned.y, 9);
+		Assert.Equal(0.8, turned.z, 9);
+	}
+
+	[Fact]
+	public void QuaternionProductsOnTwoThreadsStayTheirOwn()
+	{
+		QuaternionD a = QuaternionD.AngleAxis(0.5, Vector3D.up), b = QuaternionD.AngleAxis(1.0, Vector3D.forward);
+		// Both threads multiply at the same time, each checking that it gets its own product.
+		int mixed = 0;
+		var together = new System.Threading.Barrier(2);
+		System.Threading.ThreadStart multiply(QuaternionD p, QuaternionD q) => () => {
+			QuaternionD expected = p * q;
+			together.SignalAndWait();
+			for (int i = 0; i < 3000000; i++) {
+				QuaternionD product = p * q;
+				if (product.x != expected.x || product.y != expected.y || product.z != expected.z || product.w != expected.w)
+					System.Threading.Interlocked.Increment(ref mixed);
+			}
+		};
+		var first = new System.Threading.Thread(multiply(a, b));
+		var second = new System.Threading.Thread(multiply(b, a));
+		first.Start();
+		second.Start();
+		first.Join();
+		second.Join();
+
+		Assert.Equal(0, mixed);
+	}
+
+	[Fact]
+	public void MatrixGivesBackTheRotationAndScaleOfATransform()
+	{
+		// A half-turn about a slanted axis, and a non-uniform scale under a quarter turn.
+		Quaternion halfTurn = Quaternion.AngleAxis(180f, new Vector3(1f, -1f, 0f));
+		Quaternion rotation = Matrix4x4.TRS(Vector3.zero, halfTurn, Vector3.one).CalcRotation();
+		Vector3 scale = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(90f, Vector3.forward), new Vector3(1f, 2f, 3f)).CalcScale();
+
+		Assert.True(rotation * new Vector3(1f, 0f, 0f) == new Vector3(0f, -1f, 0f));
+		Assert.True(rotation * new Vector3(0f, 1f, 0f) == new Vector3(-1f, 0f, 0f));
+		Assert.Equal(1f, scale.x, 5);
+		Assert.Equal(2f, scale.y, 5);
+		Assert.Equal(3f, scale.z, 5);
 	}
 
 	[Fact]
