@@ -159,6 +159,9 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 		Launch();
 		Assert.True(AlertManager.Instance.OkCancel.IsOpened);
 		Assert.Equal("News", AlertManager.Instance.OkCancel.Title);
+		// While the notice shows, another alert is refused and the notice keeps its text and answer.
+		Assert.False(AlertManager.Instance.ShowAlertOkCancel("Other", "Later"));
+		Assert.Equal("News", AlertManager.Instance.OkCancel.Title);
 		Do("tap ButtonOk");
 		Assert.Equal("http://museum.example/news", Application.OpenedURLs.Last());
 
@@ -167,6 +170,19 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 		Do("tap Star5");
 		Do("tap ButtonOk");
 		Assert.Equal("market://details?id=" + Versions.BundleId, Application.OpenedURLs.Last());
+
+		// A scene with an alert's prefab unassigned still answers whether an alert shows.
+		New();
+		Program.Boot();
+		EngineHost.RegisterScene("Main", () =>
+		{
+			MainScene.Build();
+			Ui.Set(UnityEngine.Object.FindObjectOfType<AlertManager>(), "_okPrefab", null);
+		});
+		EngineHost.Run(4);
+		Assert.Null(AlertManager.Instance.Ok);
+		Assert.False(AlertManager.Instance.IsAnyOpened);
+		Assert.False(AlertManager.Instance.IsAnyAnimating);
 	}
 
 	[Fact]

@@ -54,6 +54,7 @@ namespace Evrerel.Interface {
             RateView			= LoadAlert(_ratePrefab);
 
 			_panelList 			= new List<Alert> { Ok, OkCancel, RateView };
+			_panelList.RemoveAll(alert => alert == null);
             
 			// Both centers must exist before the first ShowServerAlert below, which reads
 			// _rateCenter immediately.
@@ -208,10 +209,12 @@ namespace Evrerel.Interface {
 		}
 
 		void OpenAlert(Alert alert) {
+			IsAlertOpened = true;
 			alert.Open();
 		}
         
 		void CloseAlert(Alert alert) {
+			IsAlertOpened = false;
 			alert.Close();
 		}
         #region Rate feature
