@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -279,6 +280,16 @@ public class StoreTests : IDisposable
 		Assert.Equal("Install", Find<StoreActionButton>("ActionButton").Text);
 		stalled.Dispose();
 		slow.Stop();
+	}
+
+	[Fact]
+	public void ThePanelManagerLetsGoOfTheOrientationWhenDestroyed()
+	{
+		Orientation orientation = GameObject.Find("Orientation").GetComponent<Orientation>();
+		UnityEngine.Object.DestroyImmediate(panels.gameObject);
+
+		var changed = (Action)typeof(Orientation).GetField("OrientationChanged", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(orientation);
+		Assert.DoesNotContain(changed.GetInvocationList(), handler => handler.Target == (object)panels);
 	}
 
 	[Fact]

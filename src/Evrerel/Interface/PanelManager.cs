@@ -41,11 +41,7 @@ namespace Evrerel.Interface
 			orientation.OrientationChanged += UpdatePanels;
 		}
 
-		/// <summary>
-		/// Unity calls OnDestroy, not Destroy. Under this name the handler stays subscribed to the
-		/// orientation event.
-		/// </summary>
-		void Destroy()
+		void OnDestroy()
 		{
 			orientation.OrientationChanged -= UpdatePanels;
 		}
