@@ -278,7 +278,7 @@ namespace Evrerel.Interface
                 if (!child.gameObject.activeSelf) continue;
                 var c = this.GetComponent(child);
                 if (c == null) continue;
-                sufficientSize = Vector2.Max(sufficientSize, c.get_sufficient_size(true, false) + (c.BorderMin + c.BorderMax) * this.PixelScale);
+                sufficientSize = Vector2.Max(sufficientSize, c.get_sufficient_size(true, false) + (c.BorderMin + c.BorderMax) * c.PixelScale);
             }
             return !in_points ? sufficientSize : sufficientSize / this.PixelScale;
         }
@@ -454,7 +454,7 @@ namespace Evrerel.Interface
 		/// </summary>
 		public float EvenSize(double x)
 		{
-            return (WholePixel(x / 2 + 0.5)) * 2;               
+            return (float)(Math.Ceiling((float)(x * PixelScale / 2)) * 2 / PixelScale);
 		}
 
         public Vector2 WholeVector(double x, double y)
