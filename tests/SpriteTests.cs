@@ -40,6 +40,25 @@ public class SpriteTests : IDisposable
 	}
 
 	[Fact]
+	public void ASpriteEmptiedOfItsTextureAndThenItsMaterialShowsNeither()
+	{
+		Sprite sprite = Ui.Make<Sprite>(root, "Sprite", 40, 20);
+		sprite.material = Ui.NewMaterial();
+		sprite.optionalTexture = new Texture2D(64, 32);
+		Ui.On(sprite);
+		Ui.Frames(1);
+		MeshRenderer renderer = sprite.GetComponent<MeshRenderer>();
+		Assert.NotNull(renderer.material.mainTexture);
+
+		sprite.SetTexture(null);
+		Ui.Frames(1);
+		Assert.Null(renderer.material.mainTexture);
+		sprite.SetMaterial(null);
+		Ui.Frames(1);
+		Assert.Null(renderer.sharedMaterial);
+	}
+
+	[Fact]
 	public void ANinePartSpriteKeepsItsBordersAndAMaskedOneSpansItsMaskOnce()
 	{
 		MaskedSprite sprite = Ui.Make<MaskedSprite>(root, "Panel", 100, 50);

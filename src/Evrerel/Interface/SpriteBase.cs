@@ -212,10 +212,10 @@ namespace Evrerel.Interface
             if (this.meshRenderer.material == null)
                 this.meshRenderer.material = AppropriateInterfaceMaterial(material, PixelScale, ref this.uvScale);
 
-            if (this.meshRenderer.material != null && texture != null)
+            if (this.meshRenderer.material != null)
             {
                 var chosenTexture = AppropriateInterfaceTexture(texture, PixelScale, ref this.uvScale);
-                if (chosenTexture != null)
+                if (chosenTexture != null || texture == null)
                 {
                     this.meshRenderer.material.mainTexture = chosenTexture;
                     this.UpdateMesh();
@@ -247,7 +247,7 @@ namespace Evrerel.Interface
         {
             this.CheckMesh();
             var chosenMaterial = AppropriateInterfaceMaterial(material, PixelScale, ref this.uvScale);
-            if (chosenMaterial != null)
+            if (chosenMaterial != null || material == null)
             {
                 // With no texture pending, a material swap alone clears the texture-dirty flag set
                 // by SetMaterialAsync.
