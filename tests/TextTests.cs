@@ -55,19 +55,23 @@ public class TextTests : IDisposable
 		Assert.Equal("Andromeda galaxy", label.Text);
 	}
 
-	[Fact]
-	public void AShrinkingTextLowersItsSizeUntilItFits()
+	// 16 characters fit in 80 at a size of 10 (5 units each); a smallest size of 12.5 stops the
+	// shrinking at 13, the last whole step above it, where the text is cut.
+	[Theory]
+	[InlineData(0f, 10f, "Andromeda galaxy")]
+	[InlineData(12.5f, 13f, "Andromeda ...")]
+	public void AShrinkingTextLowersItsSizeUntilItFits(float minSize, float size, string shown)
 	{
 		SpriteText label = Ui.Text<SpriteText>(root, "Label", 80, 20, 16);
 		label.TruncateMode = TruncateMode.Dynamic;
 		label.ShouldResizeToFit = true;
+		Ui.Set(label, "_minCharacterSize", minSize);
 		Ui.On(label);
 		label.Text = "Andromeda galaxy";
 		Ui.Frames(2);
 
-		// 16 characters fit in 80 at a size of 10 (5 units each).
-		Assert.Equal(10f, label.RealCharacterSize);
-		Assert.Equal("Andromeda galaxy", label.DisplayString);
+		Assert.Equal(size, label.RealCharacterSize);
+		Assert.Equal(shown, label.DisplayString);
 	}
 
 	[Fact]
@@ -129,6 +133,10 @@ public class TextTests : IDisposable
 		label.Text = "Vega";
 		Ui.Frames(1);
 		Assert.Equal("Vega", label.DisplayString);
+
+		// Without a font a text measures nothing.
+		label.font = null;
+		Assert.Equal(Vector2.zero, label.GetTextSizeSimple("Andromeda galaxy"));
 	}
 
 	[Fact]

@@ -658,11 +658,11 @@ namespace Evrerel.Interface
             // than pxHeight.
             if (pxWidth != 0 && measurement.x > pxWidth || multiline && HasVerticalLimit && measurement.y > pxHeight)
             {
-                // Each recursion shrinks the font by one unit. It stops at _minCharacterSize, or
-                // at 1, so a font that starts at 12 recurses at most 11 times. The
-                // RealCharacterSize setter ignores values below _minCharacterSize, which is why
-                // the guard checks it before subtracting.
-                if (ShouldResizeToFit && _realCharacterSize > _minCharacterSize && _realCharacterSize > 1)
+                // Each recursion shrinks the font by one unit. It stops before one unit less
+                // would fall below _minCharacterSize, or at 1, so a font that starts at 12
+                // recurses at most 11 times. The RealCharacterSize setter ignores values below
+                // _minCharacterSize, which is why the guard checks it before subtracting.
+                if (ShouldResizeToFit && _realCharacterSize - 1 >= _minCharacterSize && _realCharacterSize > 1)
                 {
                     RealCharacterSize -= 1;
                     // The recursive call gets str after tabs were replaced, and it returns at
