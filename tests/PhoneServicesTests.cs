@@ -381,6 +381,11 @@ public class PhoneServicesTests : IDisposable
 		Assert.Equal(new[] { "http://example.com/page", "http://example.com/refused", page }, asked);
 		Assert.DoesNotContain("loads", printed);
 		Assert.Equal("<p>Moon</p>", File.ReadAllText(page));
+
+		// A view that marks its pages temporary removes the last one when it goes.
+		view.isTMP = true;
+		UnityEngine.Object.DestroyImmediate(view.gameObject);
+		Assert.False(File.Exists(page));
 	}
 
 	[Fact]

@@ -101,7 +101,7 @@ namespace Evrerel.Interface {
 
       if (!viaGUI) {
         if (editText != null) {
-          editText.Call("SetTextSize", textSize);
+          editText.Call("SetTextSize", textSizeInPixels);
         }
       }
     }

@@ -114,9 +114,8 @@ namespace Evrerel.Interface
         /// <param name="url">次に読み込むURL。</param>
         private void DeleteTMP(string url)
         {
-            // Nothing is deleted on an empty argument, which means the empty-string call on
-            // destroy never removes the file.
-            if (String.IsNullOrEmpty(loadedURL) || String.IsNullOrEmpty(url)) { return; }
+            // The empty-string call on destroy removes the file of the last load as well.
+            if (String.IsNullOrEmpty(loadedURL)) { return; }
 
             Uri info = new Uri( loadedURL );
             // Only a local file from the last load is deleted, only when isTMP is set, and never
