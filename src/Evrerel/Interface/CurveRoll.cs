@@ -290,9 +290,9 @@ namespace Evrerel.Interface {
     }
     
     public void StopScrolling() {
-      scrollSpeed = 0;
       // Snaps immediately to the item the current momentum would have reached.
       scrollPosition = TargetPos();
+      scrollSpeed = 0;
       SaveReleaseState();
     }
     

@@ -129,8 +129,7 @@ namespace Evrerel.Interface
             TextMaterial.SetFloat("_Width", ScrollingWidth);
 
             // Example: 0.05 seconds of waiting are left and the frame takes 0.1. The wait ends at
-            // -0.05, delta becomes 0.05 and scrolling resumes this frame. The full Time.deltaTime
-            // is still used for the step below.
+            // -0.05, delta becomes 0.05 and scrolling resumes this frame for those 0.05 seconds.
             var delta = Time.deltaTime;
             if (_waitTimeLeft > 0)
             {
@@ -141,7 +140,7 @@ namespace Evrerel.Interface
 
             if (delta <= 0) return;
 
-            var newShift = Shift + Time.deltaTime * _scrollSpeed;
+            var newShift = Shift + delta * _scrollSpeed;
             // Past the end, the shift returns to the start and the pause begins again.
             if (newShift > MaxShift)
             {

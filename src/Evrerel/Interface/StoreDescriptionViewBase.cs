@@ -44,8 +44,9 @@ namespace Evrerel.Interface
                 itemImage.material = null;
                 GameObject.Destroy(movieTexture);
                 movieTexture = null;
-                movieMaterial = null;
             }
+            // The still-frame and the movie material differ, so each item picks its own.
+            movieMaterial = null;
 
             var extension = ".ogv";
             var subpath = Path.Combine("Video", _se.VideoTag + extension);

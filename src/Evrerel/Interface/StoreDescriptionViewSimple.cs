@@ -411,7 +411,7 @@ namespace Evrerel.Interface
 					actionButtonBundle.BorderMin.y = Y_BORDER_SPACE + 2 * X_SPACE;
 
 					REDButton.Anchor= new anchor[]{anchor.CENTER,anchor.MIN_SIDE};
-					REDButton.BorderMin.x = actionButtonBundle.BorderMax.x = 0;
+					REDButton.BorderMin.x = REDButton.BorderMax.x = 0;
 					REDButton.BorderMin.y = Y_BORDER_SPACE + 2 * X_SPACE;
 
 					buyBundleMessage.Anchor = new anchor[]{anchor.CENTER,anchor.MIN_SIDE};

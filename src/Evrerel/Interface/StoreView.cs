@@ -45,19 +45,21 @@ public class StoreView : Panel {
 	}
 	
 	private bool storeInited = false;
+	private StoreProvider.OnSomethingChangedDelegate onHiddenItemRestored;
 	
 	/// <summary>
 	/// Runs once, guarded by storeInited, on first enable or on the first OpenItem call, whichever
 	/// comes first.
 	/// </summary>
 	private void Init() {
-		// Anonymous handler on a static event; it is never removed, so it keeps this view
-		// reachable from StoreProvider.
-		StoreProvider.OnHiddenItemRestored += () => {
+		// A handler on a static event; OnDestroy removes it, so StoreProvider does not keep this
+		// view alive.
+		onHiddenItemRestored = () => {
 			if(storePage != null) {
 				storePage.ExternalReloadData();
 			}			
 		};
+		StoreProvider.OnHiddenItemRestored += onHiddenItemRestored;
 		
 		storeBar = GetChild<NavigationBar>("StoreBar");
 		
@@ -314,6 +316,11 @@ public class StoreView : Panel {
 	private void RestorePurchases() {
 		Audio.PlayClick();
 		Billing.Instance.restoreItems();
+	}
+	
+	public override void OnDestroy() {
+		StoreProvider.OnHiddenItemRestored -= onHiddenItemRestored;
+		base.OnDestroy();
 	}
 		
 	~StoreView() {

@@ -145,7 +145,7 @@ namespace Evrerel.Interface
 		{
 			get
 			{
-                return GetDesiredWidth(Text, HasIcon);
+                return GetDesiredWidth(Text, IsIconActive);
 			}
 		}
 
