@@ -75,6 +75,18 @@ public class ResourceLoadingTests : IDisposable
 		return header;
 	}
 
+	// A loader object on go for the planet's mesh (from a local bundle) and textures.
+	private LodResourceLoaderObject Planet(GameObject go)
+	{
+		var planet = go.AddComponent<LodResourceLoaderObject>();
+		planet.meshFilter = go.AddComponent<MeshFilter>();
+		planet.meshRenderer = go.AddComponent<MeshRenderer>();
+		planet.shaders = new[] { "Sprites/Default" };
+		planet.meshPath = planet.texturesPath = name + "/Earth";
+		planet.meshType = ResourceSourceType.LocalAssetBundle;
+		return planet;
+	}
+
 	private static void Wait(Func<bool> done)
 	{
 		for (int frame = 0; !done() && frame < 600; frame++)
@@ -185,6 +197,16 @@ public class ResourceLoadingTests : IDisposable
 		LodResourceCache.RemoveAndDisposeUnusedPersistentResources();
 		EngineHost.Run(0.1f);
 		Assert.False(mesh);
+
+		// An enqueued load holds one reference, which goes with its handle.
+		kept = null;
+		loader.EnqueueLoadMeshAsync(name + "/Earth", 1, result => kept = result);
+		Wait(() => kept != null);
+		mesh = kept.Asset;
+		kept.Dispose();
+		EngineHost.Run(0.1f);
+		Assert.False(mesh);
+		Assert.False(LodResourceCache.HasResource<Mesh>(name + "/Earth", 1));
 	}
 
 	[Fact]
@@ -203,6 +225,24 @@ public class ResourceLoadingTests : IDisposable
 		EngineHost.Run(0.1f);
 
 		Assert.False(mesh);
+	}
+
+	[Fact]
+	public void TheWorkQueueStartsWorkEnqueuedByARunningItemAfterIt()
+	{
+		var queue = new AsyncWorkQueue();
+		var started = new List<string>();
+		Action finishOuter = null;
+		queue.EnqueueWork(finish => {
+			started.Add("outer");
+			queue.EnqueueWork(done => started.Add("inner"));
+			finishOuter = finish;
+		});
+
+		Assert.Equal(new[] { "outer" }, started.ToArray());
+		finishOuter();
+		EngineHost.Step();
+		Assert.Equal(new[] { "outer", "inner" }, started.ToArray());
 	}
 
 	[Fact]
@@ -226,6 +266,17 @@ public class ResourceLoadingTests : IDisposable
 		Assert.False(answered);
 		Assert.False(mesh);
 		Assert.Null(TextureManager.Instance.GetTextureSimple(Utils.AddFileScheme(Path.Combine(Folder, "Main", "Earth")), 256));
+
+		// A material whose first texture is missing is cancelled while its second one is read.
+		Put("Night/Earth.pvr", Pvr(256));
+		File.Delete(Path.Combine(Folder, "Main", "Earth.pvr"));
+		var material = new Material(Shader.Find("Sprites/Default"));
+		material.SetTexture("_NightTex", null);
+		var night = loader.LoadMaterialAsync(material, name + "/Earth", 1, result => answered = true, ResourceSourceType.LocalFile);
+		night.Cancel();
+		EngineHost.Run(0.5f);
+		Assert.False(answered);
+		Assert.Null(TextureManager.Instance.GetTextureSimple(Utils.AddFileScheme(Path.Combine(Folder, "Night", "Earth")), 256));
 	}
 
 	[Fact]
@@ -239,12 +290,7 @@ public class ResourceLoadingTests : IDisposable
 		int level = 0;
 		var loaded = new List<string>();
 		var go = new GameObject("Planet");
-		var planet = go.AddComponent<LodResourceLoaderObject>();
-		planet.meshFilter = go.AddComponent<MeshFilter>();
-		planet.meshRenderer = go.AddComponent<MeshRenderer>();
-		planet.shaders = new[] { "Sprites/Default" };
-		planet.meshPath = planet.texturesPath = name + "/Earth";
-		planet.meshType = ResourceSourceType.LocalAssetBundle;
+		var planet = Planet(go);
 		planet.texturesType = ResourceSourceType.LocalFile;
 		var ship = go.AddComponent<PrefabResourceLoaderObject>();
 		ship.sourcePath = name + "/Ship";
@@ -269,6 +315,53 @@ public class ResourceLoadingTests : IDisposable
 	}
 
 	[Fact]
+	public void LoaderObjectsWithoutALevelLoadWithoutOne()
+	{
+		Put("Mesh/Earth.unity3d", Bundle("Earth.obj", Obj(3)));
+		Put("Main/Earth.unity3d", Bundle("Earth.png", new Texture2D(4, 4).EncodeToPNG()));
+		var loaded = new List<string>();
+		foreach (bool notSynced in new[] { true, false })
+		{
+			var go = new GameObject("Planet");
+			var planet = Planet(go);
+			planet.texturesType = ResourceSourceType.LocalAssetBundle;
+			planet.meshAndMaterialAreNotSynced = notSynced;
+			planet.LoadingComplete = lod => loaded.Add(notSynced + " " + planet.meshFilter.sharedMesh.vertexCount);
+			planet.LoadResources();
+			Wait(() => loaded.Count > 0);
+			Assert.Equal(notSynced + " 3", loaded[0]);
+			loaded.Clear();
+		}
+	}
+
+	[Fact]
+	public void APrefabUnloadedWhileTheNextLevelLoadsGoesAtOnceAndTheReloadShows()
+	{
+		Put("Prefab/Ship00.unity3d", Bundle("Ship00.json", Encoding.ASCII.GetBytes("{\"prefab\": {}}")));
+		Put("Prefab/Ship01.unity3d", Bundle("Ship01.json", Encoding.ASCII.GetBytes("{\"prefab\": {}}")));
+		int level = 0;
+		var ship = new GameObject("Ship").AddComponent<PrefabResourceLoaderObject>();
+		ship.sourcePath = name + "/Ship";
+		ship.sourceType = ResourceSourceType.LocalAssetBundle;
+		ship.NeededLOD = () => level;
+		ship.LoadResources();
+		Wait(() => ship.lodGameObject != null);
+		GameObject first = ship.lodGameObject;
+
+		level = 1;
+		ship.LoadResources();
+		Assert.True(ship.IsLoading);
+		ship.UnloadResources();
+		EngineHost.Step();
+
+		Assert.False(first);
+		// The level is asked again, and that load is not dropped.
+		ship.LoadResources();
+		Wait(() => ship.lodGameObject != null);
+		Assert.Equal("Ship01(Clone)", ship.lodGameObject.name);
+	}
+
+	[Fact]
 	public void TextureManagerLoadsThroughThePluginAndFreesAtTheLastReference()
 	{
 		Put("Sky.pvr", Pvr(64));
@@ -288,6 +381,54 @@ public class ResourceLoadingTests : IDisposable
 		Assert.Same(sky, again);
 		manager.RemoveRef(path, 32);
 		Assert.False(sky);
+	}
+
+	[Fact]
+	public void TheTextureQueueGoesOnPastAnItemUnloadedInFlight()
+	{
+		Put("Sky.pvr", Pvr(64));
+		Put("Sea.pvr", Pvr(32));
+		var sky = new TextureLoadItem(Path.Combine(Folder, "Sky"), 64);
+		var sea = new TextureLoadItem(Path.Combine(Folder, "Sea"), 64);
+		var loaded = new List<string>();
+		QLoader.OnTextureLoadedDelegate done = (item, texture) => loaded.Add(Path.GetFileName(item.filePath) + " " + texture.width);
+		QLoader kept = QLoader.Instance;
+		var queue = new QLoader();
+		try
+		{
+			// Unloaded before its data arrives; the next item is asked at once.
+			queue.Load(sky, done);
+			queue.Unload(sky);
+			queue.Load(sea, done);
+			Wait(() => loaded.Count == 1);
+			// Unloaded after its data arrived, with the next item waiting.
+			queue.Load(sky, done);
+			queue.Load(sea, done);
+			EngineHost.Step();
+			queue.Unload(sky);
+			Wait(() => loaded.Count == 2);
+			EngineHost.Run(0.1f);
+			Assert.Equal(new[] { "Sea 32", "Sea 32" }, loaded.ToArray());
+		}
+		finally
+		{
+			QLoader.Instance = kept;
+		}
+	}
+
+	[Fact]
+	public void ATextureLoadedForNoCallbackIsFreed()
+	{
+		Put("Sky.pvr", Pvr(64));
+		string path = Path.Combine(Folder, "Sky");
+		var manager = TextureManager.Instance;
+		var texture = new Texture2D(32, 32);
+
+		manager.GetTexture(path, 32, null);
+		manager.OnTextureLoaded(new TextureLoadItem(path, 32), texture);
+
+		Assert.False(texture);
+		EngineHost.Run(0.1f);
 	}
 
 	[Fact]

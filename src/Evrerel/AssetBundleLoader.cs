@@ -334,6 +334,7 @@ namespace Evrerel
 					{
 						AssetBundleLoader.LogError("BundleLoader.LoadBundleCoroutine: " + path + " ERROR: " + www.error);
 					}
+					www.Dispose();
 				}
 
 				// Completions run when a bundle is at hand or a download was tried, so a failed

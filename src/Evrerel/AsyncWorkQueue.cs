@@ -113,6 +113,9 @@ namespace Evrerel
 				else
 				{
 					int localWorkId = _workId;
+					// Set before the action runs, so work that the action enqueues waits for it;
+					// an action that throws leaves the queue free to try the next item.
+					_isProcessing = true;
 					try
 					{
 						asyncWork.Action(()=>{
@@ -124,13 +127,11 @@ namespace Evrerel
 								}
 							});
 						});
-						// This is set after the action returns, so an action that throws leaves
-						// the queue free to try the next item.
-						_isProcessing = true;
 						success = true;
 					}
 					catch (Exception e)
 					{
+						_isProcessing = false;
 						UnityEngine.Debug.Log("AsyncWorkQueue.ProcessNextWork: action crash: " + e.Message + "\n" + e.StackTrace);
 					}
 				}

@@ -67,6 +67,7 @@ namespace Evrerel
 			{
 				complete(null);
 			}
+			www.Dispose();
 		}
 
 		private void Update()

@@ -1217,7 +1217,7 @@ namespace Evrerel
     /// <summary>
     /// Wraps a freshly loaded resource in a reference-counted handle under a custom LOD. When the
     /// cache already holds a resource with the same name and LOD, the cached one is shared and the
-    /// new one is left unwrapped.
+    /// new one is released.
     /// </summary>
     private LodResource<T> IncrementResourceRefCountInCache<T>(
       LodResource<T> resource, int? customLod) where T : class
@@ -1229,7 +1229,9 @@ namespace Evrerel
 
       if (LodResourceCache.HasResource<T>(resource.Name, resource.Lod))
       {
-        resource = new RefCountedLodResource<T>(LodResourceCache.GetResource<T>(resource.Name, resource.Lod), customLod);
+        var sharedResource = new RefCountedLodResource<T>(LodResourceCache.GetResource<T>(resource.Name, resource.Lod), customLod);
+        resource.Dispose();
+        resource = sharedResource;
       }
       else
       {

@@ -32,6 +32,8 @@ namespace Evrerel
 			{
 				_loadWork.Cancel();
 				_loadWork = null;
+				// A cancel asked by UnloadResources was for that load only.
+				cancelLoading = false;
 			}
 			
 			var targetLOD = Lod;
@@ -109,19 +111,15 @@ namespace Evrerel
 
 		public override void UnloadResources()
 		{
-			// While a load is in flight, the instance is not destroyed here. The completion is
-			// dropped instead.
+			// While a load is in flight, its completion is dropped as well.
 			if (IsLoading)
 			{
 				cancelLoading = true;
 			}
-			else
-			{	
-				Destroy(lodGameObject);
-			
-				lodGameObject = null;
-				lodObject = null;
-			}
+			Destroy(lodGameObject);
+		
+			lodGameObject = null;
+			lodObject = null;
 
 			base.UnloadResources();
 		}

@@ -45,8 +45,12 @@ namespace Evrerel
             if (!sync)
             {
 				// The handler runs before the item is removed, so a handler that calls Load for
-				// the same item sees it as still pending.
-				_requests[_currentLoadItem](_currentLoadItem, _texture);
+				// the same item sees it as still pending. An item unloaded meanwhile has no handler.
+				OnTextureLoadedDelegate handler;
+				if (_requests.TryGetValue(_currentLoadItem, out handler))
+				{
+					handler(_currentLoadItem, _texture);
+				}
                 _queue.Remove(_currentLoadItem);
                 _requests.Remove(_currentLoadItem);
 
@@ -156,9 +160,9 @@ namespace Evrerel
 			}
             _queue.Add (item);
 			_requests.Add(item, handler);
-            // Starts a load only when the queue was empty, because a load already in flight will
-            // pick up the next item when it finishes.
-            if (_queue.Count == 1)
+            // Starts a load only when none is in flight (an unloaded item may still be), because a
+            // load in flight will pick up the next item when it finishes.
+            if (_currentLoadItem == null)
             {
                 StartLoadingFirstItem();
             }
@@ -168,7 +172,7 @@ namespace Evrerel
 
 		/// <summary>
 		/// Removing the current item does not cancel it. Its data callback will then see no request
-		/// and reset.
+		/// and reset, or its texture callback calls no handler.
 		/// </summary>
 		public void Unload(TextureLoadItem item)
 		{

@@ -54,8 +54,8 @@ namespace Evrerel
 		}
 
 		/// <summary>
-		/// A texture arriving for an item that is no longer in loadingTextures is freed straight
-		/// away rather than cached.
+		/// A texture arriving for an item that is no longer in loadingTextures, or that no callback
+		/// takes, is freed straight away rather than cached.
 		/// </summary>
 		public void OnTextureLoaded(TextureLoadItem item, Texture2D t)
 		{
@@ -72,6 +72,10 @@ namespace Evrerel
                         // Set to null rather than removed, and GetTexture treats null the same as
                         // absent.
                         textureCallbacks[item] = null;
+                    }
+                    else
+                    {
+                        FreeTextureMemory(t);
                     }
                 }
                 else

@@ -34,6 +34,8 @@ namespace UnityEngine
         public byte[] bytes { get { return done ? body : new byte[0]; } }
         public string text { get { return Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF'); } }
         public override bool keepWaiting { get { return !done; } }
+        // Releases the downloaded data; an asset bundle already taken from it stays.
+        public void Dispose() { body = new byte[0]; }
 
         void Fetch(byte[] postData, Dictionary<string, string> headers)
         {
