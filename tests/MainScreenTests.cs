@@ -141,9 +141,10 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 	public void TheRatingPromptOrAServerNoticeShowAtLaunchAsTheirRulesSay()
 	{
 		Serve("couchdb.example", "evrerel-rate/rate-rules-space-museum-google",
-			"{\"Update\": {\"whereToShow\": [\"launch\"], \"conditions\": [{\"IsNewVersion\": 1}]}, \"filtering\": true}");
+			"{\"Update\": {\"whereToShow\": [\"launch\"], \"conditions\": [{\"IsNewVersion\": 1}]}," +
+			" \"Like\": {\"whereToShow\": [\"launch\"], \"conditions\": [{\"OpenContentCount\": 1}]}, \"filtering\": true}");
 		Serve("couchdb.example", "evrerel-notifications/active-message-space-museum-google", "{\"current_ids\": [\"n1\"]}");
-		Serve("couchdb.example", "evrerel-notifications/n1", "{\"_id\": \"n1\", \"title\": \"News\", \"text\": \"See it\", \"appear_after\": [\"launch\"]," +
+		Serve("couchdb.example", "evrerel-notifications/n1", "{\"_id\": \"n1\", \"title\": \"News\", \"appear_after\": [\"launch\"]," +
 			" \"ok_button\": {\"title\": \"OK\", \"action\": \"http://museum.example/news\", \"check\": null}, \"cancel_button\": {\"title\": \"Cancel\"}}");
 		Launch();
 		Assert.False(AlertManager.Instance.IsAnyOpened);
@@ -167,6 +168,15 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 		Do("tap Star5");
 		Do("tap ButtonOk");
 		Assert.Equal("market://details?id=" + Versions.BundleId, Application.OpenedURLs.Last());
+
+		// After a rating the prompt comes back once content has been opened often enough, over
+		// more than one start.
+		Launch();
+		Assert.False(AlertManager.Instance.IsAnyOpened);
+		AlertManager.Instance.RateCenter.ShowContent();
+		AlertManager.Instance.RateCenter.ShowContent();
+		Launch();
+		Assert.True(AlertManager.Instance.RateView.IsOpened);
 	}
 
 	[Fact]

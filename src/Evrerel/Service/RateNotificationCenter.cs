@@ -100,6 +100,7 @@ namespace Evrerel.Service
         public void ShowContent()
         {
             ++currentState[ConditionType.OpenContentCount];
+            Save();
         }
 
         public bool AvailableToShow()

@@ -350,10 +350,10 @@ namespace Evrerel.Service
             
             // Title and text are optional and become empty strings so Localization always gets a
             // non-null key.
-            notification.title = (string)djson["title"];
+            notification.title = djson.ContainsKey("title") ? (string)djson["title"] : null;
             if (notification.title == null)
                 notification.title = string.Empty;
-            notification.text = (string)djson["text"];
+            notification.text = djson.ContainsKey("text") ? (string)djson["text"] : null;
             if (notification.text == null)
                 notification.text = string.Empty;
             return notification;
