@@ -89,7 +89,7 @@ public class SearchTests : IDisposable
 
 	private readonly Provider provider = new Provider();
 	private readonly PanelManager panels;
-	private readonly SearchView view;
+	private SearchView view;
 
 	public SearchTests()
 	{
@@ -174,12 +174,11 @@ public class SearchTests : IDisposable
 		UnityEngine.Object.Destroy(view.gameObject);
 		EngineHost.Run(0.1f);
 
-		SearchView again = panels.GetPanel<SearchView>();
-		again.SearchProvider = provider;
+		view = panels.GetPanel<SearchView>();
+		view.SearchProvider = provider;
 		panels.Open<SearchView>();
 		EngineHost.Run(1);
-		Assert.Equal(new[] { "Sirius", "Vega", "Lyra", "Orion" }, again.CurrentList.GetComponentsInChildren<ListItem>()
-			.OrderByDescending(row => row.transform.position.y).Select(row => row.GetChild<SpriteText>("Text").Text));
+		Assert.Equal(new[] { "Sirius", "Vega", "Lyra", "Orion" }, Rows());
 	}
 
 	[Fact]
