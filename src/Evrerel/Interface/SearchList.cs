@@ -57,7 +57,7 @@ namespace Evrerel.Interface
             }
             
             var prefabPath = searchProvider.SectionHeaderPrefabPath;
-            var newHeaderObj = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>(prefabPath));
+            var newHeaderObj = GameObject.Instantiate(Resources.Load<GameObject>(prefabPath));
             newHeaderObj.transform.Find("title").gameObject.GetComponent<SpriteText>().Text = section.Title;
 
             // Placing the header 2 units in front of the list on z keeps it drawn over the rows
@@ -102,13 +102,13 @@ namespace Evrerel.Interface
             else
             {
                 var prefabPath = searchProvider.GetItemPrefabPath(tabIndex, section, index);
-                listItemObj = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>(prefabPath));
+                listItemObj = GameObject.Instantiate(Resources.Load<GameObject>(prefabPath));
                 listItem = listItemObj.GetComponent<ListItem>();
                 listItemObj.transform.position = transform.position;
 
                 //create group control
                 var groupControlPrefabPath = searchProvider.GetItemGroupControlPrefabPath(tabIndex, section, index);
-                var groupControlObj = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>(groupControlPrefabPath));
+                var groupControlObj = GameObject.Instantiate(Resources.Load<GameObject>(groupControlPrefabPath));
                 var groupControlComp = groupControlObj.GetComponent<ListItemDetails>();
 
                 groupControlComp.Anchor = new[] { Control.anchor.MAX_SIDE, Control.anchor.CENTER };
@@ -191,7 +191,7 @@ namespace Evrerel.Interface
                     if (currentIconComponent == null)
                     {
                         var searchIconPrefabPath = searchProvider.GetItemIconPrefabPath(tabIndex, section, index);
-                        var listIconObj = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>(searchIconPrefabPath));
+                        var listIconObj = GameObject.Instantiate(Resources.Load<GameObject>(searchIconPrefabPath));
                         currentIconComponent = listIconObj.GetComponent<Sprite>() ?? listIconObj.GetComponentInChildren<Sprite>();
                         listItem.Left = listIconObj.GetComponent<Control>();
                     }

@@ -61,7 +61,7 @@ namespace Evrerel.Interface
                 SearchResults.ExternalSearchSource.IsSearching)
             {
                 var spinnerPrefab = Resources.Load<GameObject>("Prefabs/Interface/WaitWheel");
-                return ((GameObject)GameObject.Instantiate(spinnerPrefab)).GetComponent<Control>();
+                return GameObject.Instantiate(spinnerPrefab).GetComponent<Control>();
             }
 
             return null;

@@ -97,7 +97,7 @@ namespace Evrerel.Interface
 
 			// SearchProvider must be assigned before Start, because it supplies the tabs and this
 			// prefab path.
-			var shadowGo = (GameObject)Instantiate((GameObject)Resources.Load(SearchProvider.PanelShadowPrefabPath));
+			var shadowGo = Instantiate((GameObject)Resources.Load(SearchProvider.PanelShadowPrefabPath));
 			shadowGo.transform.parent = transform;
 			UIUtils.ColorizeRecursively(shadowGo.transform, Styles.Instance.ColorByKey);
 
@@ -134,7 +134,7 @@ namespace Evrerel.Interface
 		{
 			for (int i = 0; i < SearchProvider.NumTabs; i++)
 			{
-				var checkBoxGo = (GameObject)Instantiate((GameObject)Resources.Load("Prefabs/Interface/CheckBox"));
+				var checkBoxGo = Instantiate((GameObject)Resources.Load("Prefabs/Interface/CheckBox"));
 				var checkBox = checkBoxGo.GetComponent<CheckBox>();
 				checkBox.name = "Check Box " + i.ToString();
 

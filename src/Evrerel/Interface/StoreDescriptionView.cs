@@ -89,7 +89,7 @@ namespace Evrerel.Interface
             instance = (GameObject)Object.Instantiate(removeButtonResource);
             instance.transform.parent = transform;
             removeButton = instance.GetComponent<TextButton>();
-            ((TextButton)removeButton).Anchor = actionButtonBundle.Anchor;
+            removeButton.Anchor = actionButtonBundle.Anchor;
             ((TextButton)removeButton).Text = Localization.Localize("Remove", "store");
             ((TextButton)removeButton).Color = new Color(0, 1, 1, 1);
 

@@ -47,7 +47,7 @@ namespace Evrerel.Interface
                 StoreEntry se = StoreProvider.Instance.GetStoreItem(tabIndex, section, ItemsInRow*index+i);
                 if (se == null) break;
 
-                GameObject go = (GameObject)Instantiate(asset);
+                GameObject go = Instantiate(asset);
                 go.transform.parent = comp.transform;
                 Control ctrlItem = go.GetComponent<Control>();
                 go.name = "Col " + i + " (" + se.storeIDs[se.activeStoreIDIndex] + ")";

@@ -76,7 +76,7 @@ namespace Evrerel.Interface
 
                 if (se == null) break;
 
-                GameObject go = (GameObject)Instantiate(asset);
+                GameObject go = Instantiate(asset);
                 go.transform.parent = comp.transform;
                 Control ctrlItem = go.GetComponent<Control>();
                 go.name = "Col " + i + " (" + se.storeIDs[se.activeStoreIDIndex] + ")";

@@ -194,7 +194,7 @@ public class StoreView : Panel {
 	public float Width {
 		get {
 			// Screen width in design units; with 1080 pixels and PixelScale 3 it is 360.
-			return (float)Screen.width / PixelScale;
+			return Screen.width / PixelScale;
 		}
 	}
 	

@@ -13,7 +13,7 @@ namespace Evrerel.Interface.Menu
         public static string GetString(Dictionary<string, object> dict, string key)
         {
             // Missing keys and non-string values both give null.
-            return dict.GetOrElse(key, null as object) as string;
+            return dict.GetOrElse(key, null) as string;
         }
 
         public static bool GetBool(Dictionary<string, object> dict, string key)
