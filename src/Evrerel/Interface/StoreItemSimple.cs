@@ -141,8 +141,8 @@ namespace Evrerel.Interface
 
             // Keeps the button hidden when UpdateStoreButton already hid it, and also hides it for
             // items the device does not support.
-            bool j = StoreProvider.Instance.UnsupportedByDevice(_se.inappID);
-            storeButton.SetActive(!j && storeButton.gameObject.activeSelf);
+            bool unsupported = StoreProvider.Instance.UnsupportedByDevice(_se.inappID);
+            storeButton.SetActive(!unsupported && storeButton.gameObject.activeSelf);
         }
 
         /// <summary>

@@ -18,13 +18,13 @@ namespace Evrerel.Interface
             tabItems = new List<StoreTab>();
             
             // Both side lines come from the same prefab.
-            UnityEngine.Object rightResource = Resources.Load("Prefabs/Interface/Store/TabbedHeader/StoreHeaderLine");
+            UnityEngine.Object lineResource = Resources.Load("Prefabs/Interface/Store/TabbedHeader/StoreHeaderLine");
 
-            GameObject leftGO = (GameObject)Instantiate(rightResource);
+            GameObject leftGO = (GameObject)Instantiate(lineResource);
             leftGO.transform.parent = this.transform;
             leftSpace = leftGO.GetComponent<Control>();
 
-            GameObject rightGO = (GameObject)Instantiate(rightResource);
+            GameObject rightGO = (GameObject)Instantiate(lineResource);
             rightGO.transform.parent = this.transform;
             rightSpace = rightGO.GetComponent<Control>();
         }

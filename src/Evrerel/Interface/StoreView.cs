@@ -110,11 +110,11 @@ public class StoreView : Panel {
 			};
 		}
 		
-		var btn1 = (storeBar as NavigationBar).GetChild<Button>("BackButton");
-		btn1.OnButtonClick = (_) => CloseStore();
+		var storeBackButton = (storeBar as NavigationBar).GetChild<Button>("BackButton");
+		storeBackButton.OnButtonClick = (_) => CloseStore();
 		
-		var btn2 = (descriptionBar as NavigationBar).GetChild<Button>("BackButton");
-		btn2.OnButtonClick = (_) => CloseItem();
+		var descriptionBackButton = (descriptionBar as NavigationBar).GetChild<Button>("BackButton");
+		descriptionBackButton.OnButtonClick = (_) => CloseItem();
 		
 		
 		var btnRestore = (storeBar as NavigationBar).GetChild<Button>("RestoreButton");
