@@ -221,7 +221,7 @@ namespace Evrerel.Interface
                 actionButtonBundle.Color = _se.bundleColor;
             }
             // The skeleton image is shown only when a texture exists for this in-app ID.
-            skeletonBackground.gameObject.SetActive(skeletonBackground.SetTexture("Textures/Interface/Store/Skeletons", data.inappID)); ;
+            skeletonBackground.gameObject.SetActive(skeletonBackground.SetTexture("Textures/Interface/Store/Skeletons", data.inappID));
 
             UpdateRemove();
             LoadMovie();

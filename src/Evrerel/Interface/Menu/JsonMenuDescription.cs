@@ -15,7 +15,7 @@ namespace Evrerel.Interface.Menu
         {
             var data = Utils.LoadTextFromStreamingAssets(path);
             // DJson is null when the text is not a JSON object.
-            _djson = Json.Deserialize(data) as Dictionary<string, object>;;
+            _djson = Json.Deserialize(data) as Dictionary<string, object>;
         }
 
         public Dictionary<string, object> DJson

@@ -137,8 +137,7 @@ namespace Evrerel.Interface.Menu
 
 		private NavigationBar CreateBar()
 		{
-			NavigationBar bar = Utils.CreateComponent<NavigationBar>("Prefabs/Interface/TitleBar");
-			return bar;
+			return Utils.CreateComponent<NavigationBar>("Prefabs/Interface/TitleBar");
 		}
 	}
 }

@@ -50,7 +50,7 @@ namespace Evrerel.Interface.Menu
             {
                 var btn = builder.CreateWithFullPath<Button>("Prefabs/Interface/Buttons/" + _button, null, true);
                 // The button and the row call the same handler, so either one performs the action.
-                btn.OnButtonClick = _ => Click(controller); ;
+                btn.OnButtonClick = _ => Click(controller);
                 _control.Right = btn;
             }
 
