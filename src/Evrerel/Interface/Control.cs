@@ -350,7 +350,7 @@ namespace Evrerel.Interface
 			this.finalScaleType = Math.Min(1, Math.Max(0, Convert.ToInt32(this.relativeScale) + final_scale_type));
             size = get_expected_size(parent_size, parent_ratio, false);
 
-            Vector2 chtoto = Vector2.zero;
+            Vector2 offset = Vector2.zero;
 			
 			for (int axe = 0; axe != 2; ++axe)
 			{
@@ -358,24 +358,24 @@ namespace Evrerel.Interface
 				{
                     // Offsets are from the parent's centre: MIN_SIDE puts the edge BorderMin away
                     // from the parent's low side.
-                    chtoto[axe] = -parent_size[axe] / 2 + size[axe] / 2 + this.BorderMin[axe] * this.PixelScale;
+                    offset[axe] = -parent_size[axe] / 2 + size[axe] / 2 + this.BorderMin[axe] * this.PixelScale;
 				}
 				else if (this.Anchor[axe] == anchor.MAX_SIDE)
 				{
-                    chtoto[axe] = parent_size[axe] / 2 - size[axe] / 2 - this.BorderMax[axe] * this.PixelScale;
+                    offset[axe] = parent_size[axe] / 2 - size[axe] / 2 - this.BorderMax[axe] * this.PixelScale;
 				}
 				else if (this.Anchor[axe] == anchor.BOTH_SIDE || this.Anchor[axe] == anchor.CENTER)
 				{
                     // CENTER and BOTH_SIDE shift by half the border difference.
-                    chtoto[axe] = (this.BorderMin[axe] / 2 - this.BorderMax[axe] / 2) * this.PixelScale;
+                    offset[axe] = (this.BorderMin[axe] / 2 - this.BorderMax[axe] / 2) * this.PixelScale;
 				}
 				else if (this.Anchor[axe] == anchor.RATIO)
 				{
-                    chtoto[axe] = -parent_size[axe] / 2 + (this.DesignSize[axe] / 2 + this.BorderMin[axe]) * this.PixelScale * parent_ratio[axe];
+                    offset[axe] = -parent_size[axe] / 2 + (this.DesignSize[axe] / 2 + this.BorderMin[axe]) * this.PixelScale * parent_ratio[axe];
 				}
 			}
 			
-            position = parent_position + chtoto;
+            position = parent_position + offset;
 			
 			if (this.roundPixel)
             {
