@@ -103,11 +103,11 @@ namespace Evrerel.Interface
                 this.buttonOkCaption.Text = value;
                 // Caption width is snapped to whole pixels and an even size, so the two equal side
                 // borders below come out symmetric.
-                float num = this.EvenSize(this.WholePixel(this.buttonOkCaption.GetTextWidth(this.buttonOkCaption.Text)));
+                float width = this.EvenSize(this.WholePixel(this.buttonOkCaption.GetTextWidth(this.buttonOkCaption.Text)));
                 // Left and right borders are set equal so the button sits centred in the box. For
                 // example, box width 300, text 80 and caption borders 10 + 10 give Floor((300 -
                 // 100) * 0.5) = 100 on each side.
-                this.buttonOk.BorderMin.x = this.buttonOk.BorderMax.x = UnityEngine.Mathf.Floor((this.boxControl.DesignSize.x - (num + this.buttonOkCaption.BorderMin.x + this.buttonOkCaption.BorderMax.x)) * 0.5f);
+                this.buttonOk.BorderMin.x = this.buttonOk.BorderMax.x = UnityEngine.Mathf.Floor((this.boxControl.DesignSize.x - (width + this.buttonOkCaption.BorderMin.x + this.buttonOkCaption.BorderMax.x)) * 0.5f);
             }
         }
 
