@@ -641,8 +641,7 @@ namespace Evrerel.Interface
                 var tagRes = ProcessTags(strInner);
                 strInnerTagMap = tagRes.IsTagMapWithoutNonUnityTags;
                 _hrefs = tagRes.Hrefs;
-                var processingStrOut = tagRes.StringWithoutNonUnityTags;
-                strInner = processingStrOut ?? strInner;
+                strInner = tagRes.StringWithoutNonUnityTags ?? strInner;
 
             }
 
@@ -999,8 +998,8 @@ namespace Evrerel.Interface
                         if (index >= 0)
                         {
                             var startIndex = index + lookupStr.Length;
-                            var supposeString = range.length - (startIndex - tagStartPos);
-                            var eqIndex = str.IndexOf("\"", startIndex, supposeString);
+                            var remainingLength = range.length - (startIndex - tagStartPos);
+                            var eqIndex = str.IndexOf("\"", startIndex, remainingLength);
                             if (eqIndex >= 0)
                             {
                                 href = str.Substring(startIndex, eqIndex - startIndex);
