@@ -124,7 +124,7 @@ namespace Evrerel.Interface {
 		/// </summary>
 		private Alert LoadAlert(Alert prefab) {
 			if(prefab == null) return null;
-			Alert obj = (Instantiate(prefab.gameObject) as GameObject).GetComponent<Alert>();
+			Alert obj = Instantiate(prefab.gameObject).GetComponent<Alert>();
 			obj.transform.SetParent(_parentTransform, false);
 			obj.gameObject.SetActive(false);
 			

@@ -59,8 +59,8 @@ namespace Evrerel.Interface
 			var texture = _spriteRenderer.material.mainTexture;
 			if (texture != null)
 			{
-				_tWidth = (float)texture.width;
-				_tHeight = (float)texture.height;
+				_tWidth = texture.width;
+				_tHeight = texture.height;
 				return true;
 			}
 
@@ -91,8 +91,8 @@ namespace Evrerel.Interface
 					// in a 200-unit control at PixelScale 2 gives ar = 400 and or = 200.
 					ar = Mathf.Min(_tWidth, size.x);
 					ah = Mathf.Min(_tHeight, size.y);
-					or = ar / (float)PixelScale;
-					oh = ah / (float)PixelScale;
+					or = ar / PixelScale;
+					oh = ah / PixelScale;
                 
                     break;
 				}
@@ -102,7 +102,7 @@ namespace Evrerel.Interface
 					var h = size.y / PixelScale;
 					// Keeps the full width and cuts height to match the aspect. For example, a
 					// 400x200 texture in a 100x100 control gives oh = 50 and ah = 200.
-					var asr = (float)_tWidth / (float)_tHeight;
+					var asr = _tWidth / _tHeight;
 					or = w;
 					oh = Mathf.Min(h, w / asr);
 					ah = oh / or * _tWidth;
@@ -115,7 +115,7 @@ namespace Evrerel.Interface
 				{
 					var w = size.x / PixelScale;
 					var h = size.y / PixelScale;
-					var asr = (float)_tWidth / (float)_tHeight;
+					var asr = _tWidth / _tHeight;
 					oh = h;
 					or = Mathf.Min(w, h * asr);
 					ar = or / h * _tHeight;

@@ -319,7 +319,7 @@ namespace Evrerel.Interface
 
             // Texture offset wraps every repeat_height units, so the strip appears to scroll
             // without end; position is snapped to whole pixels to avoid shimmer.
-            float adjY = (float)MathEx.Remainder((double)this.WholePixel(this.sliderPos), (double)this.repeat_height);
+            float adjY = (float)MathEx.Remainder(this.WholePixel(this.sliderPos), this.repeat_height);
             FillUV(UVs, (uv_left + adjX) * uvScale, (uv_top + adjY) * uvScale, uv_width * uvScale, uv_height * uvScale, texWidth, texHeight);
             // Second UV set maps a fixed background region that does not scroll.
             FillUV(UV2s, back_uv_left * uvScale, back_uv_top * uvScale, back_uv_width * uvScale, back_uv_height * uvScale, texWidth, texHeight);
