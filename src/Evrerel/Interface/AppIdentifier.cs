@@ -14,9 +14,7 @@ namespace Evrerel.Interface {
 
 		public virtual string ApplicationIdentifier {
 			get {
-				string appId = _appId;
-				appId += "-google";
-				return appId;
+				return _appId + "-google";
 			}
 		}        
 	}

@@ -340,11 +340,10 @@ namespace Evrerel.Interface
         /// <returns></returns>
         public static UnityEngine.Object AppropriateResource(string prefix, string folder, float currentPixelScale, ref float scale)
         {
-            var desiredPixelScale = currentPixelScale;
             if (prefix == null)
                 return null;
 
-            var desiredScale = desiredPixelScale;
+            var desiredScale = currentPixelScale;
             // InvariantCulture keeps "1.5" from becoming "1,5" on locales that use a decimal
             // comma.
             var desiredResource = Resources.Load(folder + "/" + prefix + "@" + desiredScale.ToString(CultureInfo.InvariantCulture));
