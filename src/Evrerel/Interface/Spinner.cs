@@ -91,17 +91,17 @@ namespace Evrerel.Interface
 
             /// constrain with degree limits
             double clampedPos = MathEx.clamp(sliderPos + unitDelta.y, minimalPos, maximalPos);
-            // Despite the name, this is the delta actually applied after clamping; it is zero when
-            // the wheel is pinned at a limit.
-            double unclampedDelta = clampedPos - sliderPos;
+            // The delta actually applied after clamping; it is zero when the wheel is pinned at a
+            // limit.
+            double appliedDelta = clampedPos - sliderPos;
             sliderPos = clampedPos;
 
             // A frame with no movement keeps the last speed unless the finger has been still for
             // over 0.1 s, so a brief pause before lifting still throws the wheel.
-            if (unclampedDelta != 0.0 && deltaTime != 0f)
+            if (appliedDelta != 0.0 && deltaTime != 0f)
             {
                 /// speed is limited to avoid overshooting
-                sliderSpeed = MathEx.clamp(unclampedDelta / deltaTime, -MaxSpeed, MaxSpeed);
+                sliderSpeed = MathEx.clamp(appliedDelta / deltaTime, -MaxSpeed, MaxSpeed);
             }
             else if (Time.time > releaseTime + 0.1f)
             {
@@ -113,7 +113,7 @@ namespace Evrerel.Interface
 
             if (OnChanged != null)
             {
-                OnChanged(this, sliderPos, unclampedDelta);
+                OnChanged(this, sliderPos, appliedDelta);
             }
         }
 
