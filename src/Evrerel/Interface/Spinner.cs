@@ -91,17 +91,17 @@ namespace Evrerel.Interface
 
             /// constrain with degree limits
             double clampedPos = MathEx.clamp(sliderPos + unitDelta.y, minimalPos, maximalPos);
-            // Despite the name, this is the delta actually applied after clamping; it is zero when
-            // the wheel is pinned at a limit.
-            double unclampedDelta = clampedPos - sliderPos;
+            // The delta actually applied after clamping; it is zero when the wheel is pinned at a
+            // limit.
+            double appliedDelta = clampedPos - sliderPos;
             sliderPos = clampedPos;
 
             // A frame with no movement keeps the last speed unless the finger has been still for
             // over 0.1 s, so a brief pause before lifting still throws the wheel.
-            if (unclampedDelta != 0.0 && deltaTime != 0f)
+            if (appliedDelta != 0.0 && deltaTime != 0f)
             {
                 /// speed is limited to avoid overshooting
-                sliderSpeed = MathEx.clamp(unclampedDelta / deltaTime, -MaxSpeed, MaxSpeed);
+                sliderSpeed = MathEx.clamp(appliedDelta / deltaTime, -MaxSpeed, MaxSpeed);
             }
             else if (Time.time > releaseTime + 0.1f)
             {
@@ -113,7 +113,7 @@ namespace Evrerel.Interface
 
             if (OnChanged != null)
             {
-                OnChanged(this, sliderPos, unclampedDelta);
+                OnChanged(this, sliderPos, appliedDelta);
             }
         }
 
@@ -319,7 +319,7 @@ namespace Evrerel.Interface
 
             // Texture offset wraps every repeat_height units, so the strip appears to scroll
             // without end; position is snapped to whole pixels to avoid shimmer.
-            float adjY = (float)MathEx.Remainder((double)this.WholePixel(this.sliderPos), (double)this.repeat_height);
+            float adjY = (float)MathEx.Remainder(this.WholePixel(this.sliderPos), this.repeat_height);
             FillUV(UVs, (uv_left + adjX) * uvScale, (uv_top + adjY) * uvScale, uv_width * uvScale, uv_height * uvScale, texWidth, texHeight);
             // Second UV set maps a fixed background region that does not scroll.
             FillUV(UV2s, back_uv_left * uvScale, back_uv_top * uvScale, back_uv_width * uvScale, back_uv_height * uvScale, texWidth, texHeight);
