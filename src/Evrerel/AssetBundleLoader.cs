@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using System.IO;
 using System.Collections.Generic;
-using WWWLoader = UnityEngine.WWW;
 
 
 namespace Evrerel
@@ -324,7 +323,7 @@ namespace Evrerel
 				if (bundle == null && !hasCompletions)
 				{
 					bundleLoadAttempt = true;
-					WWWLoader www = new WWWLoader(path);
+					WWW www = new WWW(path);
 					yield return www;
 					if (www.error == null)
 					{
