@@ -57,7 +57,7 @@ namespace Evrerel
             var localPath = Path.Combine(FAQDir, "faq.json");
 
             string jsonText = Utils.LoadTextFromStreamingAssets(localPath);
-            var record = null as Dictionary<string, object>;
+            Dictionary<string, object> record = null;
 
             // The cached file is used only if it parses into a JSON object; otherwise the bundled
             // copy under streaming assets is read.

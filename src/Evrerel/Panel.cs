@@ -233,7 +233,7 @@ namespace Evrerel
                 {
                     float scale = Utils.PixelScale(0);
                     if (defaultSize * scale > Screen.width * fullScreenKoef)
-                        return (int)((float)Screen.width / scale);
+                        return (int)(Screen.width / scale);
                     else
                         return defaultSize;
                 }

@@ -75,7 +75,7 @@ namespace Evrerel
 		{
 			// Touch position converted to screen-centred coordinates, then made relative to the
 			// slider's min corner.
-			var offset = pos - new Vector2((float)Screen.width, (float)Screen.height) / 2f - (position - size / 2);
+			var offset = pos - new Vector2(Screen.width, Screen.height) / 2f - (position - size / 2);
 
             int axis = horizontal ? axisX : axisY;
             if (size[axis] > 0f)

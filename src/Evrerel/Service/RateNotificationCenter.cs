@@ -450,7 +450,7 @@ namespace Evrerel.Service
                     var vInt = value as long?;
                     if (vInt != null)
                     {
-                        condition[type] = (value as long?).Value;
+                        condition[type] = vInt.Value;
                     }
                 }
             }
