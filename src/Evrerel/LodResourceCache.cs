@@ -98,9 +98,7 @@ namespace Evrerel
             if (resource == null) { return int.MinValue; }
 
             var cacheId = new CacheId(resource.Name, resource.Lod, typeof(T));
-            int refCount = _refCounting.IncrementRefCount(cacheId, resource);
-
-            return refCount;
+            return _refCounting.IncrementRefCount(cacheId, resource);
         }
 
         public static int DecrementRefCount<T>(LodResource<T> resource) where T : class
@@ -117,9 +115,7 @@ namespace Evrerel
             if (name == null) { return int.MinValue; }
 
             var cacheId = new CacheId(name, lod, typeof(T));
-            int refCount = _refCounting.DecrementRefCount(cacheId);
-
-            return refCount;
+            return _refCounting.DecrementRefCount(cacheId);
         }
 
         /// <summary>

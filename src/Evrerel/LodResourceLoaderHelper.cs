@@ -173,9 +173,7 @@ namespace Evrerel
         {
 			name = InsertResourceTypeBeforeLastIfNeeded(name, t);
 
-			string path = Utils.GetAssetBundlesPath(name);
-
-			return path;
+			return Utils.GetAssetBundlesPath(name);
         }
 
         /// <summary>

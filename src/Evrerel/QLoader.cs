@@ -186,8 +186,7 @@ namespace Evrerel
 			// On Android no native free is called.
 			if (Application.platform != RuntimePlatform.Android) 
 			{
-				bool result = _impl.FreeTexture(textureID);
-				return result;
+				return _impl.FreeTexture(textureID);
 			}		
 			return true;
 		}
