@@ -22,7 +22,7 @@ namespace Evrerel.Android
                 go = new GameObject();
                 // The plugin sends its callbacks to this name through UnitySendMessage-style
                 // dispatch, so it must match gameObjectName.
-                go.name = "QLoaderGameObject";
+                go.name = gameObjectName;
                 go.AddComponent<TextureManagerDispatcher>();
                 GameObject.DontDestroyOnLoad(go);
             }
