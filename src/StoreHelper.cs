@@ -25,16 +25,14 @@ public class StoreHelper
         float g = ((long)list[1]) / 255f;
         float b = ((long)list[2]) / 255f;
         float a = ((long)list[3]) / 255f;
-        Color color = new Color(r, g, b, a);
-        return color;
+        return new Color(r, g, b, a);
     }
 
     public static void CopyFileFromStreamingAssets(string src_path, string dst_path)
     {
         try
         {
-            string path = src_path;
-            byte[] bytes = Utils.LoadBinaryFromStreamingAssets(System.IO.Path.Combine(Application.streamingAssetsPath, path));
+            byte[] bytes = Utils.LoadBinaryFromStreamingAssets(System.IO.Path.Combine(Application.streamingAssetsPath, src_path));
             if (bytes == null)
             {
                 return;
@@ -42,9 +40,9 @@ public class StoreHelper
 
             using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream(bytes))
             {
-                System.IO.StreamReader measuredValue = new System.IO.StreamReader(memoryStream);
+                System.IO.StreamReader reader = new System.IO.StreamReader(memoryStream);
                 // The bytes are decoded as text and rewritten, so the copy is text only.
-                File.WriteAllText(dst_path, measuredValue.ReadToEnd());
+                File.WriteAllText(dst_path, reader.ReadToEnd());
             }
         }
         catch (Exception e)
@@ -57,14 +55,14 @@ public class StoreHelper
     {
         get
         {
-            AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-            AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity");
-            AndroidJavaObject androidJavaObject2 = androidJavaObject.Call<AndroidJavaObject>("getResources");
-            AndroidJavaObject androidJavaObject3 = androidJavaObject2.Call<AndroidJavaObject>("getDisplayMetrics");
+            AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+            AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+            AndroidJavaObject resources = activity.Call<AndroidJavaObject>("getResources");
+            AndroidJavaObject displayMetrics = resources.Call<AndroidJavaObject>("getDisplayMetrics");
             // Pixels divided by density gives dp; for example 1200 px at density 2.0 is 600 dp.
-            float num = (float)androidJavaObject3.Get<int>("widthPixels") / androidJavaObject3.Get<float>("density");
-            Debug.Log("AndroidScreenWidthDP " + num);
-            return num;
+            float widthDp = displayMetrics.Get<int>("widthPixels") / displayMetrics.Get<float>("density");
+            Debug.Log("AndroidScreenWidthDP " + widthDp);
+            return widthDp;
         }
     }
 
