@@ -2,8 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using FinalColor = UnityEngine.Color;
-
 public class TextureProvider : MonoBehaviour
 {
     Texture2D dashTexture;
@@ -11,7 +9,7 @@ public class TextureProvider : MonoBehaviour
     private static TextureProvider instance;
     public static TextureProvider Instance()
     {
-        if (null == instance && null == instance)
+        if (null == instance)
         {
             // The object is created lazily on first use and hidden in the editor.
             GameObject o = new GameObject("[Dispatcher]");
@@ -52,7 +50,7 @@ public class TextureProvider : MonoBehaviour
         {
             // Level i takes parts in reverse order, so each part must be half the size of the
             // next.
-            FinalColor[] temp = parts[parts.Count - i - 1].GetPixels(0);
+            Color[] temp = parts[parts.Count - i - 1].GetPixels(0);
 
             texture.SetPixels(temp, i);
         }
