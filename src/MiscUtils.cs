@@ -26,9 +26,9 @@ public static class GLExt
         // A substring test on the device description decides this, so any other graphics API takes
         // the unflipped path.
         bool d3d = UnityEngine.SystemInfo.graphicsDeviceVersion.IndexOf("Direct3D") > -1;
-        // Despite its name this holds the object's local-to-world matrix, so the returned product
-        // maps object-space points to clip space.
-        var worldToObject = tr.localToWorldMatrix;
+        // The object's local-to-world matrix, so the returned product maps object-space points to
+        // clip space.
+        var objectToWorld = tr.localToWorldMatrix;
         var cameraMatrix = cam.worldToCameraMatrix;
         // Matrix4x4 is a struct, so the edits below change only this copy and not the camera.
         var projectionMatrix = cam.projectionMatrix;
@@ -45,7 +45,7 @@ public static class GLExt
 
         // The rightmost matrix applies first: object to world, then world to camera, then
         // projection.
-        return projectionMatrix * cameraMatrix * worldToObject;
+        return projectionMatrix * cameraMatrix * objectToWorld;
     }
 
     public static void DrawQuad(UnityEngine.Rect srcRect, UnityEngine.Rect dstRect)
