@@ -541,21 +541,21 @@ public class InterfaceScript : Evrerel.Interface.Control, IMenuController
 		if (!show) {
 			return;
 		}
-		var j1Text = textButton.normalControl as SpriteText;
-		var j1TextPressed = textButton.pressedControl as SpriteText;
-		Vector2 j1Size = j1Text.get_size(true);
-		float expectedJ1Width = j1Size.x;
-		float textWidthNormal = j1Text.GetTextWidthForCharacterSize(buttonStrings[0], j1Text.RealCharacterSize);
-		float textWidthWithBrake = j1Text.GetTextWidthForCharacterSize(buttonStrings[2], j1Text.RealCharacterSize);
-		int offsetJ1 = (textWidthNormal > expectedJ1Width && textWidthWithBrake < expectedJ1Width) ? 2 : 0;
-		j1Text.Text = buttonStrings[offsetJ1 + 0];
-		j1TextPressed.Text = buttonStrings[offsetJ1 + 1];
-		j1Text.SetExpectedWidth(textButton.get_size(true).x);
+		var text = textButton.normalControl as SpriteText;
+		var textPressed = textButton.pressedControl as SpriteText;
+		Vector2 textSize = text.get_size(true);
+		float expectedWidth = textSize.x;
+		float textWidthNormal = text.GetTextWidthForCharacterSize(buttonStrings[0], text.RealCharacterSize);
+		float textWidthWithBreak = text.GetTextWidthForCharacterSize(buttonStrings[2], text.RealCharacterSize);
+		int stringsOffset = (textWidthNormal > expectedWidth && textWidthWithBreak < expectedWidth) ? 2 : 0;
+		text.Text = buttonStrings[stringsOffset + 0];
+		textPressed.Text = buttonStrings[stringsOffset + 1];
+		text.SetExpectedWidth(textButton.get_size(true).x);
 		
 		// The height is rounded up to a whole unit and copied to the button, so the button sizes
 		// to its text.
-		j1Text.DesignSize.y = Mathf.Ceil(j1Text.DesignSize.y);
-		textButton.DesignSize = j1Text.DesignSize;
+		text.DesignSize.y = Mathf.Ceil(text.DesignSize.y);
+		textButton.DesignSize = text.DesignSize;
 	}
 
 	void GoTo(string name, string urlPrefix, bool free) {
