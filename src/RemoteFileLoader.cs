@@ -110,13 +110,13 @@ public class RemoteFileLoader : MonoBehaviour
     // call to start processing the file
     public void StartFileProcessing(string localFilePathKey, string inappid)
 	{
-		RemoteFile thread = processingFiles[localFilePathKey];
+		RemoteFile remoteFile = processingFiles[localFilePathKey];
         
         // Skipping duplicates lets a single removal in StopFileProcessing release the file for
         // this ID.
-        if (!thread.loaderIDs.Contains(inappid))
+        if (!remoteFile.loaderIDs.Contains(inappid))
         {
-            thread.loaderIDs.Add(inappid);
+            remoteFile.loaderIDs.Add(inappid);
         }
 
         // Runs on this persistent object, so the download outlives scene changes.
