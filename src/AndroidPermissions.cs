@@ -8,8 +8,8 @@ public class AndroidPermissions
     public event PermissionResult onPermissionResult
     {
         // Adds and removes are locked so concurrent subscribers do not lose each other's handlers.
-        add { lock (this) { gc = (PermissionResult)System.Delegate.Combine(gc, value); } }
-        remove { lock (this) { gc = (PermissionResult)System.Delegate.Remove(gc, value); } }
+        add { lock (this) { permissionResultHandlers = (PermissionResult)System.Delegate.Combine(permissionResultHandlers, value); } }
+        remove { lock (this) { permissionResultHandlers = (PermissionResult)System.Delegate.Remove(permissionResultHandlers, value); } }
     }
 
 
@@ -70,7 +70,7 @@ public class AndroidPermissions
 
     private string gameObjectName = "PermissionGameObject";
 
-    private PermissionResult gc;
+    private PermissionResult permissionResultHandlers;
 
     public static AndroidPermissions Instance
     {
@@ -108,9 +108,9 @@ public class AndroidPermissions
         }
 
 
-        using (var actFindClass = new AndroidJavaClass("com.renranix.common.PermissionFragment"))
+        using (var permissionFragmentClass = new AndroidJavaClass("com.renranix.common.PermissionFragment"))
         {
-            PermissionPlugin = actFindClass.CallStatic<AndroidJavaObject>("getInstance");
+            PermissionPlugin = permissionFragmentClass.CallStatic<AndroidJavaObject>("getInstance");
         }
 
         // Without the plugin (e.g. not on Android) no callback is registered; permission checks
@@ -143,9 +143,9 @@ public class AndroidPermissions
     public void OnPermissionRequest(RequestCode requestCode, Result resultCode)
     {
         // Copying to a local is not done; handlers run on whatever thread delivers the message.
-        if (gc != null)
+        if (permissionResultHandlers != null)
         {
-            gc(requestCode, resultCode);
+            permissionResultHandlers(requestCode, resultCode);
         }
     }
 }
@@ -178,11 +178,9 @@ public class AndroidPermissionsHandler : MonoBehaviour
             return new string[] { };
         }
 
-        string[] finalMessages;
-
         string[] tempMessages = msg.Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
 
-        System.Collections.Generic.List<string> collecteMessageSection = new System.Collections.Generic.List<string>();
+        System.Collections.Generic.List<string> collectedMessageSections = new System.Collections.Generic.List<string>();
 
         int collected = 0;
         // Message is length-prefixed sections: each token count is followed by that many
@@ -192,13 +190,11 @@ public class AndroidPermissionsHandler : MonoBehaviour
         {
             int count = System.Convert.ToInt16(tempMessages[collected]);
 
-            collecteMessageSection.Add(string.Join(" ", tempMessages, collected + 1, count));
+            collectedMessageSections.Add(string.Join(" ", tempMessages, collected + 1, count));
 
             collected = collected + count + 1;
         } while (collected < tempMessages.Length);
 
-        finalMessages = collecteMessageSection.ToArray();
-
-        return finalMessages;
+        return collectedMessageSections.ToArray();
     }
 }
