@@ -132,12 +132,12 @@ public class Localization
 
 	private static StringList GetLocalizationStringList(string translationsID)
 	{
-		StringList localization = GetLocalizationFromRecourses(translationsID);
+		StringList localization = GetLocalizationFromResources(translationsID);
 		// Built-in resources take priority over streaming assets.
 		return localization ?? GetLocalizationFromStreamingAssets(translationsID);
 	}
 
-	private static StringList GetLocalizationFromRecourses(string translationsID)
+	private static StringList GetLocalizationFromResources(string translationsID)
 	{
 		try
 		{
