@@ -38,7 +38,7 @@ public class FlurryAgent: IDisposable{
 	}
 	
 	public void logEvent(string eventId) {
-		var agent = cls_FlurryAgent.CallStatic<AndroidJavaObject>("logEvent", eventId);
+		cls_FlurryAgent.CallStatic<AndroidJavaObject>("logEvent", eventId);
 	}
 	
 	public void setContinueSessionMillis(long milliseconds) {
@@ -110,7 +110,7 @@ public class FlurryAgent: IDisposable{
 				}
 			}
 			
-			var agent = cls_FlurryAgent.CallStatic<AndroidJavaObject>("logEvent", eventId, jsonParams);
+			cls_FlurryAgent.CallStatic<AndroidJavaObject>("logEvent", eventId, jsonParams);
 		}
 	}
 	
