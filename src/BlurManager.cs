@@ -317,12 +317,12 @@ public class BlurManager : MonoBehaviour
 		int roundedWidth 	= (int) Mathf.Ceil(blurWidth);
 		int roundedHeight 	= (int) Mathf.Ceil(blurHeight);
 
-        RenderTextureFormat renderTextureFormatDefaultHDR = RenderTextureFormat.Default;
+        RenderTextureFormat renderTextureFormat = RenderTextureFormat.Default;
         
         // Any previous buffer is returned to the pool before a new one sized to this rectangle is
         // taken.
         if(buffer != null) RenderTexture.ReleaseTemporary(buffer);
-        buffer = RenderTexture.GetTemporary(roundedWidth, roundedHeight, 0, renderTextureFormatDefaultHDR);
+        buffer = RenderTexture.GetTemporary(roundedWidth, roundedHeight, 0, renderTextureFormat);
         buffer.filterMode = FilterMode.Bilinear;
         RenderTexture.active = buffer;
         GL.PushMatrix();
@@ -348,7 +348,7 @@ public class BlurManager : MonoBehaviour
                 // texelSize.
                 float iterationOffs = (i*1.0f);
                 blurMaterial.SetVector ("_Parameter", new Vector4 ((blurSize * texelSize) + iterationOffs, (-blurSize * texelSize) - iterationOffs, 0.0f, 0.0f));
-				RenderTexture buffer2 = RenderTexture.GetTemporary(roundedWidth, roundedHeight, 0, renderTextureFormatDefaultHDR);
+				RenderTexture buffer2 = RenderTexture.GetTemporary(roundedWidth, roundedHeight, 0, renderTextureFormat);
                 
                 FourTapCone (buffer, buffer2, i);
                 RenderTexture.ReleaseTemporary (buffer);
@@ -365,7 +365,7 @@ public class BlurManager : MonoBehaviour
                 blurMaterial.SetVector ("_Parameter", new Vector4 ((blurSize * texelSize) + iterationOffs, (-blurSize * texelSize) - iterationOffs, 0.0f, 0.0f));
                 
                 // vertical blur
-				RenderTexture buffer2 = RenderTexture.GetTemporary (roundedWidth, roundedHeight, 0, renderTextureFormatDefaultHDR);
+				RenderTexture buffer2 = RenderTexture.GetTemporary (roundedWidth, roundedHeight, 0, renderTextureFormat);
 	            buffer2.filterMode = FilterMode.Bilinear;
                 // Each pass ping-pongs into a fresh temporary texture and returns the old one, so
                 // buffer always holds the latest result.
@@ -374,7 +374,7 @@ public class BlurManager : MonoBehaviour
                 buffer = buffer2;
                 
                 // horizontal blur
-				buffer2 = RenderTexture.GetTemporary (roundedWidth, roundedHeight, 0, renderTextureFormatDefaultHDR);
+				buffer2 = RenderTexture.GetTemporary (roundedWidth, roundedHeight, 0, renderTextureFormat);
 	            buffer2.filterMode = FilterMode.Bilinear;
                 Graphics.Blit (buffer, buffer2, blurMaterial, 2 + pass);
                 RenderTexture.ReleaseTemporary (buffer);
