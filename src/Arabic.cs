@@ -41,7 +41,7 @@ public static class Arabic
 	/// <summary>
 	/// Joining behaviour for each character in LINK_MAP_RANGE, by offset from its start.
 	/// </summary>
-	private static Arabic.Position[] CHAR_LINK_TYPE = new Arabic.Position[] {Arabic.Position.NONE, Arabic.Position.BEFORE, Arabic.Position.BEFORE, Arabic.Position.BEFORE, Arabic.Position.BEFORE, Arabic.Position.DUAL, Arabic.Position.BEFORE, Arabic.Position.DUAL, Arabic.Position.BEFORE, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.BEFORE, Arabic.Position.BEFORE, Arabic.Position.BEFORE, Arabic.Position.BEFORE, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.NONE, Arabic.Position.NONE, Arabic.Position.NONE, Arabic.Position.NONE, Arabic.Position.NONE, Arabic.Position.CAUSING, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.DUAL, Arabic.Position.BEFORE, Arabic.Position.DUAL, Arabic.Position.DUAL};
+	private static Position[] CHAR_LINK_TYPE = new Position[] {Position.NONE, Position.BEFORE, Position.BEFORE, Position.BEFORE, Position.BEFORE, Position.DUAL, Position.BEFORE, Position.DUAL, Position.BEFORE, Position.DUAL, Position.DUAL, Position.DUAL, Position.DUAL, Position.DUAL, Position.BEFORE, Position.BEFORE, Position.BEFORE, Position.BEFORE, Position.DUAL, Position.DUAL, Position.DUAL, Position.DUAL, Position.DUAL, Position.DUAL, Position.DUAL, Position.DUAL, Position.NONE, Position.NONE, Position.NONE, Position.NONE, Position.NONE, Position.CAUSING, Position.DUAL, Position.DUAL, Position.DUAL, Position.DUAL, Position.DUAL, Position.DUAL, Position.DUAL, Position.BEFORE, Position.DUAL, Position.DUAL};
 
 	static bool isAlefChar (char ch)
 	{
@@ -50,7 +50,7 @@ public static class Arabic
 
 	static bool isLamChar (char ch)
 	{
-		return ch == Arabic.LAM_CHAR;
+		return ch == LAM_CHAR;
 	}
 
 	static bool isLamAlefChar (char ch)
@@ -65,86 +65,86 @@ public static class Arabic
 
 	static bool inLinkRange (char ch)
 	{
-		return ch >= Arabic.LINK_MAP_RANGE[0] && ch <= Arabic.LINK_MAP_RANGE[1];
+		return ch >= LINK_MAP_RANGE[0] && ch <= LINK_MAP_RANGE[1];
 	}
 
 	static bool inUnlinkRange (char ch)
 	{
-		return (ch >= Arabic.UNLINK_MAP_RANGE[0] && ch <= Arabic.UNLINK_MAP_RANGE[1]) || Arabic.isLamAlefChar (ch);
+		return (ch >= UNLINK_MAP_RANGE[0] && ch <= UNLINK_MAP_RANGE[1]) || isLamAlefChar (ch);
 	}
 
 	static bool isLinkableBefore (char ch)
 	{
-		if (!Arabic.inLinkRange (ch)) {
+		if (!inLinkRange (ch)) {
 			return false;
 		}
-		Arabic.Position position = Arabic.CHAR_LINK_TYPE[ch - Arabic.LINK_MAP_RANGE[0]];
-		return position == Arabic.Position.BEFORE || position == Arabic.Position.DUAL || position == Arabic.Position.CAUSING;
+		Position position = CHAR_LINK_TYPE[ch - LINK_MAP_RANGE[0]];
+		return position == Position.BEFORE || position == Position.DUAL || position == Position.CAUSING;
 	}
 
 	static bool isLinkableAfter (char ch)
 	{
-		if (!Arabic.inLinkRange (ch)) {
+		if (!inLinkRange (ch)) {
 			return false;
 		}
-		Arabic.Position position = Arabic.CHAR_LINK_TYPE[ch - Arabic.LINK_MAP_RANGE[0]];
-		return position == Arabic.Position.DUAL || position == Arabic.Position.CAUSING;
+		Position position = CHAR_LINK_TYPE[ch - LINK_MAP_RANGE[0]];
+		return position == Position.DUAL || position == Position.CAUSING;
 	}
 
-	static Arabic.Position getCharLinkType (char ch)
+	static Position getCharLinkType (char ch)
 	{
-		if (!Arabic.inLinkRange(ch))
-			return Arabic.Position.NONE;
-		int charIndex = ch - Arabic.LINK_MAP_RANGE[0];
-		return Arabic.CHAR_LINK_TYPE[charIndex];
+		if (!inLinkRange(ch))
+			return Position.NONE;
+		int charIndex = ch - LINK_MAP_RANGE[0];
+		return CHAR_LINK_TYPE[charIndex];
 	}
 
-	static char linkChar (char ch, Arabic.ArType type)
+	static char linkChar (char ch, ArType type)
 	{
-		if (!Arabic.inLinkRange (ch)) {
+		if (!inLinkRange (ch)) {
 			return ch;
 		}
-		int index = (int)(ch - Arabic.LINK_MAP_RANGE[0]);
-		switch (Arabic.CHAR_LINK_TYPE [index]) {
-		case Arabic.Position.BEFORE:
+		int index = ch - LINK_MAP_RANGE[0];
+		switch (CHAR_LINK_TYPE [index]) {
+		case Position.BEFORE:
 			// For BEFORE letters ArType is taken mod 2, so INITIAL turns into ISOLATED and MEDIAL
 			// into FINAL.
-			return (char)((int)Arabic.LINK_MAP [index] + (int)type % 2);
-		case Arabic.Position.DUAL:
-			return (char)((int)Arabic.LINK_MAP [index] + (int)type);
-		case Arabic.Position.NONE:
-			return Arabic.LINK_MAP [index];
+			return (char)(LINK_MAP [index] + (int)type % 2);
+		case Position.DUAL:
+			return (char)(LINK_MAP [index] + (int)type);
+		case Position.NONE:
+			return LINK_MAP [index];
 		}
 		return ch;
 	}
 
-	static char linkLamAlef (char ch, Arabic.ArType type)
+	static char linkLamAlef (char ch, ArType type)
 	{
-		if (!Arabic.isAlefChar (ch)) {
+		if (!isAlefChar (ch)) {
 			return ch;
 		}
-		int index = (int)(ch - Arabic.LAMALEF_LINK_MAP_RANGE[0]);
+		int index = ch - LAMALEF_LINK_MAP_RANGE[0];
 		// This table is indexed by offset from the first alef code, so the non-alef slots are
 		// never reached once isAlefChar has passed.
-		return (char)((int)Arabic.LAMALEF_LINK_MAP [index] + (int)type % 2);
+		return (char)(LAMALEF_LINK_MAP [index] + (int)type % 2);
 	}
 
 	static char unlinkChar (char ch)
 	{
-		if (!Arabic.inUnlinkRange (ch)) {
+		if (!inUnlinkRange (ch)) {
 			return ch;
 		}
-		int index = (int)(ch - Arabic.UNLINK_MAP_RANGE[0]);
-		return Arabic.UNLINK_MAP [index];
+		int index = ch - UNLINK_MAP_RANGE[0];
+		return UNLINK_MAP [index];
 	}
 
 	static char unlinkLamAlef (char ch)
 	{
-		if (!Arabic.isLamAlefChar (ch)) {
+		if (!isLamAlefChar (ch)) {
 			return ch;
 		}
-		int index = (int)(ch - Arabic.LAMALEF_UNLINK_MAP_RANGE[0]);
-		return Arabic.LAMALEF_UNLINK_MAP [index];
+		int index = ch - LAMALEF_UNLINK_MAP_RANGE[0];
+		return LAMALEF_UNLINK_MAP [index];
 	}
 
 	/// <summary>
@@ -154,30 +154,30 @@ public static class Arabic
 	static int internalLinkText (ref StringBuilder s)
 	{
 		int removed = 0;
-		Arabic.ArType prevType = Arabic.ArType.ISOLATED;
+		ArType prevType = ArType.ISOLATED;
     	for (int i = 0; i < s.Length; i++) {
 			char c = s[i];
-			if (Arabic.getCharLinkType (c) == Arabic.Position.CAUSING) {
+			if (getCharLinkType (c) == Position.CAUSING) {
 				// Writes go to i - removed, which is never after i, so the text is compacted
 				// behind the read position.
 				s[i - removed] = c;
-				prevType = Arabic.ArType.MEDIAL;
+				prevType = ArType.MEDIAL;
 			} else {
 				int j = i + 1;
 				// Transparent marks are skipped when looking for the next letter, but the final
 				// character is never skipped, so j can land on the last position.
 				while (j < s.Length - 1) {
-					if (!Arabic.isTransparentChar (s [j])) {
+					if (!isTransparentChar (s [j])) {
 						break;
 					}
 					j++;
 				}
 				// A letter joins to its left neighbour only if that neighbour ended as INITIAL or
 				// MEDIAL.
-				Arabic.ArType arType = prevType == Arabic.ArType.INITIAL || prevType == Arabic.ArType.MEDIAL ? Arabic.ArType.FINAL : Arabic.ArType.ISOLATED;
+				ArType arType = prevType == ArType.INITIAL || prevType == ArType.MEDIAL ? ArType.FINAL : ArType.ISOLATED;
 				if (j < s.Length) {
-					if (Arabic.isLamChar (c) && Arabic.isAlefChar (s [j])) {
-						s [i - removed] = Arabic.linkLamAlef (s [j], arType);
+					if (isLamChar (c) && isAlefChar (s [j])) {
+						s [i - removed] = linkLamAlef (s [j], arType);
 						prevType = arType;
 						// Lam and alef become one character; the skipped positions are counted as
 						// removed and i moves to the alef, so the loop's increment starts right
@@ -186,15 +186,15 @@ public static class Arabic
 						i = j;
 						continue;
 					}
-					if (Arabic.isLinkableAfter (c) && Arabic.isLinkableBefore (s [j])) {
+					if (isLinkableAfter (c) && isLinkableBefore (s [j])) {
 						// ArType values let FINAL | INITIAL equal MEDIAL and ISOLATED | INITIAL
 						// equal INITIAL.
-						arType |= Arabic.ArType.INITIAL;
+						arType |= ArType.INITIAL;
 					}
 				}
-				s [i - removed] = Arabic.linkChar (c, arType);
+				s [i - removed] = linkChar (c, arType);
 				// A transparent mark keeps the join of the letter before it.
-				if (!Arabic.isTransparentChar (c))
+				if (!isTransparentChar (c))
 					prevType = arType;
 			}
 		}
@@ -207,7 +207,7 @@ public static class Arabic
 			return s;
 		}
 		StringBuilder stringBuilder = new StringBuilder (s);
-		int removed = Arabic.internalLinkText (ref stringBuilder);
+		int removed = internalLinkText (ref stringBuilder);
 		// Drops the tail left stale by the in-place compaction.
 		stringBuilder.Length -= removed;
 		return stringBuilder.ToString ();
