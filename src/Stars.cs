@@ -27,10 +27,10 @@ public class Stars : MonoBehaviour
 
     private Vector2[] normalsTemplate = new Vector2[4] 
     {
-        new Vector3(-1,-1),
-        new Vector3(-1,1),
-        new Vector3(1,-1),
-        new Vector3(1,1)
+        new Vector2(-1,-1),
+        new Vector2(-1,1),
+        new Vector2(1,-1),
+        new Vector2(1,1)
     };
 
     private int[] indicesTemplate =
