@@ -28,7 +28,7 @@ public class ThreadedExtractor
     /// Created on the first Extract call and reused by every later one; ExtractCoroutine starts
     /// WaitForComplete on it, so it must exist before that coroutine runs.
     /// </summary>
-    private static MonoBehaviour _instance = null;
+    private static MonoBehaviour _runner = null;
     /// <summary>
     /// Set as the worker's very last step, after result has its final value, so once it is true the
     /// result no longer changes; volatile, so the thread that sees it true also sees that result.
@@ -116,14 +116,14 @@ public class ThreadedExtractor
     /// or more frames after the call.
     /// </summary>
     public static void Extract(string srcPath, string dstPath, ExtractMode mode, Action<ExtractResult> onFinish) {
-        if (_instance == null) {
+        if (_runner == null) {
             var go = new GameObject();
-            _instance = go.AddComponent<ThreadedExtractorRunner>();
+            _runner = go.AddComponent<ThreadedExtractorRunner>();
             go.name = "Extractor";
 			go.hideFlags = HideFlags.HideInInspector;
         }
 
-        _instance.StartCoroutine(ExtractCoroutine (srcPath, dstPath, mode, onFinish));
+        _runner.StartCoroutine(ExtractCoroutine (srcPath, dstPath, mode, onFinish));
     }
 
     /// <summary>
@@ -132,7 +132,7 @@ public class ThreadedExtractor
     public static IEnumerator ExtractCoroutine (string srcPath, string dstPath, ExtractMode mode, Action<ExtractResult> onFinish)
     {
         ThreadedExtractor extractAction = new ThreadedExtractor(srcPath, dstPath, mode);
-        yield return _instance.StartCoroutine(extractAction.WaitForComplete ());
+        yield return _runner.StartCoroutine(extractAction.WaitForComplete ());
 
         // Runs after every extraction, successful or not, and before the callback.
         SetNoBackupFlag (dstPath);
