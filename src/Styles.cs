@@ -75,23 +75,23 @@ public class Styles {
 			return;
 		}
 		
-		var dDJson = Json.Deserialize(text) as Dictionary<string, object>;
-		if(dDJson == null) {
+		var djson = Json.Deserialize(text) as Dictionary<string, object>;
+		if(djson == null) {
 			Debug.LogError("Styles Error: can't parse");
 			return;
 		}
 
-		if(!LoadColorTags(dDJson)) {
+		if(!LoadColorTags(djson)) {
 			Debug.LogError("Styles Error: can't load color tags");
 			return;
 		}
 
-		if(!LoadFontSizeTags(dDJson)) {
+		if(!LoadFontSizeTags(djson)) {
 			Debug.LogError("Styles Error: can't load fontSize tags");
 			return;
 		}
 
-		if(!LoadModes(dDJson)) {
+		if(!LoadModes(djson)) {
 			Debug.LogError("Styles Error: can't load modes");
 			return;
 		}
