@@ -44,8 +44,7 @@ public static class GameObjectExtensions
 		maxy = Mathf.Clamp (maxy + border ,0,cam.pixelHeight);
 		maxx = Mathf.Clamp (maxx+border ,0,cam.pixelWidth);
 		miny = Mathf.Clamp(miny - border, 0,cam.pixelHeight);
-		Rect rect = new Rect(minx, miny, maxx- minx, maxy - miny);
-    return rect;
+		return new Rect(minx, miny, maxx- minx, maxy - miny);
   }
   
   /// <summary>
