@@ -45,11 +45,11 @@ public class BidiCharmap
     protected string name;
 
     /// <summary>
-    /// Parallel arrays: newind holds the sorted range-start keys and newmap holds the class at the
-    /// same position.
+    /// Parallel arrays: rangeStarts holds the sorted range-start keys and rangeTypes holds the class
+    /// at the same position.
     /// </summary>
-    private int[] newind;
-    private sbyte[] newmap;
+    private int[] rangeStarts;
+    private sbyte[] rangeTypes;
 
     /// <summary>
     /// Each record is 5 bytes, so a 50-byte file gives 10 entries. The loop reads a little-endian
@@ -60,8 +60,8 @@ public class BidiCharmap
         using (FileStream inf = new FileStream(filename, FileMode.Open, FileAccess.Read))
         {
             long length = inf.Length;
-            this.newind = new int[length / 5];
-            this.newmap = new sbyte[length / 5];
+            this.rangeStarts = new int[length / 5];
+            this.rangeTypes = new sbyte[length / 5];
 
             using (BinaryReader r = new BinaryReader(inf, new ASCIIEncoding()))
             {
@@ -71,8 +71,8 @@ public class BidiCharmap
                 {
                     int index = r.ReadInt32();
                     sbyte type = (sbyte)r.ReadByte();
-                    newind[i] = index;
-                    newmap[i] = type;
+                    rangeStarts[i] = index;
+                    rangeTypes[i] = type;
                     i++;
                 }
             }
@@ -132,12 +132,12 @@ public class BidiCharmap
 
     /// <summary>
     /// When there is no exact match, BinarySearch returns the complement of the next larger key's
-    /// index. With keys {0x00, 0x41, 0x5B}, searching 0x42 gives ~2, so the code returns newmap[1],
-    /// the class for 0x41. A character below the first key gets L.
+    /// index. With keys {0x00, 0x41, 0x5B}, searching 0x42 gives ~2, so the code returns
+    /// rangeTypes[1], the class for 0x41. A character below the first key gets L.
     /// </summary>
     private sbyte getMappedChar(int index)
     {
-        int i = Array.BinarySearch(newind, index);
+        int i = Array.BinarySearch(rangeStarts, index);
         if (i < 0)
         {
             i = ~i;
@@ -145,18 +145,18 @@ public class BidiCharmap
             {
                 return L; // strong L
             }
-            else if (i > newind.Length)
+            else if (i > rangeStarts.Length)
             {
-                return newmap[newind.Length - 1];
+                return rangeTypes[rangeStarts.Length - 1];
             }
             else
             {
-                return newmap[i - 1];
+                return rangeTypes[i - 1];
             }
         }
         else
         {
-            return newmap[i];
+            return rangeTypes[i];
         }
     }
 
