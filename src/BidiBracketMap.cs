@@ -24,8 +24,8 @@ public class BidiBracketMap
             while (br.BaseStream.Position != br.BaseStream.Length)
             {
                 char ch = br.ReadChar();
-                char ret = br.ReadChar();
-                pairs[ch] = ret;
+                char paired = br.ReadChar();
+                pairs[ch] = paired;
                 sbyte t = (sbyte)br.ReadByte();
                 types[ch] = t;
             }
