@@ -82,7 +82,7 @@ namespace Evrerel.MathLib
                 {
                     progress = 1.0f - time;
                     if (curve == Curve.NonLinear)
-                        progress = (Mathf.Cos((1.0f - progress) * (float)(Math.PI)) * 0.5f + 0.5f);
+                        progress = (Mathf.Cos((1.0f - progress) * Mathf.PI) * 0.5f + 0.5f);
                     // The weights alpha1 and alpha2 always sum to 1; the quaternion versions use
                     // only alpha2.
                     return current = Interpolate(src, target, 1.0f - progress, progress);

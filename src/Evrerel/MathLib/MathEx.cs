@@ -341,13 +341,13 @@ namespace Evrerel.MathLib {
 		public static Vector2 DecartToLonLatRad(Vector3 pos)
 		{
 			double lon, lat;
-			DecartToLonLatRad((Vector3D)pos, out lon, out lat);
+			DecartToLonLatRad(pos, out lon, out lat);
 			return new Vector2((float)lon, (float)lat);
 		}
 		public static Vector2 DecartToLonLatDeg(Vector3 pos)
 		{
 			double lon, lat;
-			DecartToLonLatDeg((Vector3D)pos, out lon, out lat);
+			DecartToLonLatDeg(pos, out lon, out lat);
 			return new Vector2((float)lon, (float)lat);
 		}
 		
@@ -362,7 +362,7 @@ namespace Evrerel.MathLib {
 		public static Vector2 OldDecartToLonLatDeg(Vector3 pos)
 		{
 			double lon, lat;
-			OldDecartToLonLatRad((Vector3D)pos, out lon, out lat);
+			OldDecartToLonLatRad(pos, out lon, out lat);
 			return new Vector2((float)(lon * MathEx.Rad2Deg), (float)(lat * MathEx.Rad2Deg));
 		}
 		

@@ -159,7 +159,7 @@ namespace Evrerel.MathLib {
       double num;
 
       if ( num8 > 0 ) {
-        num = ( double )Math.Sqrt ( num8 + 1 );
+        num = Math.Sqrt ( num8 + 1 );
         q.w = num * 0.5f;
         num = 0.5f / num;
         q.x = ( m12 - m21 ) * num;
@@ -171,7 +171,7 @@ namespace Evrerel.MathLib {
       double num7;
       double num4;
       if ( ( ( m00 >= m11 ) ) && ( ( m00 >= m22 ) ) ) {
-        num7 = ( double )Math.Sqrt ( ( ( ( 1f + m00 ) - m11 ) - m22 ) );
+        num7 = Math.Sqrt ( ( ( ( 1f + m00 ) - m11 ) - m22 ) );
         num4 = 0.5f / num7;
         q.x = 0.5f * num7;
         q.y = ( m01 + m10 ) * num4;
@@ -182,7 +182,7 @@ namespace Evrerel.MathLib {
       double num6;
       double num3;
       if ( m11 > m22 ) {
-        num6 = ( double )Math.Sqrt ( ( ( ( 1f + m11 ) - m00 ) - m22 ) );
+        num6 = Math.Sqrt ( ( ( ( 1f + m11 ) - m00 ) - m22 ) );
         num3 = 0.5f / num6;
         q.x = ( m10 + m01 ) * num3;
         q.y = 0.5f * num6;
@@ -193,7 +193,7 @@ namespace Evrerel.MathLib {
 
       double num5;
       double num2;
-      num5 = ( double )Math.Sqrt ( ( ( ( 1f + m22 ) - m00 ) - m11 ) );
+      num5 = Math.Sqrt ( ( ( ( 1f + m22 ) - m00 ) - m11 ) );
       num2 = 0.5f / num5;
       q.x = ( m20 + m02 ) * num2;
       q.y = ( m21 + m12 ) * num2;
@@ -225,14 +225,14 @@ namespace Evrerel.MathLib {
       double x = c.x;
       double y = c.y;
       double z = c.z;
-      double m = ( double )Math.Sqrt ( x * x + y * y + z * z + w * w );
+      double m = Math.Sqrt ( x * x + y * y + z * z + w * w );
 
       if ( m > 0 )
         return new QuaternionD (
-          ( double )( x / m ),
-          ( double )( y / m ),
-          ( double )( z / m ),
-          ( double )( w / m ) );
+          x / m,
+          y / m,
+          z / m,
+          w / m );
       else
         return QuaternionD.identity;
     }
@@ -300,7 +300,7 @@ namespace Evrerel.MathLib {
       get {
         // Goes through the single-precision Unity quaternion, so precision drops to float and
         // angles are in degrees.
-        return ( Vector3D )( ( UnityEngine.Quaternion )this ).eulerAngles;
+        return ( ( UnityEngine.Quaternion )this ).eulerAngles;
       }
       set {
         UnityEngine.Quaternion q = UnityEngine.Quaternion.identity;
@@ -354,7 +354,7 @@ namespace Evrerel.MathLib {
       euler.y = -euler.y;
       euler.z = -euler.z;
 
-      return ( QuaternionD )UnityEngine.Quaternion.Euler ( ( UnityEngine.Vector3 )euler );
+      return UnityEngine.Quaternion.Euler ( ( UnityEngine.Vector3 )euler );
     }
     /// <summary>
     /// Convert right-handed to left-handed
@@ -416,7 +416,7 @@ namespace Evrerel.MathLib {
           cosY_Over2 * cosPitchOver2 * cosRollOver2 + sinY_Over2 * sinPitchOver2 * sinRollOver2 );
     }
     public static QuaternionD EulerDeg ( double pitch, double yaw, double roll ) {
-      return EulerRad ( pitch * ( Math.PI / 180.0 ), yaw * ( Math.PI / 180.0 ), roll * ( Math.PI / 180.0 ) );
+      return EulerRad ( pitch * MathEx.Deg2Rad, yaw * MathEx.Deg2Rad, roll * MathEx.Deg2Rad );
     }
 
     /// <summary>
