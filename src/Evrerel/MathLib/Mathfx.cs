@@ -32,10 +32,9 @@ namespace Evrerel.MathLib {
 		}
 
 		public static Quaternion Rh2Lh2(Quaternion q) {
-			var newq = q;
-			newq.z = -newq.z;
-			newq.y = -newq.y;
-			return newq;
+			q.z = -q.z;
+			q.y = -q.y;
+			return q;
 		}
 
 		public static Quaternion Rh2LhAndConjugate(Quaternion q) {

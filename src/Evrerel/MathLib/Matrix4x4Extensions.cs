@@ -56,20 +56,18 @@ namespace Evrerel.MathLib {
 			float d = -(2.0f * far * near) / (far - near);
 			// Puts -z into w, which gives the perspective divide.
 			float e = -1.0f;
-			var result = new Matrix4x4() {
+			return new Matrix4x4() {
 				[0, 0] = x, [0, 1] = 0, [0, 2] = a, [0, 3] = 0,
 				[1, 0] = 0, [1, 1] = y, [1, 2] = b, [1, 3] = 0,
 				[2, 0] = 0, [2, 1] = 0, [2, 2] = c, [2, 3] = d,
 				[3, 0] = 0, [3, 1] = 0, [3, 2] = e, [3, 3] = 0
 			};
-			return result;
 		}
 		
 		
 		public static Matrix4x4 Rotation(Quaternion q)
 		{
-			Matrix4x4 m = Matrix4x4.TRS(Vector3.zero, q, Vector3.one);
-			return m;
+			return Matrix4x4.TRS(Vector3.zero, q, Vector3.one);
 		}
         
 		public static Matrix4x4 Translation(Vector3 xyz) // быстро

@@ -362,11 +362,10 @@ namespace Evrerel.MathLib {
     /// <param name="q"></param>
     /// <returns></returns>
     public static QuaternionD Rh2Lh2 (QuaternionD q) {
-      QuaternionD q_ = q;
-      q_.z = -q_.z;
-      q_.y = -q_.y;
+      q.z = -q.z;
+      q.y = -q.y;
 
-      return q_;
+      return q;
     }
 
     /// <summary>
