@@ -211,26 +211,26 @@ namespace Evrerel.MathLib {
 		// from A through C to tangent
 		public static Vector3 CircleTangent(Vector3 A, Vector3 C, Vector3 S, float R)
 		{
-			float cSqr, dSqr, length, nom;
+			float cDist, dSqr, length, nom;
 			Vector3 ax, dOs, ac, bt, dOp;
 		
 			ac = A - C;
 			bt = ac / 2;
-			// C is moved to the midpoint of A and C, so cSqr below is half the A–C distance.
+			// C is moved to the midpoint of A and C, so cDist below is half the A–C distance.
 			C += bt; // center of the useful ball
 			ax = ac;
 			ax.Normalize();
 		
-			cSqr = Vector3.Distance(A, C);
+			cDist = Vector3.Distance(A, C);
 			dSqr = R * R;
 		
-			// Despite its name, cSqr holds a plain distance, not a squared one.
-			length = dSqr / (2 * cSqr); // component normal to orign/center vector
+			// cDist holds a plain distance, not a squared one like dSqr.
+			length = dSqr / (2 * cDist); // component normal to orign/center vector
 		
-			// nom is negative when R exceeds twice cSqr, and Sqrt then yields NaN for height.
-			nom = -dSqr * (dSqr - 4 * cSqr * cSqr );
+			// nom is negative when R exceeds twice cDist, and Sqrt then yields NaN for height.
+			nom = -dSqr * (dSqr - 4 * cDist * cDist );
 			
-			float height = 1/cSqr * Mathf.Sqrt(nom); // component of the dOp parallel to orign/center vector
+			float height = 1/cDist * Mathf.Sqrt(nom); // component of the dOp parallel to orign/center vector
 		
 			dOs = A - S;
 			dOs.Normalize(); // direction to S
@@ -247,7 +247,7 @@ namespace Evrerel.MathLib {
 		
 		public static Vector3[] CircleTangents(Vector3 A, Vector3 C, Vector3 S, float R)
 		{
-			float cSqr, dSqr, length, nom;
+			float cDist, dSqr, length, nom;
 			Vector3 ax, dOs, ac, bt, dOp;
 		
 			ac = A - C;
@@ -256,14 +256,14 @@ namespace Evrerel.MathLib {
 			ax = ac;
 			ax.Normalize();
 		
-			cSqr = Vector3.Distance(A, C);
+			cDist = Vector3.Distance(A, C);
 			dSqr = R * R;
 		
-			length = dSqr / (2 * cSqr); // component normal to orign/center vector
+			length = dSqr / (2 * cDist); // component normal to orign/center vector
 		
-			nom = -dSqr * (dSqr - 4 * cSqr * cSqr );
+			nom = -dSqr * (dSqr - 4 * cDist * cDist );
 		
-			float height = 1/cSqr * Mathf.Sqrt(nom); // component of the dOp parallel to orign/center vector
+			float height = 1/cDist * Mathf.Sqrt(nom); // component of the dOp parallel to orign/center vector
 		
 			dOs = A - S;
 			dOs.Normalize(); // direction to S
@@ -280,7 +280,7 @@ namespace Evrerel.MathLib {
 		
 		public static Vector3[] CircleTangent(Vector3 C, Vector3 S, float R, float R2)
 		{
-			float cSqr, dSqr, length, nom;
+			float cDist, dSqr, length, nom;
 			Vector3 ax, ac, bt, dOp;
 		
 			ac = S - C;
@@ -289,15 +289,15 @@ namespace Evrerel.MathLib {
 			ax = ac;
 			ax.Normalize();
 		
-			cSqr = Vector3.Distance(S, C);
+			cDist = Vector3.Distance(S, C);
 			// R2 is used directly as the squared radius, unlike the overloads above that square R.
 			dSqr = R2;
 		
-			length = dSqr / (2 * cSqr); // component normal to orign/center vector
+			length = dSqr / (2 * cDist); // component normal to orign/center vector
 		
-			nom = -dSqr * (dSqr - 4 * cSqr * cSqr );
+			nom = -dSqr * (dSqr - 4 * cDist * cDist );
 		
-			float height = 1/cSqr * Mathf.Sqrt(nom); // component of the dOp parallel to orign/center vector
+			float height = 1/cDist * Mathf.Sqrt(nom); // component of the dOp parallel to orign/center vector
 		
 			dOp = -ax * length;
 			// Reference direction for the side pick comes from ax with z shifted by R instead of
