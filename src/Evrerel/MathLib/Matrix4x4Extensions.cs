@@ -72,11 +72,11 @@ namespace Evrerel.MathLib {
         
 		public static Matrix4x4 Translation(Vector3 xyz) // быстро
 		{
-			Matrix4x4 m_2 = Matrix4x4.identity;
-			m_2.m03 = xyz.x;
-			m_2.m13 = xyz.y;
-			m_2.m23 = xyz.z;
-			return m_2;
+			Matrix4x4 m = Matrix4x4.identity;
+			m.m03 = xyz.x;
+			m.m13 = xyz.y;
+			m.m23 = xyz.z;
+			return m;
 		}
 		
 		public static Matrix4x4 Scaling(float xyz) // быстро

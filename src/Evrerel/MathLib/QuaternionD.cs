@@ -154,12 +154,12 @@ namespace Evrerel.MathLib {
 
       // With a positive trace, w is the largest component and is solved first; otherwise the
       // largest diagonal picks the component to solve for numerical stability.
-      double num8 = (m00 + m11) + m22;
+      double trace = (m00 + m11) + m22;
       QuaternionD q = QuaternionD.identity;
       double num;
 
-      if ( num8 > 0 ) {
-        num = Math.Sqrt ( num8 + 1 );
+      if ( trace > 0 ) {
+        num = Math.Sqrt ( trace + 1 );
         q.w = num * 0.5f;
         num = 0.5f / num;
         q.x = ( m12 - m21 ) * num;

@@ -57,10 +57,10 @@ namespace Evrerel.MathLib
 
     private SplinePoint FindSplinePoint(long ijd)
     {
-      var dictCount = new KeyValuePair<long, int>(ijd, _stepLevel);
-      if (_hashPositions.ContainsKey(dictCount))
+      var key = new KeyValuePair<long, int>(ijd, _stepLevel);
+      if (_hashPositions.ContainsKey(key))
       {
-        return _hashPositions[dictCount];
+        return _hashPositions[key];
       }
       else
       {
@@ -69,7 +69,7 @@ namespace Evrerel.MathLib
           _hashPositions.Clear();
         // Sample n lies at time n * _lastStep, which depends on the current refinement level.
         var splinePoint = new SplinePoint() { val = CalcVal(ijd * _lastStep) };
-        _hashPositions.Add(dictCount, splinePoint);
+        _hashPositions.Add(key, splinePoint);
         return splinePoint;
       }
     }
