@@ -48,7 +48,7 @@ namespace Evrerel
 		{
 			//MonoBehaviour lives only in the main thread
 			
-			if (null == instance && null == instance)
+			if (null == instance)
 			{
 				GameObject gameObject = new GameObject("[Dispatcher]");
 				DontDestroyOnLoad(gameObject);

@@ -18,7 +18,7 @@ namespace Evrerel
 		{
 			// The instance and the queue are created together, so the queue exists whenever
 			// instance does.
-			if (null == instance && null == instance)
+			if (null == instance)
 			{
 				GameObject go = new GameObject("[LoadManager]");
 				go.hideFlags = HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.NotEditable;
