@@ -4,6 +4,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Evrerel;
@@ -24,12 +25,16 @@ public class MainScreenTests : IClassFixture<ServerStandIn>, IDisposable
 	{
 		this.server = server;
 		EngineHost.Reset();
-		foreach (string folder in new[] { Application.persistentDataPath, Application.temporaryCachePath, server.Content })
+		// Each test starts with new, empty data folders, so a download that the last test left in
+		// flight lands in the last test's folders.
+		foreach (string field in new[] { "runPath", "persistentPath", "cachePath" })
 		{
-			foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
-			{
-				File.Delete(file);
-			}
+			typeof(Application).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
+		typeof(Utils).GetField("persistentDataPathAndroid", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		foreach (string file in Directory.GetFiles(server.Content, "*", SearchOption.AllDirectories))
+		{
+			File.Delete(file);
 		}
 		Console.SetOut(log);
 	}
